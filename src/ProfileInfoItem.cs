@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/// <summary>
+/// Per-row data for one pilot in the search list; the row's button carries this component as its
+/// Data so selection can fill the detail panel.
+/// </summary>
+public class ProfileInfoItem : MonoBehaviour {
+	
+	public string userid;
+	public UIButton button;
+	
+	public SpriteText rankNumber;
+	public SpriteText playerName;
+	public SpriteText rankName;
+	
+	public int clanid;
+	public int lastSeenDaysAgo;
+	public string clanname;
+	
+	public string rankId;
+	public string kills;
+	public string hangars;
+	public string deaths;
+	public string won;
+}
