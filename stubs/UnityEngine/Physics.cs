@@ -1,0 +1,181 @@
+// Stand-in for Unity's physics (UnityEngine): rigidbodies integrate their velocities, queries test collider bounds.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+	public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic }
+	[System.Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity, angularVelocity, centerOfMass, inertiaTensor = Vector3.one;
+		public float mass = 1, drag, angularDrag = 0.05f, maxAngularVelocity = 7;
+		public bool useGravity = true, isKinematic, detectCollisions = true, freezeRotation;
+		public RigidbodyInterpolation interpolation;
+		public CollisionDetectionMode collisionDetectionMode;
+		public RigidbodyConstraints constraints;
+		internal Vector3 force, torque;
+		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
+		public void AddForce(Vector3 f) { AddForce(f, ForceMode.Force); }
+		public void AddForce(Vector3 f, ForceMode mode)
+		{
+			if (mode == ForceMode.Force) force += f;
+			else if (mode == ForceMode.Acceleration) force += f * mass;
+			else if (mode == ForceMode.Impulse) velocity += f / mass;
+			else velocity += f;
+		}
+		public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z)); }
+		public void AddRelativeForce(Vector3 f) { AddForce(transform.TransformDirection(f)); }
+		public void AddRelativeForce(Vector3 f, ForceMode mode) { AddForce(transform.TransformDirection(f), mode); }
+		public void AddTorque(Vector3 t) { torque += t; }
+		public void AddTorque(Vector3 t, ForceMode mode) { if (mode == ForceMode.Force) torque += t; else angularVelocity += t; }
+		public void AddRelativeTorque(Vector3 t) { AddTorque(transform.TransformDirection(t)); }
+		public void AddRelativeTorque(Vector3 t, ForceMode mode) { AddTorque(transform.TransformDirection(t), mode); }
+		public void AddForceAtPosition(Vector3 f, Vector3 p) { force += f; torque += Vector3.Cross(p - transform.position, f); }
+		public void AddExplosionForce(float f, Vector3 p, float radius) { Vector3 d = transform.position - p; if (d.magnitude < radius) AddForce(d.normalized * f); }
+		public Vector3 GetPointVelocity(Vector3 p) { return velocity + Vector3.Cross(angularVelocity * Mathf.Deg2Rad, p - transform.position); }
+		public Vector3 GetRelativePointVelocity(Vector3 p) { return GetPointVelocity(transform.TransformPoint(p)); }
+		public void MovePosition(Vector3 p) { transform.position = p; }
+		public void MoveRotation(Quaternion r) { transform.rotation = r; }
+		public void Sleep() { velocity = angularVelocity = Vector3.zero; }
+		public void WakeUp() { }
+		public bool IsSleeping() { return velocity == Vector3.zero && angularVelocity == Vector3.zero; }
+
+		internal void Integrate(float dt)
+		{
+			if (isKinematic) { force = torque = Vector3.zero; return; }
+			velocity += (force / mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
+			velocity *= Mathf.Clamp01(1 - drag * dt);
+			angularVelocity += torque / mass * dt;
+			angularVelocity *= Mathf.Clamp01(1 - angularDrag * dt);
+			if (angularVelocity.magnitude > maxAngularVelocity) angularVelocity = angularVelocity.normalized * maxAngularVelocity;
+			if (freezeRotation) angularVelocity = Vector3.zero;
+			transform.position += velocity * dt;
+			float w = angularVelocity.magnitude;
+			if (w > 0) transform.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, angularVelocity / w) * transform.rotation;
+			force = torque = Vector3.zero;
+		}
+	}
+
+	public class PhysicMaterial : Object { public float dynamicFriction, staticFriction, bounciness; }
+	public class Collider : Component
+	{
+		public bool enabled = true, isTrigger;
+		public PhysicMaterial material, sharedMaterial;
+		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+		public virtual Bounds bounds { get { Vector3 s = transform.lossyScale; return new Bounds(transform.position, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
+		public bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Physics.Hit(this, ray, distance, out hit); }
+	}
+	public class BoxCollider : Collider
+	{
+		public Vector3 center, size = Vector3.one;
+		public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, Abs(transform.lossyScale))); } }
+		static Vector3 Abs(Vector3 v) { return new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z)); }
+	}
+	public class SphereCollider : Collider
+	{
+		public Vector3 center;
+		public float radius = 0.5f;
+		public override Bounds bounds { get { float s = Mathf.Max(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y), Mathf.Abs(transform.lossyScale.z)); return new Bounds(transform.TransformPoint(center), Vector3.one * radius * 2 * s); } }
+	}
+	public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2; }
+	public class MeshCollider : Collider { public Mesh sharedMesh; public bool convex; }
+
+	public struct RaycastHit
+	{
+		public Vector3 point, normal;
+		public float distance;
+		public Collider collider;
+		public Transform transform { get { return collider == null ? null : collider.transform; } }
+		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
+	}
+
+	public class ContactPoint { public Vector3 point, normal; public Collider thisCollider, otherCollider; }
+	public class Collision
+	{
+		public Collider collider;
+		public ContactPoint[] contacts = new ContactPoint[0];
+		public Vector3 relativeVelocity;
+		public GameObject gameObject { get { return collider.gameObject; } }
+		public Transform transform { get { return collider.transform; } }
+		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
+	}
+
+	public static class Physics
+	{
+		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+		public const int DefaultRaycastLayers = -5;
+		static readonly HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+
+		static IEnumerable<Collider> Colliders(int mask)
+		{
+			return Engine.SceneObjects().Where(g => g.activeInHierarchy && (mask & (1 << g.layer)) != 0)
+				.SelectMany(g => g.components.OfType<Collider>()).Where(c => c.enabled && !c.destroyed);
+		}
+		internal static bool Hit(Collider c, Ray ray, float max, out RaycastHit hit)
+		{
+			hit = new RaycastHit();
+			float d;
+			if (!c.bounds.IntersectRay(ray, out d) || d > max) return false;
+			hit = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d), normal = -ray.direction };
+			return true;
+		}
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			var hits = new List<RaycastHit>();
+			foreach (Collider c in Colliders(layerMask)) { RaycastHit h; if (!c.isTrigger && Hit(c, ray, maxDistance, out h)) hits.Add(h); }
+			return hits.OrderBy(h => h.distance).ToArray();
+		}
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
+		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask);
+			hit = all.FirstOrDefault();
+			return all.Length > 0;
+		}
+		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { RaycastHit h; return Raycast(ray, out h, maxDistance, layerMask); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { RaycastHit h; return Raycast(new Ray(origin, direction), out h, maxDistance, layerMask); }
+		public static bool Linecast(Vector3 a, Vector3 b) { return Raycast(a, b - a, (b - a).magnitude); }
+		public static bool Linecast(Vector3 a, Vector3 b, out RaycastHit hit) { return Raycast(a, b - a, out hit, (b - a).magnitude); }
+		public static Collider[] OverlapSphere(Vector3 p, float radius, int layerMask = DefaultRaycastLayers)
+		{
+			Bounds sphere = new Bounds(p, Vector3.one * radius * 2);
+			return Colliders(layerMask).Where(c => c.bounds.Intersects(sphere)).ToArray();
+		}
+		public static void IgnoreCollision(Collider a, Collider b) { }
+		public static void IgnoreLayerCollision(int a, int b, bool ignore) { }
+
+		/// <summary>Integrates rigidbodies and sends OnTriggerEnter/Exit when bounds start or stop overlapping a trigger.</summary>
+		internal static void Step()
+		{
+			foreach (Rigidbody r in Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
+				r.Integrate(Time.fixedDeltaTime);
+			List<Collider> all = Colliders(-1).ToList();
+			var now = new HashSet<KeyValuePair<Collider, Collider>>();
+			foreach (Collider t in all.Where(c => c.isTrigger))
+				foreach (Collider c in all)
+					if (c != t && c.gameObject != t.gameObject && (c.attachedRigidbody != null || t.attachedRigidbody != null) && c.bounds.Intersects(t.bounds))
+						now.Add(new KeyValuePair<Collider, Collider>(t, c));
+			foreach (var p in now.Where(p => !touching.Contains(p)).ToList()) { Send(p.Key, "OnTriggerEnter", p.Value); Send(p.Value, "OnTriggerEnter", p.Key); }
+			foreach (var p in touching.Where(p => !now.Contains(p)).ToList()) if (p.Key != null && p.Value != null) { Send(p.Key, "OnTriggerExit", p.Value); Send(p.Value, "OnTriggerExit", p.Key); }
+			touching.Clear();
+			touching.UnionWith(now);
+		}
+		static void Send(Collider to, string message, Collider other)
+		{
+			foreach (MonoBehaviour b in to.gameObject.components.OfType<MonoBehaviour>().ToList())
+				if (b.enabled && !b.destroyed) Engine.Call(b, message, other, true);
+		}
+	}
+
+	public static class LayerMask
+	{
+		public static int NameToLayer(string name) { return name == "Water" ? 4 : name == "UI" ? 5 : 0; }
+		public static int GetMask(params string[] names) { return names.Aggregate(0, (m, n) => m | 1 << NameToLayer(n)); }
+	}
+}

@@ -1,0 +1,38 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>Starts the server stand-ins once for all tests.</summary>
+	public class GameFixture : IDisposable
+	{
+		public readonly Server.WebServer Web = new Server.WebServer(SmartFoxManager.parentUrl);
+
+		public GameFixture() { Web.Start(); }
+
+		public void Dispose() { Web.Stop(); }
+	}
+
+	[CollectionDefinition("Game")]
+	public class GameCollection : ICollectionFixture<GameFixture> { }
+
+	/// <summary>Each test starts from cleared preferences and an empty scene.</summary>
+	[Collection("Game")]
+	public abstract class GameTest
+	{
+		protected readonly GameFixture Fixture;
+
+		protected GameTest(GameFixture fixture)
+		{
+			Fixture = fixture;
+			Fixture.Web.DropDownloads = false;
+			PlayerPrefs.DeleteAll();
+			SceneManager.LoadScene("Test");
+			Engine.QuitRequested = false;
+		}
+	}
+}
