@@ -374,12 +374,38 @@ namespace UnityEngine
 		public Vector3 MultiplyVector(Vector3 p) { return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z, m10 * p.x + m11 * p.y + m12 * p.z, m20 * p.x + m21 * p.y + m22 * p.z); }
 		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
 		{
-			Matrix4x4 r = new Matrix4x4();
 			float[] x = a.ToArray(), y = b.ToArray(), z = new float[16];
 			for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) for (int k = 0; k < 4; k++) z[i * 4 + j] += x[i * 4 + k] * y[k * 4 + j];
-			r.m00 = z[0]; r.m01 = z[1]; r.m02 = z[2]; r.m03 = z[3]; r.m10 = z[4]; r.m11 = z[5]; r.m12 = z[6]; r.m13 = z[7];
-			r.m20 = z[8]; r.m21 = z[9]; r.m22 = z[10]; r.m23 = z[11]; r.m30 = z[12]; r.m31 = z[13]; r.m32 = z[14]; r.m33 = z[15];
-			return r;
+			return FromArray(z);
+		}
+		public Matrix4x4 inverse
+		{
+			get
+			{
+				// Gauss-Jordan on [m | I].
+				float[] a = ToArray(), r = identity.ToArray();
+				for (int c = 0; c < 4; c++)
+				{
+					int p = c;
+					for (int i = c + 1; i < 4; i++) if (Math.Abs(a[i * 4 + c]) > Math.Abs(a[p * 4 + c])) p = i;
+					if (Math.Abs(a[p * 4 + c]) < 1e-12f) return new Matrix4x4();
+					for (int j = 0; j < 4; j++) { float t = a[c * 4 + j]; a[c * 4 + j] = a[p * 4 + j]; a[p * 4 + j] = t; t = r[c * 4 + j]; r[c * 4 + j] = r[p * 4 + j]; r[p * 4 + j] = t; }
+					float d = a[c * 4 + c];
+					for (int j = 0; j < 4; j++) { a[c * 4 + j] /= d; r[c * 4 + j] /= d; }
+					for (int i = 0; i < 4; i++)
+					{
+						if (i == c) continue;
+						float f = a[i * 4 + c];
+						for (int j = 0; j < 4; j++) { a[i * 4 + j] -= f * a[c * 4 + j]; r[i * 4 + j] -= f * r[c * 4 + j]; }
+					}
+				}
+				return FromArray(r);
+			}
+		}
+		static Matrix4x4 FromArray(float[] z)
+		{
+			return new Matrix4x4 { m00 = z[0], m01 = z[1], m02 = z[2], m03 = z[3], m10 = z[4], m11 = z[5], m12 = z[6], m13 = z[7],
+				m20 = z[8], m21 = z[9], m22 = z[10], m23 = z[11], m30 = z[12], m31 = z[13], m32 = z[14], m33 = z[15] };
 		}
 		float[] ToArray() { return new float[] { m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33 }; }
 	}

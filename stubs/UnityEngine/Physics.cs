@@ -83,6 +83,12 @@ namespace UnityEngine
 		public override Bounds bounds { get { float s = Mathf.Max(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y), Mathf.Abs(transform.lossyScale.z)); return new Bounds(transform.TransformPoint(center), Vector3.one * radius * 2 * s); } }
 	}
 	public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2; }
+	public struct JointSpring { public float spring, damper, targetPosition; }
+	public class WheelCollider : Collider
+	{
+		public float radius = 0.5f, suspensionDistance = 0.3f, sprungMass, forceAppPointDistance;
+		public JointSpring suspensionSpring = new JointSpring { spring = 35000, damper = 4500, targetPosition = 0.5f };
+	}
 	public class MeshCollider : Collider { public Mesh sharedMesh; public bool convex; }
 
 	public struct RaycastHit

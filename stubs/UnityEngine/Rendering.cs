@@ -35,6 +35,7 @@ namespace UnityEngine
 		public Texture mainTexture;
 		public Color color = Color.white;
 		public Shader shader;
+		public int renderQueue;
 		public Vector2 mainTextureOffset, mainTextureScale = Vector2.one;
 		public void SetColor(string name, Color c) { if (name == "_Color") color = c; }
 		public Color GetColor(string name) { return color; }

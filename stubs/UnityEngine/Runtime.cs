@@ -19,6 +19,16 @@ namespace UnityEngine
 		public static float timeScale = 1;
 	}
 
+	public static class Random
+	{
+		static System.Random random = new System.Random();
+		public static int seed { set { random = new System.Random(value); } }
+		public static float value { get { return (float)random.NextDouble(); } }
+		public static float Range(float min, float max) { return min + (float)random.NextDouble() * (max - min); }
+		public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
+		public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1); return v; } }
+	}
+
 	public enum LogType { Error, Assert, Warning, Log, Exception }
 
 	public static class Debug
@@ -39,6 +49,7 @@ namespace UnityEngine
 	}
 
 	public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxPlayer, Android, IPhonePlayer, WindowsPlayer, OSXPlayer }
+	public enum SystemLanguage { Dutch, English, French, German, Italian, Portuguese, Spanish, Unknown }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application
@@ -49,7 +60,7 @@ namespace UnityEngine
 		public static int targetFrameRate = -1;
 		public static bool runInBackground;
 		public static string version = "1.0";
-		public static string systemLanguage = "English";
+		public static SystemLanguage systemLanguage = SystemLanguage.English;
 		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string persistentDataPath
 		{
@@ -67,6 +78,9 @@ namespace UnityEngine
 		public static void LoadLevel(string name) { Engine.LoadScene(name); }
 		public static AsyncOperation LoadLevelAsync(string name) { return Engine.LoadScene(name); }
 	}
+
+	/// <summary>The device: a vibration is logged.</summary>
+	public static class Handheld { public static void Vibrate() { Debug.Log("Handheld.Vibrate"); } }
 
 	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }

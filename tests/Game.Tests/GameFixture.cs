@@ -12,7 +12,12 @@ namespace Game.Tests
 	{
 		public readonly Server.WebServer Web = new Server.WebServer(SmartFoxManager.parentUrl);
 
-		public GameFixture() { Web.Start(); }
+		public GameFixture()
+		{
+			// The tests keep their preferences apart from the player's.
+			Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests"));
+			Web.Start();
+		}
 
 		public void Dispose() { Web.Stop(); }
 	}
