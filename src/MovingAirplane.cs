@@ -178,7 +178,7 @@ public class MovingAirplane : MonoBehaviour {
 		Transform flag=fc.transform;
 		if (movingCharacter is MovingCharacterAirplane)
 		{
-			MonoBehaviour rotor=sc.propeller;
+			MonoBehaviour rotor=(MonoBehaviour)sc.propeller;
 			flag.parent=rotor.transform;
 			flag.localScale=new Vector3(0.35f,0.35f,0.35f);
 			flag.localPosition=Vector3.zero;

@@ -537,7 +537,7 @@ public class MovingCharacterAirplane : MovingCharacter {
 
 
 
-                        if (!displayed && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == DetailLevel.Medium)
+                        if (!displayed && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic)
                         {
                             if (ht < 20f)
                             {
@@ -557,7 +557,7 @@ public class MovingCharacterAirplane : MovingCharacter {
                 }
                 else if (hit.name == "takeoff" || hit.name == "takeoffenemy")
                 {
-                    if (!controlReleased && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == DetailLevel.Medium)
+                    if (!controlReleased && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic)
                     {
                         displayed = true;
 
@@ -573,7 +573,7 @@ public class MovingCharacterAirplane : MovingCharacter {
                 {
                     ht = Mathf.Min(Mathf.Max(soleil[i].distance, 0f), ht);
 
-                    if (!controlReleased && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == DetailLevel.Medium)
+                    if (!controlReleased && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic)
                     {
                         displayed = true;
 
@@ -594,7 +594,7 @@ public class MovingCharacterAirplane : MovingCharacter {
                     {
                         ht = Mathf.Min(Mathf.Max(d, 0f), ht);
 
-                        if (!controlReleased && currentlyObjectHit == null && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == DetailLevel.Medium)
+                        if (!controlReleased && currentlyObjectHit == null && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic)
                         {
                             displayed = true;
 

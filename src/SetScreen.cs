@@ -445,7 +445,7 @@ private void CheckEveryplayButtons()
 		    // The true argument also collects BreakableRoad components on inactive children.
 		    this.movingAirplane.gameObject.GetComponent<NetworkAirplane>().roads = waterTerrain.GetComponentsInChildren<BreakableRoad>(true);
 	    }
-	    if(SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityLevel.NONE){
+	    if(SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic){
 		    for(int i = 0; i<weatherParticles.Length ; i++)
                 {
                     weatherParticles[i].active = true;
@@ -775,7 +775,7 @@ private void CheckEveryplayButtons()
 	    }
 		    movingAirplane.setMaxSpeed (guiSpeed.Value);}
 
-	    if(SmartFoxManager.weather == WeatherType.Snow && QualityManager.Instance.qualityLevel.sky == QualityLevel.NONE){
+	    if(SmartFoxManager.weather == WeatherType.Snow && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic){
 		    // Snow scales with speed. At speed 160, 160/80*25 = 50, clamped to maxsnow+5 = 25.
 		    int snowPcl = Mathf.Clamp((int) ((movingAirplane.getSpeed() / 80) * 25), 1, maxsnow +5);
                     snowParticles[1].active = true;
@@ -788,7 +788,7 @@ private void CheckEveryplayButtons()
 		    snowParticles[0].active = movingAirplane.getSpeed() < 70 ? true : false;
 		    snowParticles[0].GetComponent<ParticleEmitter> ().minEmission = snowPc;
 		    snowParticles[0].GetComponent<ParticleEmitter> ().maxEmission = snowPc;
-          }else if(SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityLevel.NONE){
+          }else if(SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic){
 		    // Rain density: at speed 100, 100/50*20 = 40, clamped to 20..100.
 		    int snowPc = Mathf.Clamp((int) ((movingAirplane.getSpeed() / 50) * 20), 20, 100);
 		    weatherParticles[0].GetComponent<ParticleEmitter> ().minEmission = snowPc;

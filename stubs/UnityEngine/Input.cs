@@ -90,6 +90,10 @@ namespace UnityEngine
 		public static bool Button(Rect r, string text) { return Clicked(text); }
 		public static bool Button(Rect r, string text, GUIStyle style) { return Clicked(text); }
 	}
+	public static class GUILayoutUtility
+	{
+		public static Rect GetLastRect() { return new Rect(); }
+	}
 	public static class GUILayout
 	{
 		public static void Label(string text, params GUILayoutOption[] options) { }

@@ -361,6 +361,33 @@ namespace UnityEngine
 		public Vector3 GetPoint(float d) { return origin + direction * d; }
 	}
 
+	public struct Plane
+	{
+		public Vector3 normal;
+		public float distance;
+		public Plane(Vector3 normal, Vector3 point) { this.normal = normal.normalized; distance = -Vector3.Dot(this.normal, point); }
+		public float GetDistanceToPoint(Vector3 p) { return Vector3.Dot(normal, p) + distance; }
+		public bool GetSide(Vector3 p) { return GetDistanceToPoint(p) > 0; }
+	}
+
+	public static class GeometryUtility
+	{
+		/// <summary>Left, right, bottom, top, near and far planes of the camera's view, normals inward.</summary>
+		public static Plane[] CalculateFrustumPlanes(Camera camera)
+		{
+			Transform t = camera.transform;
+			Vector3 p = t.position, f = t.forward, r = t.right, u = t.up;
+			float v = camera.fieldOfView * Mathf.Deg2Rad / 2, h = Mathf.Atan(Mathf.Tan(v) * camera.aspect);
+			return new[] {
+				new Plane(Quaternion.AngleAxis(h * Mathf.Rad2Deg, u) * r, p),
+				new Plane(Quaternion.AngleAxis(-h * Mathf.Rad2Deg, u) * -r, p),
+				new Plane(Quaternion.AngleAxis(-v * Mathf.Rad2Deg, r) * u, p),
+				new Plane(Quaternion.AngleAxis(v * Mathf.Rad2Deg, r) * -u, p),
+				new Plane(f, p + f * camera.nearClipPlane),
+				new Plane(-f, p + f * camera.farClipPlane) };
+		}
+	}
+
 	public struct Matrix4x4
 	{
 		public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;

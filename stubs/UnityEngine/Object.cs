@@ -120,6 +120,7 @@ namespace UnityEngine
 		public T[] GetComponents<T>() { return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray(); }
 		public Component[] GetComponents(Type t) { return components.Where(c => !c.destroyed && t.IsInstanceOfType(c)).ToArray(); }
 		public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 		public Component GetComponentInChildren(Type t) { return (Component)(object)GetComponentsInChildren<Component>(false).FirstOrDefault(c => t.IsInstanceOfType(c)); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -192,6 +193,8 @@ namespace UnityEngine
 		public Component GetComponent(string t) { return gameObjectRef.GetComponent(t); }
 		public T[] GetComponents<T>() { return gameObjectRef.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return gameObjectRef.GetComponentInChildren<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectRef.GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+		public Component GetComponentInChildren(Type t) { return gameObjectRef.GetComponentInChildren(t); }
 		public T[] GetComponentsInChildren<T>() { return gameObjectRef.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectRef.GetComponentsInChildren<T>(includeInactive); }
 		public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) { return gameObjectRef.GetComponentsInChildren(t, includeInactive); }

@@ -12,6 +12,7 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity, angularVelocity, centerOfMass, inertiaTensor = Vector3.one;
+		public Quaternion inertiaTensorRotation = Quaternion.identity;
 		public float mass = 1, drag, angularDrag = 0.05f, maxAngularVelocity = 7;
 		public bool useGravity = true, isKinematic, detectCollisions = true, freezeRotation;
 		public RigidbodyInterpolation interpolation;
@@ -35,8 +36,18 @@ namespace UnityEngine
 		public void AddTorque(Vector3 t, ForceMode mode) { if (mode == ForceMode.Force) torque += t; else angularVelocity += t; }
 		public void AddRelativeTorque(Vector3 t) { AddTorque(transform.TransformDirection(t)); }
 		public void AddRelativeTorque(Vector3 t, ForceMode mode) { AddTorque(transform.TransformDirection(t), mode); }
+		public void AddRelativeTorque(float x, float y, float z) { AddRelativeTorque(new Vector3(x, y, z)); }
+		public void AddRelativeTorque(float x, float y, float z, ForceMode mode) { AddRelativeTorque(new Vector3(x, y, z), mode); }
 		public void AddForceAtPosition(Vector3 f, Vector3 p) { force += f; torque += Vector3.Cross(p - transform.position, f); }
-		public void AddExplosionForce(float f, Vector3 p, float radius) { Vector3 d = transform.position - p; if (d.magnitude < radius) AddForce(d.normalized * f); }
+		public void AddExplosionForce(float f, Vector3 p, float radius) { AddExplosionForce(f, p, radius, 0, ForceMode.Force); }
+		/// <summary>A push away from the point, fading with distance (radius 0: no fading), lifted by upwardsModifier.</summary>
+		public void AddExplosionForce(float f, Vector3 p, float radius, float upwardsModifier, ForceMode mode)
+		{
+			Vector3 d = transform.position - (p - Vector3.up * upwardsModifier);
+			float m = d.magnitude;
+			if (radius > 0 && m > radius) return;
+			AddForce(d.normalized * f * (radius > 0 ? 1 - m / radius : 1), mode);
+		}
 		public Vector3 GetPointVelocity(Vector3 p) { return velocity + Vector3.Cross(angularVelocity * Mathf.Deg2Rad, p - transform.position); }
 		public Vector3 GetRelativePointVelocity(Vector3 p) { return GetPointVelocity(transform.TransformPoint(p)); }
 		public void MovePosition(Vector3 p) { transform.position = p; }
@@ -84,10 +95,27 @@ namespace UnityEngine
 	}
 	public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2; }
 	public struct JointSpring { public float spring, damper, targetPosition; }
+	public struct WheelFrictionCurve { public float extremumSlip, extremumValue, asymptoteSlip, asymptoteValue, stiffness; }
+	public struct WheelHit { public Collider collider; public Vector3 point, normal; public float force; }
 	public class WheelCollider : Collider
 	{
-		public float radius = 0.5f, suspensionDistance = 0.3f, sprungMass, forceAppPointDistance;
+		public float radius = 0.5f, suspensionDistance = 0.3f, sprungMass, forceAppPointDistance, mass = 20, wheelDampingRate = 0.25f, steerAngle, motorTorque, brakeTorque;
 		public JointSpring suspensionSpring = new JointSpring { spring = 35000, damper = 4500, targetPosition = 0.5f };
+		public WheelFrictionCurve forwardFriction, sidewaysFriction;
+		public bool isGrounded { get { WheelHit h; return GetGroundHit(out h); } }
+		/// <summary>What lies under the wheel within its suspension travel, its own vehicle left out.</summary>
+		public bool GetGroundHit(out WheelHit hit)
+		{
+			hit = new WheelHit();
+			Rigidbody own = attachedRigidbody;
+			foreach (RaycastHit h in Physics.RaycastAll(new Ray(transform.position, -transform.up), suspensionDistance + radius))
+			{
+				if (h.collider == this || (own != null && h.collider.attachedRigidbody == own)) continue;
+				hit = new WheelHit { collider = h.collider, point = h.point, normal = h.normal };
+				return true;
+			}
+			return false;
+		}
 	}
 	public class MeshCollider : Collider { public Mesh sharedMesh; public bool convex; }
 
@@ -154,7 +182,7 @@ namespace UnityEngine
 			return Colliders(layerMask).Where(c => c.bounds.Intersects(sphere)).ToArray();
 		}
 		public static void IgnoreCollision(Collider a, Collider b) { }
-		public static void IgnoreLayerCollision(int a, int b, bool ignore) { }
+		public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
 
 		/// <summary>Integrates rigidbodies and sends OnTriggerEnter/Exit when bounds start or stop overlapping a trigger.</summary>
 		internal static void Step()
@@ -181,7 +209,9 @@ namespace UnityEngine
 
 	public static class LayerMask
 	{
-		public static int NameToLayer(string name) { return name == "Water" ? 4 : name == "UI" ? 5 : 0; }
+		// Unity's built-in layers and the project's own (its tag manager settings).
+		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "terrain", "myself", "flag", "enemy" };
+		public static int NameToLayer(string name) { return System.Array.FindIndex(names, n => string.Equals(n, name, System.StringComparison.OrdinalIgnoreCase)); }
 		public static int GetMask(params string[] names) { return names.Aggregate(0, (m, n) => m | 1 << NameToLayer(n)); }
 	}
 }

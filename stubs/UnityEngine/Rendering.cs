@@ -135,6 +135,17 @@ namespace UnityEngine
 	public enum TextAlignment { Left, Center, Right }
 	public class TextMesh : Component { public string text = ""; public Color color = Color.white; public int fontSize; public float characterSize = 1; public Font font; }
 
+	public class Terrain : Behaviour { public float treeDistance = 5000, detailObjectDistance = 80, basemapDistance = 1000; }
+
+	public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
+	public static class RenderSettings
+	{
+		public static bool fog;
+		public static FogMode fogMode = FogMode.ExponentialSquared;
+		public static float fogDensity = 0.01f;
+		public static Color fogColor = Color.gray;
+	}
+
 	public enum LightType { Spot, Directional, Point }
 	public enum LightShadows { None, Hard, Soft }
 	public class Light : Behaviour

@@ -1,0 +1,1 @@
+public enum GameTypeEnum { AllvsAll, BombCarriers, CaptureCarriers, BringDownZep, ProtectZep, CaptureFlag, BombHangar }

@@ -1,0 +1,36 @@
+using UnityEngine;
+
+/// <summary>
+/// One of a zeppelin's fans: it smokes when hit hard and, when its hits run out, tells the
+/// zeppelin that one fan is down.
+/// </summary>
+public class Healthbar : MonoBehaviour, Colisionable
+{
+	public float hitsLeft = 10;
+	public ParticleEmitter smoke;
+	public Transform bar;
+
+	private bool down;
+
+	public void gotHit(float power)
+	{
+		if (down) return;
+		hitsLeft -= power;
+		if (bar != null) bar.localScale = new Vector3(Mathf.Max(0, hitsLeft) / 10f, 1, 1);
+		if (hitsLeft <= 5 && smoke != null) smoke.emit = true;
+		if (hitsLeft > 0) return;
+		down = true;
+		ColisionableZep zeppelin = GetComponentInParent<ColisionableZep>();
+		if (zeppelin != null) zeppelin.OneDown();
+	}
+
+	public void gotHit(float power, string where) { }
+	public void gotBombed(string byWho, float damage) { }
+	public string getId() { return name; }
+	public string getName() { return name; }
+
+	public void StopSmoke()
+	{
+		if (smoke != null) smoke.emit = false;
+	}
+}

@@ -1,0 +1,1 @@
+public enum TerrainWeatherType { Rain, Sun, Snow }

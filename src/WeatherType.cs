@@ -1,0 +1,1 @@
+public enum WeatherType { None, Rain, Sun, Snow }
