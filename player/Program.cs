@@ -1,5 +1,5 @@
-// The start: does the engine's part at launch. It starts the server stand-ins, builds the entry scene's
-// objects as the scene holds them, and runs frames until EntryLogo loads the next scene.
+// The start: does the engine's part at launch. It starts the server stand-ins (web and SmartFox), builds the entry
+// scene's objects as the scene holds them, and runs frames until EntryLogo loads the next scene.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -11,8 +11,11 @@ namespace Player
 		{
 			Server.WebServer web = new Server.WebServer(SmartFoxManager.parentUrl);
 			web.Start();
+			Server.SmartFoxServer smartFox = new Server.SmartFoxServer("127.0.0.1", SmartFoxManager.defaultPort);
+			smartFox.Start();
 			EntryScene.Build();
 			bool loaded = Engine.RunUntil(() => SceneManager.GetActiveScene().name != "", 3000);
+			smartFox.Stop();
 			web.Stop();
 			return loaded ? 0 : 1;
 		}

@@ -11,15 +11,17 @@ namespace Game.Tests
 	public class GameFixture : IDisposable
 	{
 		public readonly Server.WebServer Web = new Server.WebServer(SmartFoxManager.parentUrl);
+		public readonly Server.SmartFoxServer SmartFox = new Server.SmartFoxServer("127.0.0.1", SmartFoxManager.defaultPort);
 
 		public GameFixture()
 		{
 			// The tests keep their preferences apart from the player's.
 			Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests"));
 			Web.Start();
+			SmartFox.Start();
 		}
 
-		public void Dispose() { Web.Stop(); }
+		public void Dispose() { SmartFox.Stop(); Web.Stop(); }
 	}
 
 	[CollectionDefinition("Game")]
