@@ -37,7 +37,7 @@ public class GraphicsMenu : MonoBehaviour
 
 		// Toggle state 0 means enabled and 1 disabled; Save reads StateNum the same way.
 		shadow.SetToggleState(QualityManager.Instance.qualityLevel.shadows != QualityManager.ShadowType.OFF ? 0 : 1);
-		water.SetToggleState(QualityManager.Instance.qualityLevel.detailedWater != QualityManager.ReflectionType.OFF ? 0 : 1);
+		water.SetToggleState(QualityManager.Instance.qualityLevel.detailedWater != QualityManager.WaterType.OFF ? 0 : 1);
 
 		worldchat.SetToggleState(SmartFoxManager.Instance.EnabledWorldChat ? 0 : 1);
 		planechat.SetToggleState(SmartFoxManager.Instance.EnabledPlaneChat ? 0 : 1);

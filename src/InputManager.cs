@@ -13,6 +13,11 @@ public class InputManager : MonoBehaviour
 	// Raised when a rewarded video was watched to the end.
 	public static event Action OnVideoWatched;
 
+	static InputManager()
+	{
+		Ads.RewardedVideo.completed += () => { if (OnVideoWatched != null) OnVideoWatched(); };
+	}
+
 	private static InputManager instance;
 
 	public static InputManager Instance

@@ -13,6 +13,8 @@ public static class EtceteraAndroid
 public static class EtceteraAndroidManager
 {
 	public static event Action<string> alertButtonClickedEvent;
+	public static event Action<string> promptFinishedWithTextEvent;
+	public static event Action promptCancelledEvent;
 
 	/// <summary>The player presses the alert's button.</summary>
 	public static void ClickAlertButton(string button)

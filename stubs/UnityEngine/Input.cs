@@ -51,6 +51,12 @@ namespace UnityEngine
 		}
 	}
 
+	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public class RectOffset
+	{
+		public int left, right, top, bottom;
+		public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+	}
 	public class GUIStyle
 	{
 		public GUIStyle() { }
@@ -59,6 +65,8 @@ namespace UnityEngine
 		public Font font;
 		public TextAnchor alignment;
 		public bool wordWrap;
+		public FontStyle fontStyle;
+		public RectOffset padding = new RectOffset(0, 0, 0, 0);
 		public GUIStyleState normal = new GUIStyleState();
 	}
 	public class GUIStyleState { public Color textColor = Color.white; public Texture2D background; }

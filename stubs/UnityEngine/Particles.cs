@@ -35,6 +35,7 @@ namespace UnityEngine
 		public bool isPlaying { get; private set; }
 		public int particleCount { get; private set; }
 		public void Play() { isPlaying = true; }
+		public void Play(bool withChildren) { isPlaying = true; if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) p.isPlaying = true; }
 		public void Stop() { isPlaying = false; }
 		public void Clear() { particleCount = 0; }
 		public void Emit(int count) { particleCount += count; }

@@ -107,6 +107,28 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>An ICMP echo (real, through the system), answered in the background.</summary>
+	public class Ping
+	{
+		volatile int answer = -2;
+		public Ping(string address)
+		{
+			ip = address;
+			Task.Run(async () =>
+			{
+				try
+				{
+					var reply = await new System.Net.NetworkInformation.Ping().SendPingAsync(address, 1000);
+					answer = reply.Status == System.Net.NetworkInformation.IPStatus.Success ? (int)reply.RoundtripTime : -1;
+				}
+				catch (Exception) { answer = -1; }
+			});
+		}
+		public string ip { get; private set; }
+		public bool isDone { get { return answer != -2; } }
+		public int time { get { return isDone ? answer : -1; } }
+	}
+
 	public class WWWForm
 	{
 		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
