@@ -68,7 +68,6 @@ public class AutoSpriteControlBase : MonoBehaviour, IUIObject
 	}
 	public Color Color { get { return color; } set { color = value; } }
 	public void AddValueChangedDelegate(EZValueChangedDelegate d) { changed += d; }
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate d) { changed -= d; }
 
 	/// <summary>A tap fires the wired method and the value-changed delegates.</summary>
 	public virtual void OnInput(ref POINTER_INFO ptr)

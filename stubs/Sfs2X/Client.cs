@@ -144,7 +144,6 @@ namespace Sfs2X
 			EventListenerDelegate d;
 			if (listeners.TryGetValue(type, out d)) listeners[type] = d - listener;
 		}
-		public void RemoveAllEventListeners() { listeners.Clear(); }
 
 		/// <summary>Queues an event for the next ProcessEvents (thread-safe; the server calls it).</summary>
 		public void Dispatch(string type, params object[] keysAndValues)

@@ -42,7 +42,6 @@ namespace Sfs2X.Entities
 		public User(int id, string name) { Id = id; Name = name; }
 		public int Id { get; private set; }
 		public string Name { get; private set; }
-		public bool IsItMe { get; internal set; }
 		public bool ContainsVariable(string name) { return variables.ContainsKey(name); }
 		public UserVariable GetVariable(string name) { UserVariable v; return variables.TryGetValue(name, out v) ? v : null; }
 		public List<UserVariable> GetVariables() { return variables.Values.ToList(); }
@@ -57,7 +56,6 @@ namespace Sfs2X.Entities
 		public string Name { get; private set; }
 		public bool IsGame { get; private set; }
 		public List<User> UserList { get { return users.ToList(); } }
-		public int UserCount { get { return users.Count; } }
 		public bool ContainsVariable(string name) { return variables.ContainsKey(name); }
 		public RoomVariable GetVariable(string name) { RoomVariable v; return variables.TryGetValue(name, out v) ? v : null; }
 		public List<RoomVariable> GetVariables() { return variables.Values.ToList(); }

@@ -51,7 +51,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum FontStyle { Normal }
 	public class RectOffset
 	{
 		public int left, right, top, bottom;
@@ -94,7 +94,6 @@ namespace UnityEngine
 		public static void Label(Rect r, string text, GUIStyle style) { }
 		public static void Box(Rect r, string text) { }
 		public static void Box(Rect r, string text, GUIStyle style) { }
-		public static void DrawTexture(Rect r, Texture t) { }
 		public static bool Button(Rect r, string text) { return Clicked(text); }
 		public static bool Button(Rect r, string text, GUIStyle style) { return Clicked(text); }
 	}

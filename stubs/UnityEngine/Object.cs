@@ -14,8 +14,6 @@ namespace UnityEngine
 		internal bool destroyed;
 		string objectName;
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public HideFlags hideFlags;
-		public int GetInstanceID() { return id; }
 
 		public static bool operator ==(Object x, Object y)
 		{
@@ -32,7 +30,6 @@ namespace UnityEngine
 		public static void Destroy(Object o) { Destroy(o, 0); }
 		public static void Destroy(Object o, float t) { if (o != null) Engine.ScheduleDestroy(o, t); }
 		public static void DestroyImmediate(Object o) { if (o != null) Engine.DestroyNow(o); }
-		public static void DestroyObject(Object o) { Destroy(o); }
 		public static void DontDestroyOnLoad(Object o)
 		{
 			GameObject go = o as GameObject ?? (o is Component ? ((Component)o).gameObject : null);
@@ -63,9 +60,7 @@ namespace UnityEngine
 		internal Object CloneShallow() { Object o = (Object)MemberwiseClone(); o.id = nextId++; o.destroyed = false; return o; }
 	}
 
-	[Flags] public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public sealed class GameObject : Object
 	{
@@ -90,7 +85,6 @@ namespace UnityEngine
 		public bool activeSelf { get { return activeSelfFlag; } }
 		public bool activeInHierarchy { get { return activeSelfFlag && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-		public bool isStatic;
 		public GameObject gameObject { get { return this; } }
 		public void SetActive(bool value)
 		{
@@ -168,16 +162,7 @@ namespace UnityEngine
 			return null;
 		}
 		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
-		public static GameObject CreatePrimitive(PrimitiveType type)
-		{
-			GameObject go = new GameObject(type.ToString());
-			go.AddComponent<MeshFilter>().mesh = new Mesh();
-			go.AddComponent<MeshRenderer>();
-			go.AddComponent<BoxCollider>();
-			return go;
-		}
 	}
 
 	public class Component : Object
@@ -223,7 +208,6 @@ namespace UnityEngine
 					Engine.Call(this, value ? "OnEnable" : "OnDisable", null, false);
 			}
 		}
-		public bool isActiveAndEnabled { get { return enabledFlag && gameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -249,7 +233,6 @@ namespace UnityEngine
 		public void StopCoroutine(string method) { Engine.StopCoroutines(this, method); }
 		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(routine); }
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
 	}
 
 	public class Coroutine : YieldInstruction
@@ -276,7 +259,6 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; }
 		public float progress { get { return isDone ? 1 : 0; } }
-		public bool allowSceneActivation = true;
 		public int priority;
 	}
 

@@ -29,9 +29,8 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		public float startLifetime = 5, startSize = 1, startSpeed = 5, emissionRate = 10, duration = 5;
-		public Color startColor = Color.white;
-		public bool loop = true, playOnAwake = true, enableEmission = true;
+		public float startLifetime = 5, startSize = 1;
+		public bool enableEmission = true;
 		public bool isPlaying { get; private set; }
 		public int particleCount { get; private set; }
 		public void Play() { isPlaying = true; }

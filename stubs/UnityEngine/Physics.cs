@@ -5,19 +5,15 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 	public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic }
-	[System.Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity, angularVelocity, centerOfMass, inertiaTensor = Vector3.one;
 		public Quaternion inertiaTensorRotation = Quaternion.identity;
 		public float mass = 1, drag, angularDrag = 0.05f, maxAngularVelocity = 7;
-		public bool useGravity = true, isKinematic, detectCollisions = true, freezeRotation;
-		public RigidbodyInterpolation interpolation;
+		public bool useGravity = true, isKinematic, freezeRotation;
 		public CollisionDetectionMode collisionDetectionMode;
-		public RigidbodyConstraints constraints;
 		internal Vector3 force, torque;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
@@ -38,7 +34,6 @@ namespace UnityEngine
 		public void AddRelativeTorque(Vector3 t, ForceMode mode) { AddTorque(transform.TransformDirection(t), mode); }
 		public void AddRelativeTorque(float x, float y, float z) { AddRelativeTorque(new Vector3(x, y, z)); }
 		public void AddRelativeTorque(float x, float y, float z, ForceMode mode) { AddRelativeTorque(new Vector3(x, y, z), mode); }
-		public void AddForceAtPosition(Vector3 f, Vector3 p) { force += f; torque += Vector3.Cross(p - transform.position, f); }
 		public void AddExplosionForce(float f, Vector3 p, float radius) { AddExplosionForce(f, p, radius, 0, ForceMode.Force); }
 		/// <summary>A push away from the point, fading with distance (radius 0: no fading), lifted by upwardsModifier.</summary>
 		public void AddExplosionForce(float f, Vector3 p, float radius, float upwardsModifier, ForceMode mode)
@@ -48,13 +43,8 @@ namespace UnityEngine
 			if (radius > 0 && m > radius) return;
 			AddForce(d.normalized * f * (radius > 0 ? 1 - m / radius : 1), mode);
 		}
-		public Vector3 GetPointVelocity(Vector3 p) { return velocity + Vector3.Cross(angularVelocity * Mathf.Deg2Rad, p - transform.position); }
-		public Vector3 GetRelativePointVelocity(Vector3 p) { return GetPointVelocity(transform.TransformPoint(p)); }
 		public void MovePosition(Vector3 p) { transform.position = p; }
 		public void MoveRotation(Quaternion r) { transform.rotation = r; }
-		public void Sleep() { velocity = angularVelocity = Vector3.zero; }
-		public void WakeUp() { }
-		public bool IsSleeping() { return velocity == Vector3.zero && angularVelocity == Vector3.zero; }
 
 		internal void Integrate(float dt)
 		{
@@ -72,11 +62,9 @@ namespace UnityEngine
 		}
 	}
 
-	public class PhysicMaterial : Object { public float dynamicFriction, staticFriction, bounciness; }
 	public class Collider : Component
 	{
 		public bool enabled = true, isTrigger;
-		public PhysicMaterial material, sharedMaterial;
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 		public virtual Bounds bounds { get { Vector3 s = transform.lossyScale; return new Bounds(transform.position, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
 		public bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Physics.Hit(this, ray, distance, out hit); }
@@ -93,7 +81,6 @@ namespace UnityEngine
 		public float radius = 0.5f;
 		public override Bounds bounds { get { float s = Mathf.Max(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y), Mathf.Abs(transform.lossyScale.z)); return new Bounds(transform.TransformPoint(center), Vector3.one * radius * 2 * s); } }
 	}
-	public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2; }
 	public struct JointSpring { public float spring, damper, targetPosition; }
 	public struct WheelFrictionCurve { public float extremumSlip, extremumValue, asymptoteSlip, asymptoteValue, stiffness; }
 	public struct WheelHit { public Collider collider; public Vector3 point, normal; public float force; }
@@ -117,7 +104,6 @@ namespace UnityEngine
 			return false;
 		}
 	}
-	public class MeshCollider : Collider { public Mesh sharedMesh; public bool convex; }
 
 	public struct RaycastHit
 	{
@@ -128,7 +114,7 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 	}
 
-	public class ContactPoint { public Vector3 point, normal; public Collider thisCollider, otherCollider; }
+	public class ContactPoint { public Vector3 point, normal; }
 	public class Collision
 	{
 		public Collider collider;
@@ -181,7 +167,6 @@ namespace UnityEngine
 			Bounds sphere = new Bounds(p, Vector3.one * radius * 2);
 			return Colliders(layerMask).Where(c => c.bounds.Intersects(sphere)).ToArray();
 		}
-		public static void IgnoreCollision(Collider a, Collider b) { }
 		public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
 
 		/// <summary>Integrates rigidbodies and sends OnTriggerEnter/Exit when bounds start or stop overlapping a trigger.</summary>
@@ -212,6 +197,5 @@ namespace UnityEngine
 		// Unity's built-in layers and the project's own (its tag manager settings).
 		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "terrain", "myself", "flag", "enemy" };
 		public static int NameToLayer(string name) { return System.Array.FindIndex(names, n => string.Equals(n, name, System.StringComparison.OrdinalIgnoreCase)); }
-		public static int GetMask(params string[] names) { return names.Aggregate(0, (m, n) => m | 1 << NameToLayer(n)); }
 	}
 }

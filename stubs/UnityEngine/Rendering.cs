@@ -6,22 +6,11 @@ namespace UnityEngine
 	public class Texture : Object
 	{
 		public int width = 1, height = 1;
-		public FilterMode filterMode;
-		public TextureWrapMode wrapMode;
 	}
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum TextureFormat { ARGB32, RGB24, RGBA32, DXT1, DXT5 }
 	public class Texture2D : Texture
 	{
 		public Texture2D() { }
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-		public bool LoadImage(byte[] data) { return true; }
-		public void Apply() { }
-		public byte[] EncodeToPNG() { return new byte[0]; }
-		public Color GetPixel(int x, int y) { return Color.white; }
-		public void SetPixel(int x, int y, Color c) { }
 	}
 	public class Sprite : Object { }
 	public class Font : Object { }
@@ -36,11 +25,9 @@ namespace UnityEngine
 		public Color color = Color.white;
 		public Shader shader;
 		public int renderQueue;
-		public Vector2 mainTextureOffset, mainTextureScale = Vector2.one;
+		public Vector2 mainTextureOffset;
 		public void SetColor(string name, Color c) { if (name == "_Color") color = c; }
-		public Color GetColor(string name) { return color; }
 		public void SetTexture(string name, Texture t) { if (name == "_MainTex") mainTexture = t; }
-		public Texture GetTexture(string name) { return mainTexture; }
 		public void SetFloat(string name, float v) { }
 		public void SetTextureOffset(string name, Vector2 o) { mainTextureOffset = o; }
 	}
@@ -48,42 +35,26 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		Material shared;
 		public Material sharedMaterial { get { return shared; } set { shared = value; } }
 		public Material material { get { if (shared == null) shared = new Material(); return shared; } set { shared = value; } }
 		public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
 		public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
-		public bool castShadows, receiveShadows;
 		/// <summary>A unit box at the object's position, scaled like it.</summary>
 		public Bounds bounds { get { Vector3 s = transform.lossyScale; return new Bounds(transform.position, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
 	}
 	public class MeshRenderer : Renderer { }
-	public class SkinnedMeshRenderer : Renderer { }
 	public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
-	public class LineRenderer : Renderer
-	{
-		public void SetPosition(int i, Vector3 p) { }
-		public void SetVertexCount(int n) { }
-		public void SetWidth(float a, float b) { }
-		public void SetColors(Color a, Color b) { }
-	}
-	public class TrailRenderer : Renderer { public float time, startWidth, endWidth; }
+	public class TrailRenderer : Renderer { public float time; }
 
 	public class Mesh : Object
 	{
 		public Vector3[] vertices = new Vector3[0];
 		public Vector3[] normals = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
-		public Vector2[] uv2 = new Vector2[0];
-		public Vector4[] tangents = new Vector4[0];
-		public Color[] colors = new Color[0];
 		public int[] triangles = new int[0];
 		public int subMeshCount = 1;
-		public int vertexCount { get { return vertices.Length; } }
 		public int[] GetTriangles(int submesh) { return triangles; }
-		public void SetTriangles(int[] t, int submesh) { triangles = t; }
-		public void RecalculateBounds() { }
 		public void RecalculateNormals() { }
 		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
 	}
@@ -93,15 +64,10 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public static Camera main { get { Camera c = FindObjectOfType<Camera>(); return c != null && c.enabled ? c : null; } }
-		public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
-		public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, depth, orthographicSize = 5, aspect = 16f / 9;
-		public bool orthographic;
+		public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, depth, aspect = 16f / 9;
 		public int cullingMask = -1;
-		public Color backgroundColor;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Rect rect = new Rect(0, 0, 1, 1);
-		public RenderingPath renderingPath;
-		public float[] layerCullDistances = new float[32];
 		public Vector3 WorldToScreenPoint(Vector3 p)
 		{
 			Vector3 v = transform.InverseTransformPoint(p);
@@ -114,11 +80,9 @@ namespace UnityEngine
 			float f = Screen.height / 2f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2);
 			return transform.TransformPoint(new Vector3((s.x - Screen.width / 2f) * s.z / f, (s.y - Screen.height / 2f) * s.z / f, s.z));
 		}
-		public Ray ScreenPointToRay(Vector3 s) { return new Ray(transform.position, ScreenToWorldPoint(new Vector3(s.x, s.y, 1)) - transform.position); }
 	}
-	public enum RenderingPath { UsePlayerSettings = -1, VertexLit, Forward, DeferredLighting }
 
-	public class GUIElement : Behaviour { public bool HitTest(Vector3 p) { return false; } }
+	public class GUIElement : Behaviour { }
 	public class GUITexture : GUIElement { public Texture texture; public Rect pixelInset; public Color color = Color.gray; }
 	public class GUIText : GUIElement
 	{
@@ -128,14 +92,11 @@ namespace UnityEngine
 		public Color color = Color.white;
 		public Material material = new Material();
 		public Vector2 pixelOffset;
-		public TextAnchor anchor;
-		public TextAlignment alignment;
 	}
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum TextAlignment { Left, Center, Right }
-	public class TextMesh : Component { public string text = ""; public Color color = Color.white; public int fontSize; public float characterSize = 1; public Font font; }
+	public class TextMesh : Component { public string text = ""; public Color color = Color.white; }
 
-	public class Terrain : Behaviour { public float treeDistance = 5000, detailObjectDistance = 80, basemapDistance = 1000; }
+	public class Terrain : Behaviour { public float treeDistance = 5000; }
 
 	public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
 	public static class RenderSettings
@@ -152,32 +113,27 @@ namespace UnityEngine
 	{
 		public LightType type;
 		public Color color = Color.white;
-		public float intensity = 1, range = 10, shadowStrength = 1;
 		public LightShadows shadows;
 	}
-	public class Projector : Behaviour { public Material material; public float nearClipPlane, farClipPlane, fieldOfView, orthographicSize; public int ignoreLayers; }
+	public class Projector : Behaviour { public Material material; public float nearClipPlane, farClipPlane, fieldOfView, orthographicSize; }
 	public class Skybox : Behaviour { public Material material; }
-	public class LensFlare : Behaviour { public float brightness; }
 
 	public class AudioClip : Object { public float length; }
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1, pitch = 1, time, minDistance = 1, maxDistance = 500, dopplerLevel = 1, spatialBlend;
-		public bool loop, mute, playOnAwake = true;
+		public float volume = 1, pitch = 1, time, maxDistance = 500;
+		public bool loop, playOnAwake = true;
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = true; }
 		public void Play(ulong delay) { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
 		public void PlayOneShot(AudioClip c) { }
 		public void PlayOneShot(AudioClip c, float volume) { }
-		public static void PlayClipAtPoint(AudioClip c, Vector3 p) { }
 	}
-	public class AudioListener : Behaviour { public static float volume = 1; public static bool pause; }
 
 	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
-	public class AnimationState { public float speed = 1, time, weight, normalizedTime, length = 1; public WrapMode wrapMode; public bool enabled; public string name; }
+	public class AnimationState { public float speed = 1, time, weight, length = 1; public WrapMode wrapMode; public bool enabled; public string name; }
 	public class Animation : Behaviour
 	{
 		readonly System.Collections.Generic.Dictionary<string, AnimationState> states = new System.Collections.Generic.Dictionary<string, AnimationState>();
@@ -191,18 +147,8 @@ namespace UnityEngine
 		public void CrossFade(string name, float t) { Play(name); }
 		public void Stop() { isPlaying = false; }
 		public void Stop(string name) { this[name].enabled = false; }
-		public bool IsPlaying(string name) { return isPlaying && this[name].enabled; }
 		public void Blend(string name) { }
 		public void Blend(string name, float w) { }
-		public void Rewind() { }
 	}
 	public class AnimationClip : Object { public float length = 1; }
-	public class Animator : Behaviour
-	{
-		public float speed = 1;
-		public void SetBool(string n, bool v) { }
-		public void SetFloat(string n, float v) { }
-		public void SetTrigger(string n) { }
-		public void Play(string n) { }
-	}
 }

@@ -12,10 +12,7 @@ namespace UnityEngine
 		public static float timeSinceLevelLoad { get { return time; } }
 		public static float deltaTime { get { return Engine.FrameTime; } }
 		public static float fixedDeltaTime { get { return Engine.FrameTime; } set { } }
-		public static float smoothDeltaTime { get { return Engine.FrameTime; } }
 		public static float realtimeSinceStartup { get { return time; } }
-		public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
-		public static int frameCount { get { return Engine.frame; } }
 		public static float timeScale = 1;
 	}
 
@@ -28,8 +25,6 @@ namespace UnityEngine
 		public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
 		public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1); return v; } }
 	}
-
-	public enum LogType { Error, Assert, Warning, Log, Exception }
 
 	public static class Debug
 	{
@@ -44,24 +39,18 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 		public static void DrawRay(Vector3 a, Vector3 d) { }
 		public static void DrawRay(Vector3 a, Vector3 d, Color c) { }
-		public static void Break() { }
-		public static bool isDebugBuild { get { return true; } }
 	}
 
 	public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxPlayer, Android, IPhonePlayer, WindowsPlayer, OSXPlayer }
 	public enum SystemLanguage { Dutch, English, French, German, Italian, Portuguese, Spanish, Unknown }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static bool isEditor { get { return false; } }
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-		public static int targetFrameRate = -1;
-		public static bool runInBackground;
 		public static string version = "1.0";
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
-		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string persistentDataPath
 		{
 			get
@@ -71,8 +60,6 @@ namespace UnityEngine
 				return p;
 			}
 		}
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static string loadedLevelName { get { return Engine.sceneName; } }
 		public static void Quit() { Debug.Log("Application.Quit"); Engine.QuitRequested = true; }
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
 		public static void LoadLevel(string name) { Engine.LoadScene(name); }
@@ -89,11 +76,9 @@ namespace UnityEngine
 	{
 		public static int width = 1280;
 		public static int height = 720;
-		public static float dpi = 96;
 		public static int sleepTimeout = SleepTimeout.SystemSetting;
 		public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
 		public static bool fullScreen = true;
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 	}
 
 	/// <summary>Real preferences, kept in a file under Application.persistentDataPath.</summary>

@@ -22,14 +22,11 @@ namespace UnityEngine
 		public string url { get; private set; }
 		public bool isDone { get; private set; }
 		public float progress { get; private set; }
-		public float uploadProgress { get { return isDone ? 1 : 0; } }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
-		public int bytesDownloaded { get { return bytes == null ? 0 : bytes.Length; } }
 		public Dictionary<string, string> responseHeaders { get; private set; }
 		public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
 		public Texture2D texture { get { return new Texture2D(1, 1); } }
-		public Texture2D textureNonReadable { get { return texture; } }
 		public AssetBundle assetBundle { get { return isDone && error == null ? new AssetBundle() : null; } }
 		public override bool keepWaiting { get { return !isDone; } }
 
@@ -50,10 +47,6 @@ namespace UnityEngine
 			foreach (var h in headers) if (!c.Headers.TryAddWithoutValidation(h.Key, h.Value)) { }
 			return c;
 		}
-		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
-		public void LoadImageIntoTexture(Texture2D tex) { }
 		public void Dispose() { inFlight.Remove(this); }
 
 		async Task Fetch(HttpRequestMessage request)
@@ -155,6 +148,5 @@ namespace UnityEngine
 		public Object LoadAsset(string name) { return LoadAsset(name, typeof(GameObject)); }
 		public Object LoadAsset(string name, Type type) { return Placeholder.Make(name, type); }
 		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
-		public void Unload(bool unloadAllLoadedObjects) { }
 	}
 }
