@@ -44,11 +44,11 @@ public class BaseSceneManager : MonoBehaviour
 
 	public void GameOver()
 	{
-		GameManager.Instance().getSetScreen().GameOverSingle(LanguageScript.Instance.getLanguage("BaseDestroyed"));
+		GameManager.Instance().getSetScreen().GameOver(LanguageScript.Instance.getLanguage("BaseDestroyed"));
 	}
 
 	public void Crashed()
 	{
-		GameManager.Instance().getSetScreen().GameOverSingle(LanguageScript.Instance.getLanguage("Crashed"));
+		GameManager.Instance().getSetScreen().GameOver(LanguageScript.Instance.getLanguage("Crashed"));
 	}
 }

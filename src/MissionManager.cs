@@ -35,11 +35,11 @@ public class MissionManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The friendly plane, or the captured enemy plane.
+	/// The first friendly plane, or the captured Albatros of the hangar.
 	/// </summary>
 	public void LoadSinglePlayerMissionWithSelectedPlane(bool friendPlane)
 	{
-		SmartFoxManager.airplaneIndex = friendPlane ? (AirplaneType)0 : AirplaneType.FokkerE3;
+		SmartFoxManager.airplaneIndex = friendPlane ? (AirplaneType)0 : AirplaneType.AlbatrosD3;
 		LoadContent("missions/mission" + missionNumber);
 	}
 

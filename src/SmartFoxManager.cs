@@ -60,7 +60,7 @@ public class SmartFoxManager : MonoBehaviour
 	public static WeatherType weather = WeatherType.Sun;
 	public static TerrainWeatherType terrain = TerrainWeatherType.Sun;
 	public static DateTime cloudDate;
-	public static float hitNumber = 5;
+	public static float hitNumber = 10;
 	public static AirplaneType airplaneIndex = (AirplaneType)0;
 	public static int paintId;
 
