@@ -4,12 +4,9 @@ using UnityEngine;
 /// The pilot on foot: walks and turns with the sticks, aims his upper body, shoots, and can take
 /// the tank that pops up next to him where tanks are on.
 /// </summary>
-public class MovingCharacterFPS : MovingCharacter
+public class MovingCharacterFPS : MovingCharacterOnFoot
 {
-	public Transform soldier;
-	public Transform headTarget;
 	public Transform aiming;
-	public AudioSource gunSound;
 	public Rigidbody target;
 	public GameObject toppart;
 	public Object tank;
@@ -18,24 +15,7 @@ public class MovingCharacterFPS : MovingCharacter
 	public float turnSpeed = 90;
 	public float tankDistance = 4;
 
-	private Rigidbody body;
-	private Transform bodyTransform;
-
-	public void SetRigidbody(Rigidbody rigidbody) { body = rigidbody; }
-	public void SetTransform(Transform t) { bodyTransform = t; }
-
-	public override void InitializeCharacter()
-	{
-		screen = GameObject.Find("cameraHolder").GetComponent<SetScreen>();
-		warnings = GameObject.Find("MissionManager").GetComponent<MissionManager>().warnings;
-		body = GetComponent<Rigidbody>();
-		bodyTransform = transform;
-		rotor = sc.propeller;
-		hitNumber = 2;
-		numberOfBombs = 0;
-		numberOfFires = initNumberOfFires;
-		addInternalId();
-	}
+	protected override int hits { get { return 2; } }
 
 	/// <summary>
 	/// A tank is set down a few metres ahead; walking up to it gets the soldier in.
@@ -53,7 +33,7 @@ public class MovingCharacterFPS : MovingCharacter
 	void FixedUpdate()
 	{
 		if (controlReleased || body == null) return;
-		Vector3 move = leftJoystick != null && leftJoystick.position != Vector2.zero ? (Vector3)leftJoystick.position : InputManager.Instance.getAxis();
+		Vector3 move = Stick(leftJoystick);
 		bodyTransform.Rotate(0, move.x * turnSpeed * Time.deltaTime, 0);
 		Vector3 walk = bodyTransform.forward * move.y * walkSpeed;
 		body.velocity = new Vector3(walk.x, body.velocity.y, walk.z);
@@ -71,43 +51,12 @@ public class MovingCharacterFPS : MovingCharacter
 		}
 	}
 
-	public override int dropBomb() { return numberOfBombs; }
-
-	public override int fireBullet()
-	{
-		if (numberOfFires <= 0) return 0;
-		numberOfFires--;
-		rotor.FireBullet();
-		if (gunSound != null && SmartFoxManager.Instance.listenFX) gunSound.Play();
-		return numberOfFires;
-	}
-
-	public override void ForceCrash()
-	{
-		hitNumber = 0;
-		if (network != null) network.ParachuteExplode(string.Empty);
-	}
-
 	public override float getMaxSpeed() { return walkSpeed; }
-
-	public override void gotBombed(Vector3 pos, string id) { gotHit(2, id, string.Empty, string.Empty); }
 
 	public override void gotHit(float power, string id, string playerName, string where)
 	{
-		if (isDead()) return;
-		hitNumber -= power;
-		if (!isDead()) return;
-		if (network != null) network.ParachuteExplode(id);
-		screen.GameOver(LanguageScript.Instance.getLanguage("PilotBroughtDownBy") + playerName);
+		Hit(power, id, LanguageScript.Instance.getLanguage("PilotBroughtDownBy") + playerName);
 	}
 
 	public override bool isAirplaneGrounded() { return true; }
-
-	public override bool isRealCrash() { return isDead(); }
-
-	public override void RepairAirplane(string message) { hitNumber = 2; Reload(); }
-
-	public override void setReverse(bool reverse) { }
-
-	public override void StartEngine() { }
 }

@@ -4,40 +4,21 @@ using UnityEngine;
 /// The pilot under his parachute: sinks slowly, steers with the stick, and walks on as a soldier
 /// once he touches ground.
 /// </summary>
-public class MovingCharacterParachuter : MovingCharacter
+public class MovingCharacterParachuter : MovingCharacterOnFoot
 {
-	public Transform soldier;
-	public Transform headTarget;
 	public Transform parachute;
-	public AudioSource gunSound;
 
 	public float descentSpeed = 4;
 	public float steerSpeed = 6;
 
-	private Rigidbody body;
-	private Transform bodyTransform;
 	private bool landed;
 
-	public void SetRigidbody(Rigidbody rigidbody) { body = rigidbody; }
-	public void SetTransform(Transform t) { bodyTransform = t; }
-
-	public override void InitializeCharacter()
-	{
-		screen = GameObject.Find("cameraHolder").GetComponent<SetScreen>();
-		warnings = GameObject.Find("MissionManager").GetComponent<MissionManager>().warnings;
-		body = GetComponent<Rigidbody>();
-		bodyTransform = transform;
-		rotor = sc.propeller;
-		hitNumber = 1;
-		numberOfBombs = 0;
-		numberOfFires = initNumberOfFires;
-		addInternalId();
-	}
+	protected override int hits { get { return 1; } }
 
 	void FixedUpdate()
 	{
 		if (controlReleased || landed || body == null) return;
-		Vector3 axis = leftJoystick != null && leftJoystick.position != Vector2.zero ? (Vector3)leftJoystick.position : InputManager.Instance.getAxis();
+		Vector3 axis = Stick(leftJoystick);
 		bodyTransform.Rotate(0, axis.x * steerSpeed * 10 * Time.deltaTime, 0);
 		Vector3 forward = bodyTransform.forward * Mathf.Max(0, axis.y) * steerSpeed;
 		body.velocity = new Vector3(forward.x, -descentSpeed, forward.z);
@@ -52,37 +33,14 @@ public class MovingCharacterParachuter : MovingCharacter
 		}
 	}
 
-	public override int dropBomb() { return numberOfBombs; }
-
-	public override int fireBullet()
-	{
-		if (numberOfFires <= 0) return 0;
-		numberOfFires--;
-		rotor.FireBullet();
-		if (gunSound != null && SmartFoxManager.Instance.listenFX) gunSound.Play();
-		return numberOfFires;
-	}
-
-	public override void ForceCrash()
-	{
-		hitNumber = 0;
-		if (network != null) network.ParachuteExplode(string.Empty);
-	}
-
 	public override float getMaxSpeed() { return steerSpeed; }
-
-	public override void gotBombed(Vector3 pos, string id) { gotHit(1, id, string.Empty, string.Empty); }
 
 	public override void gotHit(float power, string id, string playerName, string where)
 	{
-		if (isDead()) return;
-		hitNumber -= power;
-		if (!isDead()) return;
-		if (network != null) network.ParachuteExplode(id);
-		screen.GameOver(LanguageScript.Instance.getLanguage("PilotShotParachuteBy") + playerName);
+		Hit(power, id, LanguageScript.Instance.getLanguage("PilotShotParachuteBy") + playerName);
 	}
 
-	// On the ground when something lies less than a metre below.
+	// On the ground when something lies less than a metre and a half below.
 	public override bool isAirplaneGrounded()
 	{
 		RaycastHit hit;
@@ -90,12 +48,4 @@ public class MovingCharacterParachuter : MovingCharacter
 		currentlyObjectHit = hit.collider.gameObject;
 		return true;
 	}
-
-	public override bool isRealCrash() { return isDead(); }
-
-	public override void RepairAirplane(string message) { hitNumber = 1; Reload(); }
-
-	public override void setReverse(bool reverse) { }
-
-	public override void StartEngine() { }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// A zone in the server list: its servers' addresses, their load, and how fast the nearest one
-/// answers; tapping it connects there.
+/// answers; tapping it connects to the fastest.
 /// </summary>
 public class ServerInfo : MonoBehaviour
 {
@@ -62,7 +62,7 @@ public class ServerInfo : MonoBehaviour
 		pingedOnce = true;
 		serverPingSpeed = best;
 		// Under 100 ms is fast, under 250 ms middling; no answer leaves the gauge empty.
-		speed.Capacity = best < 100 ? CapacityScript.CapacityEnum.Full : best < 250 ? CapacityScript.CapacityEnum.Half : best < 100000 ? CapacityScript.CapacityEnum.Little : CapacityScript.CapacityEnum.Empty;
+		if (speed != null) speed.Capacity = best < 100 ? CapacityScript.CapacityEnum.Full : best < 250 ? CapacityScript.CapacityEnum.Half : best < 100000 ? CapacityScript.CapacityEnum.Little : CapacityScript.CapacityEnum.Empty;
 	}
 
 	public void updateTime()

@@ -1,0 +1,76 @@
+using UnityEngine;
+
+/// <summary>
+/// What the soldier under his parachute and the soldier on foot share: the body they move, the
+/// pistol, and going down when hit too often.
+/// </summary>
+public abstract class MovingCharacterOnFoot : MovingCharacter
+{
+	public Transform soldier;
+	public Transform headTarget;
+	public AudioSource gunSound;
+
+	protected Rigidbody body;
+	protected Transform bodyTransform;
+
+	// How many hits bring him down.
+	protected abstract int hits { get; }
+
+	public void SetRigidbody(Rigidbody rigidbody) { body = rigidbody; }
+	public void SetTransform(Transform t) { bodyTransform = t; }
+
+	public override void InitializeCharacter()
+	{
+		screen = GameObject.Find("cameraHolder").GetComponent<SetScreen>();
+		warnings = GameObject.Find("MissionManager").GetComponent<MissionManager>().warnings;
+		body = GetComponent<Rigidbody>();
+		bodyTransform = transform;
+		rotor = sc.propeller;
+		hitNumber = hits;
+		numberOfBombs = 0;
+		numberOfFires = initNumberOfFires;
+		addInternalId();
+	}
+
+	// The stick, or the keys and tilt when the stick is untouched.
+	protected Vector3 Stick(Joystick stick)
+	{
+		return stick != null && stick.position != Vector2.zero ? (Vector3)stick.position : InputManager.Instance.getAxis();
+	}
+
+	public override int dropBomb() { return numberOfBombs; }
+
+	public override int fireBullet()
+	{
+		if (numberOfFires <= 0) return 0;
+		numberOfFires--;
+		rotor.FireBullet();
+		if (gunSound != null && SmartFoxManager.Instance.listenFX) gunSound.Play();
+		return numberOfFires;
+	}
+
+	public override void ForceCrash()
+	{
+		hitNumber = 0;
+		if (network != null) network.ParachuteExplode(string.Empty);
+	}
+
+	public override void gotBombed(Vector3 pos, string id) { gotHit(hits, id, string.Empty, string.Empty); }
+
+	protected void Hit(float power, string id, string message)
+	{
+		if (isDead()) return;
+		hitNumber -= power;
+		if (!isDead()) return;
+		if (network != null) network.ParachuteExplode(id);
+		screen.GameOver(message);
+	}
+
+	public override bool isRealCrash() { return isDead(); }
+
+	public override void RepairAirplane(string message) { hitNumber = hits; Reload(); }
+
+	public override void setReverse(bool reverse) { }
+
+	public override void StartEngine() { }
+}
