@@ -11,8 +11,6 @@ public class BombCamera : MonoBehaviour
 	private Transform target;
 	private Object following;
 
-	public bool IsFollowing { get { return following != null; } }
-
 	public void FollowBomb(BombTrajectory bomb) { Follow(bomb, bomb.transform); }
 	public void FollowBomb(TankBombTrajectory bomb) { Follow(bomb, bomb.transform); }
 

@@ -16,8 +16,6 @@ public class MissionManager : MonoBehaviour
 	private GameObject currentContent;
 	private SetScreen screenManager;
 
-	public int MissionNumber { get { return missionNumber; } }
-
 	public void MainMenuLoaded()
 	{
 		missionIntro.SetActive(false);

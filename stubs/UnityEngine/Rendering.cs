@@ -115,7 +115,7 @@ namespace UnityEngine
 		public Color color = Color.white;
 		public LightShadows shadows;
 	}
-	public class Projector : Behaviour { public Material material; public float nearClipPlane, farClipPlane, fieldOfView, orthographicSize; }
+	public class Projector : Behaviour { public Material material; public float nearClipPlane, farClipPlane, fieldOfView; }
 	public class Skybox : Behaviour { public Material material; }
 
 	public class AudioClip : Object { public float length; }
@@ -123,7 +123,7 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1, pitch = 1, time, maxDistance = 500;
-		public bool loop, playOnAwake = true;
+		public bool loop;
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = true; }
 		public void Play(ulong delay) { isPlaying = true; }

@@ -49,7 +49,6 @@ namespace UnityEngine
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static bool isEditor { get { return false; } }
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-		public static string version = "1.0";
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
 		public static string persistentDataPath
 		{
@@ -69,7 +68,6 @@ namespace UnityEngine
 	/// <summary>The device: a vibration is logged.</summary>
 	public static class Handheld { public static void Vibrate() { Debug.Log("Handheld.Vibrate"); } }
 
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public static class Screen
@@ -77,8 +75,6 @@ namespace UnityEngine
 		public static int width = 1280;
 		public static int height = 720;
 		public static int sleepTimeout = SleepTimeout.SystemSetting;
-		public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
-		public static bool fullScreen = true;
 	}
 
 	/// <summary>Real preferences, kept in a file under Application.persistentDataPath.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Unity's WWW, WWWForm and AssetBundle (UnityEngine): real HTTP through HttpClient.
-// The network moves one step a frame: each frame takes at most one new state (headers and body chunk,
+// The network moves one step a frame: each frame takes at most one new state (a body chunk,
 // or the end) of every request in flight, so a script sees progress, errors and completion frame by frame.
 using System;
 using System.Collections.Concurrent;
@@ -16,7 +16,7 @@ namespace UnityEngine
 	{
 		static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false });
 		static readonly List<WWW> inFlight = new List<WWW>();
-		class State { public float progress; public bool done; public string error; public byte[] data; public Dictionary<string, string> headers; }
+		class State { public float progress; public bool done; public string error; public byte[] data; }
 		readonly BlockingCollection<State> states = new BlockingCollection<State>();
 
 		public string url { get; private set; }
@@ -24,28 +24,18 @@ namespace UnityEngine
 		public float progress { get; private set; }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
-		public Dictionary<string, string> responseHeaders { get; private set; }
 		public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
-		public Texture2D texture { get { return new Texture2D(1, 1); } }
 		public AssetBundle assetBundle { get { return isDone && error == null ? new AssetBundle() : null; } }
 		public override bool keepWaiting { get { return !isDone; } }
 
 		public WWW(string url) : this(url, (HttpContent)null) { }
 		public WWW(string url, WWWForm form) : this(url, form.Content()) { }
-		public WWW(string url, byte[] postData) : this(url, new ByteArrayContent(postData)) { }
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, Headed(new ByteArrayContent(postData), headers)) { }
 		WWW(string url, HttpContent content)
 		{
 			this.url = url;
-			responseHeaders = new Dictionary<string, string>();
 			HttpRequestMessage request = new HttpRequestMessage(content == null ? HttpMethod.Get : HttpMethod.Post, url) { Content = content };
 			inFlight.Add(this);
 			Task.Run(() => Fetch(request));
-		}
-		static HttpContent Headed(HttpContent c, Dictionary<string, string> headers)
-		{
-			foreach (var h in headers) if (!c.Headers.TryAddWithoutValidation(h.Key, h.Value)) { }
-			return c;
 		}
 		public void Dispose() { inFlight.Remove(this); }
 
@@ -55,11 +45,10 @@ namespace UnityEngine
 			{
 				using (HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
 				{
-					var headers = response.Headers.Concat(response.Content.Headers).ToDictionary(h => h.Key.ToUpperInvariant(), h => string.Join(",", h.Value));
 					if (!response.IsSuccessStatusCode)
 					{
 						byte[] body = await response.Content.ReadAsByteArrayAsync();
-						states.Add(new State { done = true, data = body, headers = headers, error = (int)response.StatusCode + " " + response.ReasonPhrase });
+						states.Add(new State { done = true, data = body, error = (int)response.StatusCode + " " + response.ReasonPhrase });
 						return;
 					}
 					long? total = response.Content.Headers.ContentLength;
@@ -71,9 +60,9 @@ namespace UnityEngine
 					{
 						received.Write(buffer, 0, n);
 						if (total.HasValue && received.Length >= total.Value) break;
-						states.Add(new State { progress = total.HasValue && total.Value > 0 ? (float)received.Length / total.Value : 0, headers = headers });
+						states.Add(new State { progress = total.HasValue && total.Value > 0 ? (float)received.Length / total.Value : 0 });
 					}
-					states.Add(new State { done = true, progress = 1, data = received.ToArray(), headers = headers });
+					states.Add(new State { done = true, progress = 1, data = received.ToArray() });
 				}
 			}
 			catch (Exception e)
@@ -89,7 +78,6 @@ namespace UnityEngine
 			{
 				State s;
 				if (!w.states.TryTake(out s, 10000)) continue;
-				if (s.headers != null) w.responseHeaders = s.headers;
 				w.progress = s.progress;
 				if (!s.done) continue;
 				w.bytes = s.data ?? new byte[0];
@@ -125,20 +113,11 @@ namespace UnityEngine
 	public class WWWForm
 	{
 		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-		readonly List<Tuple<string, byte[], string, string>> files = new List<Tuple<string, byte[], string, string>>();
 		public void AddField(string name, string value) { fields.Add(new KeyValuePair<string, string>(name, value ?? "")); }
 		public void AddField(string name, int value) { AddField(name, value.ToString()); }
-		public void AddBinaryData(string name, byte[] data) { AddBinaryData(name, data, "file.dat", "application/octet-stream"); }
-		public void AddBinaryData(string name, byte[] data, string fileName) { AddBinaryData(name, data, fileName, "application/octet-stream"); }
-		public void AddBinaryData(string name, byte[] data, string fileName, string mimeType) { files.Add(Tuple.Create(name, data, fileName, mimeType)); }
-		public byte[] data { get { return Content().ReadAsByteArrayAsync().Result; } }
 		internal HttpContent Content()
 		{
-			if (files.Count == 0) return new FormUrlEncodedContent(fields);
-			MultipartFormDataContent m = new MultipartFormDataContent();
-			foreach (var f in fields) m.Add(new StringContent(f.Value), f.Key);
-			foreach (var f in files) m.Add(new ByteArrayContent(f.Item2), f.Item1, f.Item3);
-			return m;
+			return new FormUrlEncodedContent(fields);
 		}
 	}
 
