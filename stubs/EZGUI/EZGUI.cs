@@ -97,7 +97,8 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 
 public class UISlider : AutoSpriteControlBase
 {
-	public float Value;
+	float value;
+	public float Value { get { return value; } set { this.value = Mathf.Clamp01(value); } }
 }
 
 public class UITextField : AutoSpriteControlBase, IKeyFocusable

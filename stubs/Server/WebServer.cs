@@ -52,15 +52,17 @@ namespace Server
 			catch (Exception) { response.Abort(); }
 		}
 
-		/// <summary>The main asset bundle: a blank placeholder, sent in parts.</summary>
+		/// <summary>The main asset bundle: the list of its assets (MainBundle.txt), padded and sent in parts.</summary>
 		void SendBundle(HttpListenerResponse response)
 		{
-			byte[] part = new byte[BundleSize / 8];
+			byte[] bundle = new byte[BundleSize];
+			using (Stream list = typeof(WebServer).Assembly.GetManifestResourceStream("MainBundle.txt")) list.Read(bundle, 0, (int)list.Length);
+			int part = BundleSize / 8;
 			response.ContentLength64 = BundleSize;
 			Stream output = response.OutputStream;
-			for (int sent = 0; sent < BundleSize; sent += part.Length)
+			for (int sent = 0; sent < BundleSize; sent += part)
 			{
-				output.Write(part, 0, part.Length);
+				output.Write(bundle, sent, part);
 				output.Flush();
 				if (DropDownloads) { response.Abort(); return; }
 			}

@@ -9,7 +9,8 @@ namespace UnityEngine
 {
 	public static class Engine
 	{
-		public const float FrameTime = 0.02f;
+		internal static float frameTime = 0.02f;
+		internal static double clock;
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<Invocation> invokes = new List<Invocation>();
@@ -37,7 +38,11 @@ namespace UnityEngine
 			Input.EndFrame();
 			RunDestroys();
 			frame++;
+			clock += frameTime;
 		}
+
+		/// <summary>How many seconds each frame takes from now on (0.02 by default): a slow device takes longer.</summary>
+		public static void SetFrameTime(float seconds) { frameTime = seconds; }
 
 		/// <summary>Runs frames until the condition holds or the cap is reached; returns whether it held.</summary>
 		public static bool RunUntil(Func<bool> condition, int maxFrames)
@@ -129,7 +134,7 @@ namespace UnityEngine
 			{
 				if (!invokes.Contains(i)) continue;
 				if (i.target == null) { invokes.Remove(i); continue; }
-				if (i.due > Time.time + 1e-4f || !i.target.gameObject.activeInHierarchy) continue;
+				if (i.due > Time.time + 1e-4f) continue;
 				if (i.repeat > 0) i.due += i.repeat; else invokes.Remove(i);
 				if (!Call(i.target, i.method, null, false)) Debug.LogError("Trying to Invoke method: " + i.target.GetType().Name + "." + i.method + " couldn't be called.");
 			}

@@ -39,6 +39,7 @@ namespace UnityEngine
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static Object FindObjectOfType(Type t) { return FindObjectsOfType(t).FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
+		/// <summary>An array of the asked element type, as Unity gives it (callers cast it).</summary>
 		public static Object[] FindObjectsOfType(Type t)
 		{
 			var found = new List<Object>();
@@ -48,7 +49,9 @@ namespace UnityEngine
 				if (t.IsInstanceOfType(go)) found.Add(go);
 				foreach (Component c in go.components) if (t.IsInstanceOfType(c) && !c.destroyed) found.Add(c);
 			}
-			return found.ToArray();
+			Object[] typed = (Object[])Array.CreateInstance(t, found.Count);
+			found.CopyTo(typed);
+			return typed;
 		}
 
 		public static Object Instantiate(Object original) { return Engine.Clone(original, null, null, null); }

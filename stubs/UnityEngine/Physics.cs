@@ -86,9 +86,11 @@ namespace UnityEngine
 	public struct WheelHit { public Collider collider; public Vector3 point, normal; public float force; }
 	public class WheelCollider : Collider
 	{
-		public float radius = 0.5f, suspensionDistance = 0.3f, sprungMass, forceAppPointDistance, mass = 20, wheelDampingRate = 0.25f, steerAngle, motorTorque, brakeTorque;
+		public float radius = 0.5f, suspensionDistance = 0.3f, forceAppPointDistance, mass = 20, wheelDampingRate = 0.25f, steerAngle, motorTorque, brakeTorque;
 		public JointSpring suspensionSpring = new JointSpring { spring = 35000, damper = 4500, targetPosition = 0.5f };
 		public WheelFrictionCurve forwardFriction, sidewaysFriction;
+		/// <summary>The body's mass shared among its wheels.</summary>
+		public float sprungMass { get { Rigidbody r = attachedRigidbody; return r == null ? 0 : r.mass / r.GetComponentsInChildren<WheelCollider>().Length; } }
 		public bool isGrounded { get { WheelHit h; return GetGroundHit(out h); } }
 		/// <summary>What lies under the wheel within its suspension travel, its own vehicle left out.</summary>
 		public bool GetGroundHit(out WheelHit hit)
@@ -102,6 +104,30 @@ namespace UnityEngine
 				return true;
 			}
 			return false;
+		}
+
+		/// <summary>Holds the body up with the spring (hard at full compression) and drives, brakes and grips along the ground.</summary>
+		internal void Suspend(Rigidbody body, int wheels, float dt)
+		{
+			WheelHit hit;
+			if (!enabled || !GetGroundHit(out hit)) return;
+			float compression = suspensionDistance + radius - Vector3.Distance(transform.position, hit.point);
+			Vector3 up = transform.up;
+			float share = 1f / wheels;
+			if (compression > suspensionDistance)
+			{
+				body.transform.position += up * (compression - suspensionDistance) * share;
+				compression = suspensionDistance;
+				if (Vector3.Dot(body.velocity, up) < 0) body.velocity -= up * Vector3.Dot(body.velocity, up) * share;
+			}
+			body.force += up * (suspensionSpring.spring * compression - suspensionSpring.damper * Vector3.Dot(body.velocity, up));
+			Vector3 forward = Quaternion.AngleAxis(steerAngle, up) * transform.forward;
+			forward = (forward - up * Vector3.Dot(forward, up)).normalized;
+			Vector3 side = Vector3.Cross(up, forward);
+			float along = Vector3.Dot(body.velocity, forward);
+			float brake = Mathf.Min(brakeTorque / radius * dt / body.mass, Mathf.Abs(along));
+			body.velocity += forward * (motorTorque / radius * dt / body.mass - Mathf.Sign(along) * brake);
+			body.velocity -= side * Vector3.Dot(body.velocity, side) * share;
 		}
 	}
 
@@ -120,8 +146,8 @@ namespace UnityEngine
 		public Collider collider;
 		public ContactPoint[] contacts = new ContactPoint[0];
 		public Vector3 relativeVelocity;
-		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
+		public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider.gameObject; } }
+		public Transform transform { get { return gameObject.transform; } }
 		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
 	}
 
@@ -130,6 +156,7 @@ namespace UnityEngine
 		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 		public const int DefaultRaycastLayers = -5;
 		static readonly HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+		static readonly HashSet<KeyValuePair<Collider, Collider>> colliding = new HashSet<KeyValuePair<Collider, Collider>>();
 
 		static IEnumerable<Collider> Colliders(int mask)
 		{
@@ -169,12 +196,46 @@ namespace UnityEngine
 		}
 		public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
 
-		/// <summary>Integrates rigidbodies and sends OnTriggerEnter/Exit when bounds start or stop overlapping a trigger.</summary>
+		/// <summary>Integrates rigidbodies on their wheels, keeps them out of solid colliders (OnCollisionEnter/Stay/Exit
+		/// to both sides) and sends OnTriggerEnter/Exit when bounds start or stop overlapping a trigger.</summary>
 		internal static void Step()
 		{
-			foreach (Rigidbody r in Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
-				r.Integrate(Time.fixedDeltaTime);
+			float dt = Time.fixedDeltaTime;
+			List<Rigidbody> bodies = Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToList();
+			foreach (Rigidbody r in bodies.Where(b => !b.isKinematic))
+			{
+				WheelCollider[] wheels = r.GetComponentsInChildren<WheelCollider>();
+				foreach (WheelCollider w in wheels) w.Suspend(r, wheels.Length, dt);
+			}
+			foreach (Rigidbody r in bodies) r.Integrate(dt);
 			List<Collider> all = Colliders(-1).ToList();
+			var hits = new Dictionary<KeyValuePair<Collider, Collider>, Vector3>();
+			foreach (Collider c in all.Where(c => !c.isTrigger && !(c is WheelCollider)))
+			{
+				Rigidbody r = c.attachedRigidbody;
+				if (r == null || r.isKinematic) continue;
+				foreach (Collider o in all)
+				{
+					if (o.isTrigger || o is WheelCollider || o.attachedRigidbody == r || hits.ContainsKey(new KeyValuePair<Collider, Collider>(o, c))) continue;
+					Vector3 push;
+					if (!Separation(c.bounds, o.bounds, out push)) continue;
+					Vector3 relative = r.velocity - (o.attachedRigidbody != null ? o.attachedRigidbody.velocity : Vector3.zero);
+					r.transform.position += push;
+					Vector3 n = push.normalized;
+					if (Vector3.Dot(r.velocity, n) < 0) r.velocity -= n * Vector3.Dot(r.velocity, n);
+					hits[new KeyValuePair<Collider, Collider>(c, o)] = relative;
+				}
+			}
+			foreach (var p in hits)
+			{
+				string message = colliding.Contains(p.Key) ? "OnCollisionStay" : "OnCollisionEnter";
+				SendCollision(p.Key.Key, p.Key.Value, message, p.Value);
+				SendCollision(p.Key.Value, p.Key.Key, message, -p.Value);
+			}
+			foreach (var p in colliding.Where(p => !hits.ContainsKey(p)).ToList())
+				if (p.Key != null && p.Value != null) { SendCollision(p.Key, p.Value, "OnCollisionExit", Vector3.zero); SendCollision(p.Value, p.Key, "OnCollisionExit", Vector3.zero); }
+			colliding.Clear();
+			colliding.UnionWith(hits.Keys);
 			var now = new HashSet<KeyValuePair<Collider, Collider>>();
 			foreach (Collider t in all.Where(c => c.isTrigger))
 				foreach (Collider c in all)
@@ -185,7 +246,29 @@ namespace UnityEngine
 			touching.Clear();
 			touching.UnionWith(now);
 		}
-		static void Send(Collider to, string message, Collider other)
+		/// <summary>The shortest move that takes box a out of box b, when they overlap.</summary>
+		static bool Separation(Bounds a, Bounds b, out Vector3 push)
+		{
+			push = Vector3.zero;
+			if (!a.Intersects(b)) return false;
+			float best = float.MaxValue;
+			for (int i = 0; i < 3; i++)
+			{
+				float up = b.max[i] - a.min[i], down = a.max[i] - b.min[i];
+				if (up <= 0 || down <= 0) return false;
+				float d = up < down ? up : -down;
+				if (Mathf.Abs(d) < best) { best = Mathf.Abs(d); push = Vector3.zero; push[i] = d; }
+			}
+			return true;
+		}
+		static void SendCollision(Collider to, Collider other, string message, Vector3 relative)
+		{
+			Collision collision = new Collision { collider = other, relativeVelocity = relative, contacts = new[] { new ContactPoint { point = (Vector3.Max(to.bounds.min, other.bounds.min) + Vector3.Min(to.bounds.max, other.bounds.max)) / 2, normal = (to.bounds.center - other.bounds.center).normalized } } };
+			Send(to, message, collision);
+			Rigidbody r = to.attachedRigidbody;
+			if (r != null && r.gameObject != to.gameObject) Send(r, message, collision);
+		}
+		static void Send(Component to, string message, object other)
 		{
 			foreach (MonoBehaviour b in to.gameObject.components.OfType<MonoBehaviour>().ToList())
 				if (b.enabled && !b.destroyed) Engine.Call(b, message, other, true);

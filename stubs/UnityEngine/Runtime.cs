@@ -8,10 +8,10 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		public static float time { get { return Engine.frame * Engine.FrameTime; } }
+		public static float time { get { return (float)Engine.clock; } }
 		public static float timeSinceLevelLoad { get { return time; } }
-		public static float deltaTime { get { return Engine.FrameTime; } }
-		public static float fixedDeltaTime { get { return Engine.FrameTime; } set { } }
+		public static float deltaTime { get { return Engine.frameTime; } }
+		public static float fixedDeltaTime { get { return Engine.frameTime; } set { } }
 		public static float realtimeSinceStartup { get { return time; } }
 		public static float timeScale = 1;
 	}

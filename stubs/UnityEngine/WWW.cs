@@ -25,7 +25,7 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; }
 		public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
-		public AssetBundle assetBundle { get { return isDone && error == null ? new AssetBundle() : null; } }
+		public AssetBundle assetBundle { get { return isDone && error == null ? new AssetBundle(bytes) : null; } }
 		public override bool keepWaiting { get { return !isDone; } }
 
 		public WWW(string url) : this(url, (HttpContent)null) { }
@@ -121,11 +121,44 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A downloaded bundle: its loads give blank placeholders of the asked type (a prefab when none is asked).</summary>
+	/// <summary>A downloaded bundle. Its bytes list its assets, a line each: name, type, and for a prefab the
+	/// components it carries. Art is blank; a scene-like prefab is one the host built and added by name.</summary>
 	public class AssetBundle : Object
 	{
-		public Object LoadAsset(string name) { return LoadAsset(name, typeof(GameObject)); }
-		public Object LoadAsset(string name, Type type) { return Placeholder.Make(name, type); }
+		static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+		readonly Dictionary<string, string[]> assets = new Dictionary<string, string[]>();
+
+		internal AssetBundle(byte[] data)
+		{
+			foreach (string line in Encoding.UTF8.GetString(data).Split('\n'))
+			{
+				string[] words = line.Split(new[] { ' ', '\t', '\r', '\0' }, StringSplitOptions.RemoveEmptyEntries);
+				if (words.Length > 1) assets[words[0]] = words;
+			}
+		}
+
+		/// <summary>The host puts a tree it built (its root inactive, so nothing in it woke) into every bundle under a name.</summary>
+		public static void Add(string name, GameObject root)
+		{
+			foreach (Transform t in root.transform.AllInHierarchy()) t.gameObject.isAsset = true;
+			root.activeSelfFlag = true;
+			prefabs[name] = root;
+		}
+
+		public Object LoadAsset(string name) { return LoadAsset(name, null); }
+		/// <summary>A listed asset in its own type (or the asked one); an unlisted one only when a type is asked, as blank art.</summary>
+		public Object LoadAsset(string name, Type type)
+		{
+			GameObject prefab;
+			if (prefabs.TryGetValue(name, out prefab) && (type == null || type == typeof(GameObject))) return prefab;
+			string[] asset;
+			if (!assets.TryGetValue(name, out asset)) return type == null ? null : Placeholder.Make(name, type);
+			Type own = typeof(Object).Assembly.GetType("UnityEngine." + asset[1]);
+			Object made = Placeholder.Make(name, type ?? own);
+			GameObject go = made as GameObject;
+			for (int i = 2; go != null && i < asset.Length; i++) go.AddComponent(typeof(Object).Assembly.GetType(asset[i]) ?? typeof(Object).Assembly.GetType("UnityEngine." + asset[i]));
+			return made;
+		}
 		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
 	}
 }
