@@ -9,9 +9,10 @@ namespace Player
 	{
 		public static int Main()
 		{
-			Server.WebServer web = new Server.WebServer(SmartFoxManager.parentUrl);
+			Server.GameState state = new Server.GameState();
+			Server.WebServer web = new Server.WebServer(SmartFoxManager.parentUrl, state);
 			web.Start();
-			Server.SmartFoxServer smartFox = new Server.SmartFoxServer("127.0.0.1", SmartFoxManager.defaultPort);
+			Server.SmartFoxServer smartFox = new Server.SmartFoxServer("127.0.0.1", SmartFoxManager.defaultPort, state);
 			smartFox.Start();
 			EntryScene.Build();
 			bool loaded = Engine.RunUntil(() => SceneManager.GetActiveScene().name != "", 3000);

@@ -10,13 +10,16 @@ namespace Game.Tests
 	/// <summary>Starts the server stand-ins once for all tests.</summary>
 	public class GameFixture : IDisposable
 	{
-		public readonly Server.WebServer Web = new Server.WebServer(SmartFoxManager.parentUrl);
-		public readonly Server.SmartFoxServer SmartFox = new Server.SmartFoxServer("127.0.0.1", SmartFoxManager.defaultPort);
+		public readonly Server.GameState State = new Server.GameState();
+		public readonly Server.WebServer Web;
+		public readonly Server.SmartFoxServer SmartFox;
 
 		public GameFixture()
 		{
 			// The tests keep their preferences apart from the player's.
 			Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests"));
+			Web = new Server.WebServer(SmartFoxManager.parentUrl, State);
+			SmartFox = new Server.SmartFoxServer("127.0.0.1", SmartFoxManager.defaultPort, State);
 			Web.Start();
 			SmartFox.Start();
 		}
@@ -38,6 +41,7 @@ namespace Game.Tests
 			Fixture = fixture;
 			Fixture.Web.DropDownloads = false;
 			PlayerPrefs.DeleteAll();
+			if (SmartFoxManager.Connection != null) SmartFoxManager.Connection.Disconnect();
 			SceneManager.LoadScene("Test");
 			Engine.QuitRequested = false;
 		}

@@ -12,6 +12,7 @@ namespace Game.Tests
 		public void ConnectingLogsInAndJoinsTheLobbyAndANewServerIsRemembered()
 		{
 			SmartFoxManager.Instance.gamePlayer = "Biggles";
+			SmartFoxManager.Instance.password = "camel";
 			SmartFoxManager.Instance.ConnectionIP = "127.0.0.1";
 			Assert.Null(SmartFoxManager.Instance.connectMe());
 			Assert.True(Engine.RunUntil(() => Fixture.SmartFox.Lobby.UserList.Exists(u => u.Name == "Biggles"), 10));
