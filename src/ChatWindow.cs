@@ -44,7 +44,7 @@ public class ChatWindow : MonoBehaviour
 	public void AddSystemDualIdentityMessage(string victim, string killer, bool victimFriend, bool killerFriend, string text, string suffix) { Add(Name(victim, victimFriend) + text + Name(killer, killerFriend) + suffix); }
 	public void AddPrivChatMessage(string sender, bool friend, string msg) { Add("(team) " + Name(sender, friend) + ": " + msg); }
 	public void AddChatMessage(string sender, bool friend, string msg) { Add(Name(sender, friend) + ": " + msg); }
-	public void AddLevelUpMessage(string name, bool friend, int rank) { Add(Name(name, friend) + " is now " + Ranks.getRankName(rank)); }
+	public void AddLevelUpMessage(string name, bool friend, int rank) { Add(Name(name, friend) + LanguageScript.Instance.getLanguage("IsNow") + Ranks.getRankName(rank)); }
 
 	/// <summary>
 	/// Shows or hides the feed and the line to type in.

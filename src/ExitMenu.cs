@@ -34,24 +34,24 @@ public class ExitMenu : MonoBehaviour
 
 	public void MultiplayerGameOver()
 	{
-		Show(LanguageScript.Instance.getLanguage("YouLose"), Choice.Menu, null, "Menu");
+		Show(LanguageScript.Instance.getLanguage("YouLose"), Choice.Menu, null, LanguageScript.Instance.getLanguage("Menu"));
 	}
 
 	public void MultiplayerWin()
 	{
-		Show(LanguageScript.Instance.getLanguage("YouWin"), Choice.Menu, null, "Menu");
+		Show(LanguageScript.Instance.getLanguage("YouWin"), Choice.Menu, null, LanguageScript.Instance.getLanguage("Menu"));
 	}
 
 	// Single player: try the mission again or leave.
 	public void GameOver(string text)
 	{
-		Show(text, Choice.RetryOrMenu, LanguageScript.Instance.getLanguage("Retry"), "Menu");
+		Show(text, Choice.RetryOrMenu, LanguageScript.Instance.getLanguage("Retry"), LanguageScript.Instance.getLanguage("Menu"));
 	}
 
 	// Down in a match: fly again or leave.
 	public void Display(string text)
 	{
-		Show(text, SmartFoxManager.IsMultiplayer ? Choice.RestartOrMenu : Choice.RetryOrMenu, LanguageScript.Instance.getLanguage("Retry"), "Menu");
+		Show(text, SmartFoxManager.IsMultiplayer ? Choice.RestartOrMenu : Choice.RetryOrMenu, LanguageScript.Instance.getLanguage("Retry"), LanguageScript.Instance.getLanguage("Menu"));
 	}
 
 	/// <summary>
@@ -72,12 +72,12 @@ public class ExitMenu : MonoBehaviour
 
 	public void DisplayNetwork()
 	{
-		Show(LanguageScript.Instance.getLanguage("ErrorConnection"), Choice.Menu, null, "Menu");
+		Show(LanguageScript.Instance.getLanguage("ErrorConnection"), Choice.Menu, null, LanguageScript.Instance.getLanguage("Menu"));
 	}
 
 	public void DisplayExit()
 	{
-		Show("Menu?", Choice.StayOrExit, LanguageScript.Instance.getLanguage("Ok"), "Menu");
+		Show(LanguageScript.Instance.getLanguage("MenuQuestion"), Choice.StayOrExit, LanguageScript.Instance.getLanguage("Ok"), LanguageScript.Instance.getLanguage("Menu"));
 	}
 
 	public void LeftPressed()

@@ -72,7 +72,7 @@ public class ServerInfo : MonoBehaviour
 
 	void Update()
 	{
-		if (updatedText != null) updatedText.Text = "Updated: " + Mathf.FloorToInt(Time.realtimeSinceStartup - updatedAt) + "s ago";
+		if (updatedText != null) updatedText.Text = LanguageScript.Instance.getLanguage("Updated") + Mathf.FloorToInt(Time.realtimeSinceStartup - updatedAt) + LanguageScript.Instance.getLanguage("SecondsAgo");
 	}
 
 	public void Pressed()
