@@ -1501,7 +1501,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 		SmartFoxManager.carrierBegins = -1;
 		SmartFoxManager.bombCarriers = false;
 		SmartFoxManager.allVsAll = false;
-		SmartFoxManager.flagGame = false;
+		SmartFoxManager.flagBegins = -1;
 		SmartFoxManager.hangarsEnabled = true;
 		ISFSObject config = new SFSObject();
 		// Team "a" is the friendly side and team "b" is the enemy side, taken from isFriend.
@@ -1576,57 +1576,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 		SmartFoxManager.Log("airplaneselectionmenu extension response cmd:"+cmd);
 		ISFSObject dataObj = (SFSObject)evt.Params["params"];
 		if(cmd == "team") {
-			SmartFoxManager.gameBegins = dataObj.GetInt("gameBegins");
-			string gameDate = dataObj.GetUtfString("gameDate");
-			// The date is parsed with the invariant culture in "yyyyMMdd HH:mm" form. If parsing
-			// fails, cloudDate is left at DateTime.MinValue.
-			DateTime.TryParseExact(gameDate,"yyyyMMdd HH:mm",CultureInfo.InvariantCulture,DateTimeStyles.None,out SmartFoxManager.cloudDate);
-			Debug.LogError("airplaneselection gameBegins:" + SmartFoxManager.gameBegins + " gameDate:" + gameDate + " cloudsTime:" + SmartFoxManager.cloudDate);
-
-			string type = dataObj.GetUtfString("type");
-			Debug.Log("team:"+type);
-			SmartFoxManager.Log("I'll be team:"+type);
-			// A free pass writes the registration preference. Under the amazon flag it is written
-			// as tomorrow's date.
-			if(dataObj.ContainsKey("freepass") && dataObj.GetBool("freepass")) {
-				SmartFoxManager.Log("freepass");
-				if(SmartFoxManager.amazon) {
-					PlayerPrefs.SetString("dogfightregistration", DateTime.Now.AddDays(1).ToString("yyyy-MM-dd"));
-					PlayerPrefs.SetString("Lifetime", "yes");
-				} else {
-					PlayerPrefs.SetString("dogfightregistration", "yes");
-				}
-				PlayerPrefs.Save();
-			}
-			if(dataObj.ContainsKey("savings")) {
-				SmartFoxManager.Log("savings");
-				SmartFoxManager.Instance.savings = dataObj.GetInt("savings");
-			}
-			if(dataObj.ContainsKey("maxMission")) {
-				SmartFoxManager.Instance.maxMission = dataObj.GetInt("maxMission");
-			}
-			// The server sends the whole item catalogue only when "planes" is present. All the
-			// lists are replaced together, so their indexes stay consistent with each other.
-			if(dataObj.ContainsKey("planes")) {
-				SmartFoxManager.Log("planes");
-				SmartFoxManager.pilots = dataObj.GetIntArray("pilots");
-				SmartFoxManager.pilotCharacteristics = dataObj.GetSFSArray("pilotcharacteristic");
-				SmartFoxManager.tanks = dataObj.GetIntArray("tanks");
-				SmartFoxManager.tankPrices = dataObj.GetIntArray("tankprices");
-				SmartFoxManager.tankBought = dataObj.GetIntArray("tankbought");
-				SmartFoxManager.tankMinrank = dataObj.GetIntArray("tankminrank");
-				SmartFoxManager.tankCharacteristics = dataObj.GetSFSArray("tankcharacteristic");
-				SmartFoxManager.planes = dataObj.GetIntArray("planes");
-				SmartFoxManager.airplanePrices = dataObj.GetIntArray("prices");
-				SmartFoxManager.airplaneBought = dataObj.GetIntArray("bought");
-				SmartFoxManager.airplaneMinrank = dataObj.GetIntArray("minrank");
-				SmartFoxManager.airplaneCharacteristics = dataObj.GetSFSArray("characteristic");
-				SmartFoxManager.airplanePaints = dataObj.GetSFSArray("airplanepaints");
-			} else {
-				SmartFoxManager.Log("no planes");
-			}
-			// boughtMonthly is cleared after every team response.
-			SmartFoxManager.Instance.boughtMonthly = null;
+			SmartFoxManager.Instance.ReadTeam(dataObj);
 			SmartFoxManager.Log("activateteam");
 			SendNetworkConnection();
 			SmartFoxManager.Log("out activateteam");

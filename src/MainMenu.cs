@@ -1,6 +1,8 @@
 using UnityEngine;
 using Sfs2X.Core;
 using Sfs2X.Entities;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
 
 /// <summary>
 /// The menu root: its panels, the login and registration modes, and the way into a match on the
@@ -22,8 +24,9 @@ public class MainMenu : MonoBehaviour
 	public bool loginWithFacebook;
 	public bool createAccountWithFacebook;
 	public bool createAccount;
-	// The lobby the player is in, once logged in; null until then.
+	// The lobby the player is in, once the server has given the side; null until then.
 	public Room team;
+	private Room lobby;
 	// The side asked for: friendly ("a") or enemy ("b").
 	public bool friendSide = true;
 
@@ -45,7 +48,7 @@ public class MainMenu : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Recording was taken out of this version, so there is never a video to share.
+	/// Logs that there is no recorded video to share.
 	/// </summary>
 	public void shareVideo()
 	{
@@ -80,7 +83,9 @@ public class MainMenu : MonoBehaviour
 	public void beginListeningToEvents()
 	{
 		stopListening();
+		SmartFoxManager.Connection.AddEventListener(SFSEvent.CONNECTION, OnConnection);
 		SmartFoxManager.Connection.AddEventListener(SFSEvent.ROOM_JOIN, OnJoinRoom);
+		SmartFoxManager.Connection.AddEventListener(SFSEvent.EXTENSION_RESPONSE, OnExtensionResponse);
 		SmartFoxManager.Connection.AddEventListener(SFSEvent.LOGIN_ERROR, OnLoginError);
 		SmartFoxManager.Connection.AddEventListener(SFSEvent.CONNECTION_LOST, OnConnectionLost);
 	}
@@ -88,23 +93,46 @@ public class MainMenu : MonoBehaviour
 	private void stopListening()
 	{
 		if (SmartFoxManager.Connection == null) return;
+		SmartFoxManager.Connection.RemoveEventListener(SFSEvent.CONNECTION, OnConnection);
 		SmartFoxManager.Connection.RemoveEventListener(SFSEvent.ROOM_JOIN, OnJoinRoom);
+		SmartFoxManager.Connection.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnExtensionResponse);
 		SmartFoxManager.Connection.RemoveEventListener(SFSEvent.LOGIN_ERROR, OnLoginError);
 		SmartFoxManager.Connection.RemoveEventListener(SFSEvent.CONNECTION_LOST, OnConnectionLost);
 	}
 
 	/// <summary>
-	/// In the lobby the hangar opens and asks the server for a team.
+	/// A server that does not answer: the stored address is dropped and the menu comes back.
+	/// </summary>
+	public void OnConnection(BaseEvent evt)
+	{
+		if ((bool)evt.Params["success"]) return;
+		stopListening();
+		loading.enabled = false;
+		PlayerPrefs.DeleteKey("serverip");
+		panel.BringIn("Menu");
+	}
+
+	/// <summary>
+	/// In the lobby the server is asked for the side; its "team" reply opens the hangar.
 	/// </summary>
 	public void OnJoinRoom(BaseEvent evt)
 	{
 		Room room = (Room)evt.Params["room"];
 		if (room.IsGame) return;
+		lobby = room;
+		ISFSObject side = new SFSObject();
+		side.PutUtfString("o", friendSide ? "a" : "b");
+		SmartFoxManager.Connection.Send(new ExtensionRequest("team", side));
+	}
+
+	public void OnExtensionResponse(BaseEvent evt)
+	{
+		if ((string)evt.Params["cmd"] != "team") return;
 		stopListening();
-		team = room;
+		SmartFoxManager.Instance.ReadTeam((ISFSObject)evt.Params["params"]);
+		team = lobby;
 		loading.enabled = false;
 		GameManager.Instance().LoadAirplaneSelectionMultiplayer(friendSide);
-		GameManager.Instance().airplaneSelection.RequestRoom();
 	}
 
 	public void OnLoginError(BaseEvent evt)

@@ -417,7 +417,7 @@ public class ServerList : MonoBehaviour
 					// Each server record is seven lines, in this order: name, ip, percent, status,
 					// zone, waitSeconds and expires. The loop reads a whole record in one pass and
 					// never re-syncs, so the record layout must match the server exactly.
-					while(i < list.Length - 7) { // extra line at the end is blank for some reason
+					while(i <= list.Length - 7) {
 						string servername = list[i++]; 
 						string  ip = list[i++]; 
 						int percent = int.Parse (list[i++]);

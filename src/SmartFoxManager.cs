@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Sfs2X;
 using Sfs2X.Core;
 using Sfs2X.Entities;
@@ -51,7 +52,6 @@ public class SmartFoxManager : MonoBehaviour
 	public static bool hangarsEnabled = true;
 	public static bool tanksEnabled;
 	public static bool walkEnabled;
-	public static bool flagGame;
 	public static int zepBegins = -1;
 	public static int carrierBegins = -1;
 	public static int flagBegins = -1;
@@ -328,6 +328,65 @@ public class SmartFoxManager : MonoBehaviour
 	public static bool isParachuterEnabled()
 	{
 		return pilotCharacteristics.Count == 0 || pilotCharacteristics.GetSFSObject(0).GetInt("parachute") > 0;
+	}
+
+	/// <summary>
+	/// The server's "team" reply: the match clock and date, a free pass, savings, missions and
+	/// the shop catalogue.
+	/// </summary>
+	public void ReadTeam(ISFSObject dataObj)
+	{
+		SmartFoxManager.gameBegins = dataObj.GetInt("gameBegins");
+		string gameDate = dataObj.GetUtfString("gameDate");
+		// The date is parsed with the invariant culture in "yyyyMMdd HH:mm" form. If parsing
+		// fails, cloudDate is left at DateTime.MinValue.
+		DateTime.TryParseExact(gameDate,"yyyyMMdd HH:mm",CultureInfo.InvariantCulture,DateTimeStyles.None,out SmartFoxManager.cloudDate);
+		Debug.LogError("airplaneselection gameBegins:" + SmartFoxManager.gameBegins + " gameDate:" + gameDate + " cloudsTime:" + SmartFoxManager.cloudDate);
+
+		string type = dataObj.GetUtfString("type");
+		Debug.Log("team:"+type);
+		SmartFoxManager.Log("I'll be team:"+type);
+		// A free pass writes the registration preference. Under the amazon flag it is written
+		// as tomorrow's date.
+		if(dataObj.ContainsKey("freepass") && dataObj.GetBool("freepass")) {
+			SmartFoxManager.Log("freepass");
+			if(SmartFoxManager.amazon) {
+				PlayerPrefs.SetString("dogfightregistration", DateTime.Now.AddDays(1).ToString("yyyy-MM-dd"));
+				PlayerPrefs.SetString("Lifetime", "yes");
+			} else {
+				PlayerPrefs.SetString("dogfightregistration", "yes");
+			}
+			PlayerPrefs.Save();
+		}
+		if(dataObj.ContainsKey("savings")) {
+			SmartFoxManager.Log("savings");
+			SmartFoxManager.Instance.savings = dataObj.GetInt("savings");
+		}
+		if(dataObj.ContainsKey("maxMission")) {
+			SmartFoxManager.Instance.maxMission = dataObj.GetInt("maxMission");
+		}
+		// The server sends the whole item catalogue only when "planes" is present. All the
+		// lists are replaced together, so their indexes stay consistent with each other.
+		if(dataObj.ContainsKey("planes")) {
+			SmartFoxManager.Log("planes");
+			SmartFoxManager.pilots = dataObj.GetIntArray("pilots");
+			SmartFoxManager.pilotCharacteristics = dataObj.GetSFSArray("pilotcharacteristic");
+			SmartFoxManager.tanks = dataObj.GetIntArray("tanks");
+			SmartFoxManager.tankPrices = dataObj.GetIntArray("tankprices");
+			SmartFoxManager.tankBought = dataObj.GetIntArray("tankbought");
+			SmartFoxManager.tankMinrank = dataObj.GetIntArray("tankminrank");
+			SmartFoxManager.tankCharacteristics = dataObj.GetSFSArray("tankcharacteristic");
+			SmartFoxManager.planes = dataObj.GetIntArray("planes");
+			SmartFoxManager.airplanePrices = dataObj.GetIntArray("prices");
+			SmartFoxManager.airplaneBought = dataObj.GetIntArray("bought");
+			SmartFoxManager.airplaneMinrank = dataObj.GetIntArray("minrank");
+			SmartFoxManager.airplaneCharacteristics = dataObj.GetSFSArray("characteristic");
+			SmartFoxManager.airplanePaints = dataObj.GetSFSArray("airplanepaints");
+		} else {
+			SmartFoxManager.Log("no planes");
+		}
+		// boughtMonthly is cleared after every team response.
+		SmartFoxManager.Instance.boughtMonthly = null;
 	}
 
 	// Purchases go through the store; the subscription is reported to the web server.

@@ -61,9 +61,9 @@ namespace Server
 			Say(biggles, -1, "Anyone up for a dogfight?");
 			Say(red, -1, "The red planes are waiting.");
 			Say(ginger, 1, "Camel Flight meets at dawn.");
-			Servers.Add(new ServerRow { Name = "Western Front", Ip = "127.0.0.1", Percent = 15, Status = 1, Zone = 1, Expires = 30 });
-			Servers.Add(new ServerRow { Name = "Channel", Ip = "127.0.0.1", Percent = 35, Status = 1, Zone = 1, Expires = 30 });
 			Servers.Add(new ServerRow { Name = "Open skies", Ip = "127.0.0.1", Percent = 90, Status = 1, Zone = 0, Expires = -1 });
+			Servers.Add(new ServerRow { Name = "Western Front", Ip = "127.0.0.1", Percent = 15, Status = 1, Zone = 1, Expires = 30 });
+			Servers.Add(new ServerRow { Name = "Channel", Ip = "127.0.0.1", Percent = 35, Status = 1, Zone = 2, Expires = 30 });
 			int[] friendly = { 0, 7, 3, 4, 8, 10, 41 }, enemy = { 2, 1, 6, 5, 9, 11, 46 };
 			for (int i = 0; i < friendly.Length; i++)
 				foreach (int id in new[] { friendly[i], enemy[i] })

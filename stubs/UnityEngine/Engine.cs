@@ -26,14 +26,14 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			WWW.Step();
-			foreach (MonoBehaviour b in Live()) if (!b.started) { b.started = true; Call(b, "Start", null, false); }
-			foreach (MonoBehaviour b in Live()) Call(b, "FixedUpdate", null, false);
+			foreach (MonoBehaviour b in Live()) if (!b.started && Alive(b)) { b.started = true; Call(b, "Start", null, false); }
+			foreach (MonoBehaviour b in Live()) if (Alive(b)) Call(b, "FixedUpdate", null, false);
 			Physics.Step();
-			foreach (MonoBehaviour b in Live()) Call(b, "Update", null, false);
+			foreach (MonoBehaviour b in Live()) if (Alive(b)) Call(b, "Update", null, false);
 			RunInvokes();
 			RunCoroutines();
-			foreach (MonoBehaviour b in Live()) Call(b, "LateUpdate", null, false);
-			foreach (MonoBehaviour b in Live()) Call(b, "OnGUI", null, false);
+			foreach (MonoBehaviour b in Live()) if (Alive(b)) Call(b, "LateUpdate", null, false);
+			foreach (MonoBehaviour b in Live()) if (Alive(b)) Call(b, "OnGUI", null, false);
 			GUI.EndFrame();
 			Input.EndFrame();
 			RunDestroys();
@@ -60,6 +60,8 @@ namespace UnityEngine
 			return SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>())
 				.Where(b => b.enabled && b.awoken && !b.destroyed).ToList();
 		}
+		// A behaviour switched off earlier in the same phase gets no more messages.
+		static bool Alive(MonoBehaviour b) { return b.enabled && !b.destroyed && b.gameObject.activeInHierarchy; }
 		internal static void Register(GameObject go) { objects.Add(go); }
 
 		internal static void ComponentAdded(Component c)

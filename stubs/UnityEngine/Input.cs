@@ -89,11 +89,14 @@ namespace UnityEngine
 		/// <summary>The host clicks the IMGUI button with this label in the next frame.</summary>
 		public static void Click(string label) { clicked = label; }
 		internal static bool Clicked(string label) { return enabled && label == clicked; }
-		internal static void EndFrame() { clicked = null; }
-		public static void Label(Rect r, string text) { }
-		public static void Label(Rect r, string text, GUIStyle style) { }
-		public static void Box(Rect r, string text) { }
-		public static void Box(Rect r, string text, GUIStyle style) { }
+		static List<string> drawing = new List<string>();
+		/// <summary>The texts of the labels and boxes the last frame drew, for the host to read.</summary>
+		public static List<string> Shown { get; private set; } = new List<string>();
+		internal static void EndFrame() { clicked = null; Shown = drawing; drawing = new List<string>(); }
+		public static void Label(Rect r, string text) { drawing.Add(text); }
+		public static void Label(Rect r, string text, GUIStyle style) { drawing.Add(text); }
+		public static void Box(Rect r, string text) { drawing.Add(text); }
+		public static void Box(Rect r, string text, GUIStyle style) { drawing.Add(text); }
 		public static bool Button(Rect r, string text) { return Clicked(text); }
 		public static bool Button(Rect r, string text, GUIStyle style) { return Clicked(text); }
 	}

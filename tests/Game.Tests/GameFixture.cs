@@ -42,6 +42,7 @@ namespace Game.Tests
 			Fixture.Web.DropDownloads = false;
 			PlayerPrefs.DeleteAll();
 			if (SmartFoxManager.Connection != null) SmartFoxManager.Connection.Disconnect();
+			foreach (SmartFoxManager kept in UnityEngine.Object.FindObjectsOfType<SmartFoxManager>()) UnityEngine.Object.DestroyImmediate(kept.gameObject);
 			SceneManager.LoadScene("Test");
 			Engine.QuitRequested = false;
 		}

@@ -1,0 +1,166 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace Game.Tests
+{
+	/// <summary>Builds what the game's scenes and scene-like prefabs hold, as the scene files would.</summary>
+	public static class Scenes
+	{
+		static readonly string[] messages = { "Awake", "Start", "OnEnable", "Update", "FixedUpdate", "LateUpdate", "OnGUI" };
+
+		/// <summary>A child object holding a component, its empty fields wired.</summary>
+		public static T Child<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject go = new GameObject(name);
+			if (parent != null) go.transform.parent = parent.transform;
+			return Wire(go.AddComponent<T>());
+		}
+
+		/// <summary>Every empty public field of an object or inert component type gets a child of its own, named after the field.</summary>
+		public static T Wire<T>(T component) where T : Component
+		{
+			foreach (FieldInfo f in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+			{
+				if (f.GetValue(component) as UnityEngine.Object != null || f.IsInitOnly) continue;
+				Type t = f.FieldType;
+				if (t == typeof(GameObject)) f.SetValue(component, new GameObject(f.Name).SetParent(component));
+				else if (t == typeof(Transform)) f.SetValue(component, new GameObject(f.Name).SetParent(component).transform);
+				else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(MonoBehaviour) && Inert(t))
+				{
+					Component c = new GameObject(f.Name).SetParent(component).AddComponent(t);
+					if (c is AutoSpriteControlBase) ((AutoSpriteControlBase)c).spriteText = c.gameObject.AddComponent<SpriteText>();
+					else if (t.Assembly != typeof(GameObject).Assembly) Wire(c);
+					f.SetValue(component, c);
+				}
+			}
+			return component;
+		}
+		static bool Inert(Type t)
+		{
+			return t.Assembly == typeof(GameObject).Assembly || !messages.Any(m => t.GetMethod(m, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null);
+		}
+		static GameObject SetParent(this GameObject go, Component parent) { go.transform.parent = parent.transform; return go; }
+
+		/// <summary>Taps a button, as a touch would.</summary>
+		public static void Tap(AutoSpriteControlBase button)
+		{
+			POINTER_INFO tap = new POINTER_INFO { isTap = true, evt = POINTER_INFO.INPUT_EVENT.TAP };
+			button.OnInput(ref tap);
+		}
+
+		/// <summary>Frames until the condition holds (at most the given seconds of game time).</summary>
+		public static bool Wait(Func<bool> condition, float seconds = 5) { return Engine.RunUntil(condition, (int)(seconds / Time.deltaTime) + 1); }
+
+		/// <summary>The main asset bundle, downloaded as the start does.</summary>
+		public static void LoadBundle()
+		{
+			if (SmartFoxManager.wwwMainAssetBundle != null) return;
+			AssetDownloader.Instance.BeginDownload();
+			Wait(() => SmartFoxManager.wwwMainAssetBundle != null, 30);
+		}
+
+		/// <summary>A prefab: the tree is built under an inactive root, then kept out of the scene in the bundle.</summary>
+		public static GameObject Prefab(string name, Action<GameObject> build)
+		{
+			GameObject root = new GameObject(name);
+			root.SetActive(false);
+			build(root);
+			AssetBundle.Add(name, root);
+			return root;
+		}
+
+		/// <summary>The menu scene: GameManager with its hangar and models, MissionManager, GUIInit, and the
+		/// "preMenus" prefab in the bundle (the menu root with its panels).</summary>
+		public static Menu MenuScene()
+		{
+			LoadBundle();
+			Menu menu = new Menu();
+			GameObject holder = new GameObject("Scene");
+			holder.SetActive(false);
+			MissionManager missions = Child<MissionManager>(holder, "MissionManager");
+			menu.game = Child<GameManager>(holder, "GameManager");
+			menu.game.mmanager = missions;
+			menu.game.airplanesAvionesIdToPosition = new[] { 0, 7, 3, 4, 8, 10, 41, 2, 1, 6, 5, 9, 11, 46 };
+			menu.game.airplanes = menu.game.airplanesAvionesIdToPosition.Select(id => Prefab("plane" + id, p => { })).ToArray();
+			menu.game.airplanesResource = menu.game.airplanesAvionesIdToPosition.Select(id => "plane" + id).ToArray();
+			menu.game.tanks = new[] { Prefab("tank1", t => { }), Prefab("tank2", t => { }) };
+			menu.game.pilot = Prefab("pilot", p => { });
+			menu.game.airplaneSelectionPrefab = Prefab("preHangar", root => menu.hangar = Hangar(root));
+			Child<GUIInit>(holder, "GUIInit").cameras = new GameObject[2];
+			holder.SetActive(true);
+			Prefab("preMenus", root =>
+			{
+				GameObject menus = new GameObject("Menus");
+				menus.transform.parent = root.transform;
+				menu.main = Wire(menus.AddComponent<MainMenu>());
+				menus.AddComponent<ScaleMenu>().mainMenu = menu.main;
+				foreach (string panel in new[] { "Menu", "ChooseLoginOrRegister", "LoginScreen", "About", "Register", "ServersScreen", "PurchaseSubscription", "PurchasePoints" })
+				{
+					GameObject p = new GameObject(panel);
+					p.transform.parent = menu.main.panel.transform;
+					p.SetActive(false);
+				}
+				menu.main.updateRequest.SetActive(false);
+				Wire(Panel(menu.main, "About").AddComponent<AboutPanel>());
+				menu.register = Wire(Panel(menu.main, "Register").AddComponent<FacebookRegisterScript>());
+				menu.register.mainMenu = menu.main;
+				menu.register.buttons = new AutoSpriteControlBase[] { menu.register.usernameTxt };
+				ServerList servers = Wire(Panel(menu.main, "ServersScreen").AddComponent<ServerList>());
+				servers.menu = menu.main;
+				servers.panel = menu.main.panel;
+				servers.chatItem = ChatRow(root);
+				servers.servers = new[] { Zone<ServerInfo>(servers, 1), Zone<ServerInfo>(servers, 2) };
+				servers.serverRandom = Zone<ServerRandom>(servers, 0);
+				servers.buttons = new AutoSpriteControlBase[] { servers.sendBt };
+			});
+			return menu;
+		}
+
+		/// <summary>A row of the menu chat lists (a template, kept inactive).</summary>
+		public static GameObject ChatRow(GameObject root)
+		{
+			ChatItem row = Child<ChatItem>(root, "chatItem");
+			row.gameObject.AddComponent<UIListItemContainer>();
+			row.gameObject.SetActive(false);
+			return row.gameObject;
+		}
+
+		static T Zone<T>(ServerList list, int zone) where T : ServerInfo
+		{
+			T info = Child<T>(list.serversPanel, "zone" + zone);
+			info.zone = zone;
+			info.serverList = list;
+			info.speed = Child<CapacityScript>(info.gameObject, "speed");
+			info.capacity = Child<CapacityScript>(info.gameObject, "capacity");
+			return info;
+		}
+
+		/// <summary>The hangar: "SelectPlaneBody" with the menu, its labels, buttons, bars and the alert.</summary>
+		static AirplaneSelectionMenu Hangar(GameObject root)
+		{
+			AirplaneSelectionMenu hangar = Child<AirplaneSelectionMenu>(root, "SelectPlaneBody");
+			hangar.buttons = hangar.airplaneButtons = hangar.tankButtons = hangar.parachuterButtons = hangar.paintingButtons = new AutoSpriteControlBase[] { hangar.continueButton };
+			hangar.alertPrefab = new GameObject("alert");
+			hangar.alertPrefab.transform.parent = root.transform;
+			Wire(hangar.alertPrefab.AddComponent<AlertScript>());
+			return hangar;
+		}
+
+		public static GameObject Panel(MainMenu main, string name) { return main.panel.transform.Find(name).gameObject; }
+	}
+
+	/// <summary>The menu scene's objects; the prefab ones are their templates in the bundle.</summary>
+	public class Menu
+	{
+		public GameManager game;
+		public MainMenu main;
+		public FacebookRegisterScript register;
+		public AirplaneSelectionMenu hangar;
+
+		/// <summary>The live menu root, once GameManager has built it.</summary>
+		public MainMenu Live { get { return game.mainMenu; } }
+		public bool Showing(string panel) { return Live != null && Scenes.Panel(Live, panel).activeInHierarchy; }
+	}
+}
