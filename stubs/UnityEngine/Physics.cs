@@ -112,7 +112,7 @@ namespace UnityEngine
 			WheelHit hit;
 			if (!enabled || !GetGroundHit(out hit)) return;
 			float compression = suspensionDistance + radius - Vector3.Distance(transform.position, hit.point);
-			Vector3 up = transform.up;
+			Vector3 up = hit.normal;
 			float share = 1f / wheels;
 			if (compression > suspensionDistance)
 			{
@@ -168,7 +168,12 @@ namespace UnityEngine
 			hit = new RaycastHit();
 			float d;
 			if (!c.bounds.IntersectRay(ray, out d) || d > max) return false;
-			hit = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d), normal = -ray.direction };
+			Bounds b = c.bounds;
+			Vector3 p = ray.GetPoint(d), normal = -ray.direction;
+			for (int i = 0; i < 3; i++)
+				if (Mathf.Abs(p[i] - b.max[i]) < 1e-3f) { normal = Vector3.zero; normal[i] = 1; }
+				else if (Mathf.Abs(p[i] - b.min[i]) < 1e-3f) { normal = Vector3.zero; normal[i] = -1; }
+			hit = new RaycastHit { collider = c, distance = d, point = p, normal = normal };
 			return true;
 		}
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

@@ -25,7 +25,8 @@ namespace Game.Tests
 			{
 				if (f.GetValue(component) as UnityEngine.Object != null || f.IsInitOnly) continue;
 				Type t = f.FieldType;
-				if (t == typeof(GameObject)) f.SetValue(component, new GameObject(f.Name).SetParent(component));
+				if (t.IsArray && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t == typeof(GameObject)) f.SetValue(component, new GameObject(f.Name).SetParent(component));
 				else if (t == typeof(Transform)) f.SetValue(component, new GameObject(f.Name).SetParent(component).transform);
 				else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(MonoBehaviour) && Inert(t))
 				{

@@ -1,0 +1,132 @@
+using System;
+using UnityEngine;
+
+namespace Game.Tests
+{
+	/// <summary>The flight scene: GameManager, MissionManager, then BaseGame with the ground, the bases, the
+	/// player's plane and its camera, guns and HUD; and the plane model in GameManager's list.</summary>
+	public class Flight
+	{
+		public GameManager game;
+		public MissionManager missions;
+		public GameObject baseGame;
+		public MovingAirplane plane;
+		public NetworkAirplane network;
+		public SetScreen screen;
+		public ShowHideAirplane holder;
+		public Transform friendSpawn, enemySpawn;
+
+		public MovingCharacterAirplane Character { get { return plane.movingCharacter as MovingCharacterAirplane; } }
+		public Rigidbody Body { get { return plane.GetComponent<Rigidbody>(); } }
+
+		/// <summary>Builds the scene; extra objects for BaseGame (a mission's own) go in through more.</summary>
+		public static Flight Build(Action<Flight> more = null)
+		{
+			Scenes.LoadBundle();
+			Flight f = new Flight();
+			GameObject ui = new GameObject("UI");
+			ui.SetActive(false);
+			f.missions = Scenes.Child<MissionManager>(ui, "MissionManager");
+			Scenes.Wire(f.missions.warnings = Scenes.Child<WarningMessages>(f.missions.gameObject, "warnings"));
+			f.missions.centeredText = Scenes.Child<CenteredText>(f.missions.gameObject, "centeredText");
+			f.game = Scenes.Child<GameManager>(ui, "GameManager");
+			f.game.mmanager = f.missions;
+			f.game.airplanesAvionesIdToPosition = new[] { 0, 2 };
+			f.game.airplanes = new[] { Model(0), Model(2) };
+			f.game.airplanesResource = new[] { "", "" };
+			ui.SetActive(true);
+
+			f.baseGame = new GameObject("BaseGame");
+			f.baseGame.SetActive(false);
+			Ground(f.baseGame, "ground", "terrain", new Vector3(0, -1, 0), new Vector3(4000, 2, 4000));
+			Ground(f.baseGame, "takeoff", "Untagged", new Vector3(0, -0.9f, 0), new Vector3(40, 2, 600));
+			Ground(f.baseGame, "takeoffenemy", "Untagged", new Vector3(1000, -0.9f, 0), new Vector3(40, 2, 600));
+			f.friendSpawn = new GameObject("spawnFriend").transform;
+			f.friendSpawn.parent = f.baseGame.transform;
+			f.friendSpawn.position = new Vector3(0, 1.5f, -250);
+			f.enemySpawn = new GameObject("spawnEnemy").transform;
+			f.enemySpawn.parent = f.baseGame.transform;
+			f.enemySpawn.position = new Vector3(1000, 1.5f, -250);
+			BaseSceneManager scene = f.baseGame.AddComponent<BaseSceneManager>();
+
+			GameObject airplane = new GameObject("airplane");
+			airplane.transform.parent = f.baseGame.transform;
+			airplane.tag = "myself";
+			airplane.layer = LayerMask.NameToLayer("myself");
+			airplane.AddComponent<Rigidbody>();
+			airplane.AddComponent<BoxCollider>().size = new Vector3(1, 0.8f, 3);
+			Underwater underwater = Scenes.Wire(airplane.AddComponent<Underwater>());
+			f.plane = Scenes.Wire(airplane.AddComponent<MovingAirplane>());
+			f.network = Scenes.Wire(airplane.AddComponent<NetworkAirplane>());
+			f.plane.underWater = underwater;
+			f.plane.network = f.network;
+			f.plane.audioSource = new[] { airplane.AddComponent<AudioSource>(), airplane.AddComponent<AudioSource>() };
+			f.plane.carriersLoadOnEnable = new LoadOnEnable[0];
+			f.holder = Scenes.Child<ShowHideAirplane>(airplane, "planeHolder");
+			f.holder.gameObject.layer = LayerMask.NameToLayer("myself");
+			f.holder.airplane = airplane.transform;
+			f.holder.spawns = new[] { f.friendSpawn, f.enemySpawn };
+			f.network.airplayer = f.holder;
+			f.network.movingAirplane = f.plane;
+			f.network.gameManager = f.game;
+			f.plane.targetToFollow.transform.parent = airplane.transform;
+			f.plane.targetToFollow.name = "targetToFollow";
+
+			GameObject gun = new GameObject("gun");
+			gun.transform.parent = f.baseGame.transform;
+			Scenes.Wire(gun.AddComponent<GunTrajectory>());
+			f.plane.bombCamera = Scenes.Child<BombCamera>(f.baseGame, "bombCamera");
+			Scenes.Child<RepairBar>(f.baseGame, "Reporting");
+
+			GameObject holder = new GameObject("cameraHolder", typeof(Camera), typeof(AudioSource));
+			holder.transform.parent = f.baseGame.transform;
+			f.screen = holder.AddComponent<SetScreen>();
+			f.screen.missionManager = scene;
+			f.screen.movingAirplane = f.plane;
+			f.screen.airplayer = f.holder;
+			f.screen.target = f.plane.targetToFollow.transform;
+			f.screen.hudManager = Scenes.Child<CustomHudManager>(f.baseGame, "guiManager");
+			f.screen.hudManager.airplaneHud = Scenes.Child<HudManager>(f.screen.hudManager.gameObject, "airplaneHud");
+			f.screen.displayMenu = Scenes.Child<ExitMenu>(f.baseGame, "exitMenu");
+			f.screen.bulletLine = Scenes.Child<BulletLine>(holder, "bulletLine");
+			f.screen.bulletLine2 = Scenes.Child<BulletLine>(holder, "bulletLine2");
+			Scenes.Wire(f.screen);
+			f.screen.targetGUI.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+			f.screen.joystickGUI.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+			f.plane.screenManager = f.screen;
+			if (more != null) more(f);
+			f.baseGame.SetActive(true);
+			return f;
+		}
+
+		static GameObject Ground(GameObject parent, string name, string tag, Vector3 position, Vector3 size)
+		{
+			GameObject ground = new GameObject(name);
+			ground.transform.parent = parent.transform;
+			ground.tag = tag;
+			ground.layer = LayerMask.NameToLayer("terrain");
+			ground.transform.position = position;
+			ground.transform.localScale = size;
+			ground.AddComponent<BoxCollider>();
+			return ground;
+		}
+
+		/// <summary>A plane model: its engine, wheels at the four corners, its collider holder with the sounds.</summary>
+		public static GameObject Model(int avionid)
+		{
+			return Scenes.Prefab("plane" + avionid, root =>
+			{
+				PropellerManager engine = Scenes.Wire(root.AddComponent<PropellerManager>());
+				engine.avionid = avionid;
+				Scenes.Wire(engine.colliders.AddComponent<AirplaneSound>()).audioSource = new[] { root.AddComponent<AudioSource>(), root.AddComponent<AudioSource>(), root.AddComponent<AudioSource>(), root.AddComponent<AudioSource>() };
+				engine.preAirplaneExplosion = Scenes.Prefab("explosion" + avionid, e => Scenes.Wire(e.AddComponent<AirplaneExplosion>()));
+				engine.propellerSlow = new[] { new GameObject("propellerSlow") };
+				engine.propellerFast = new[] { new GameObject("propellerFast") };
+				engine.wheelFR.localPosition = new Vector3(1, -0.8f, 1);
+				engine.wheelFL.localPosition = new Vector3(-1, -0.8f, 1);
+				engine.wheelBR.localPosition = new Vector3(1, -0.8f, -2);
+				engine.wheelBL.localPosition = new Vector3(-1, -0.8f, -2);
+			});
+		}
+	}
+}
