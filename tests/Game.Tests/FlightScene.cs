@@ -23,6 +23,7 @@ namespace Game.Tests
 		public static Flight Build(Action<Flight> more = null)
 		{
 			Scenes.LoadBundle();
+			SmartFoxManager.airplaneIndex = (AirplaneType)0;
 			Flight f = new Flight();
 			GameObject ui = new GameObject("UI");
 			ui.SetActive(false);
