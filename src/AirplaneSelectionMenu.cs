@@ -1470,6 +1470,8 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 				paintInfo = airplane.paints[resourcePaintIndex];
 			}
 			airplaneObject.PutUtfString("t", "" + paintInfo.idPaint);
+			SmartFoxManager.airplaneIndex = (AirplaneType)airplane.idaviones;
+			SmartFoxManager.paintId = paintInfo.idPaint;
 			// "o" carries the airplane id and "t" carries the paint id, both as strings.
 			SmartFoxManager.Connection.Send(new ExtensionRequest("airplane", airplaneObject));
 			SmartFoxManager.Log("sending network connection resource:" + resourceIndex + " id:" + airplane.idaviones + " texture:" + paintInfo.idPaint);

@@ -58,7 +58,6 @@ public class ChatWindow : MonoBehaviour
 	public void EnableKeyboard(bool enable)
 	{
 		input.gameObject.SetActive(enable);
-		SmartFoxManager.displayKeyboard = enable;
 		if (enable) input.SetCommitDelegate(Send);
 	}
 

@@ -51,7 +51,8 @@ public class InputManager : MonoBehaviour
 	public static bool isChatDisplayPressed() { return Input.GetKeyDown("t"); }
 	public static bool isFirePressed() { return Input.GetKey("space") || Input.GetKey("joystick button 0"); }
 	public static bool IsBombPressed() { return Input.GetKeyDown("b") || Input.GetKeyDown("joystick button 2"); }
-	public static bool isBrakePressed() { return Input.GetKey("x") || Input.GetKey("joystick button 6"); }
+	// Each press switches the brakes (SetScreen toggles them per call).
+	public static bool isBrakePressed() { return Input.GetKeyDown("x") || Input.GetKeyDown("joystick button 6"); }
 	public static bool usingHardwareJoystick() { return canHaveHardwareJoystick && (Input.GetAxis("Horizontal") != 0 || Input.GetAxis("Vertical") != 0); }
 
 	public static void QuitPressed()

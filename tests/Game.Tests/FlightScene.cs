@@ -15,27 +15,34 @@ namespace Game.Tests
 		public SetScreen screen;
 		public ShowHideAirplane holder;
 		public Transform friendSpawn, enemySpawn;
+		public MultiplayerScript match;
 
 		public MovingCharacterAirplane Character { get { return plane.movingCharacter as MovingCharacterAirplane; } }
 		public Rigidbody Body { get { return plane.GetComponent<Rigidbody>(); } }
 
-		/// <summary>Builds the scene; extra objects for BaseGame (a mission's own) go in through more.</summary>
-		public static Flight Build(Action<Flight> more = null)
+		/// <summary>Builds the scene; a mission's or match's own objects go in through more. Named, BaseGame becomes
+		/// that content prefab in the bundle (the menu scene's GameManager and MissionManager then stay).</summary>
+		public static Flight Build(Action<Flight> more = null, string prefab = null)
 		{
 			Scenes.LoadBundle();
-			SmartFoxManager.airplaneIndex = (AirplaneType)0;
 			Flight f = new Flight();
-			GameObject ui = new GameObject("UI");
-			ui.SetActive(false);
-			f.missions = Scenes.Child<MissionManager>(ui, "MissionManager");
-			Scenes.Wire(f.missions.warnings = Scenes.Child<WarningMessages>(f.missions.gameObject, "warnings"));
-			f.missions.centeredText = Scenes.Child<CenteredText>(f.missions.gameObject, "centeredText");
-			f.game = Scenes.Child<GameManager>(ui, "GameManager");
-			f.game.mmanager = f.missions;
-			f.game.airplanesAvionesIdToPosition = new[] { 0, 2 };
-			f.game.airplanes = new[] { Model(0), Model(2) };
-			f.game.airplanesResource = new[] { "", "" };
-			ui.SetActive(true);
+			GameObject existing = GameObject.Find("GameManager");
+			if (existing != null)
+			{
+				f.game = existing.GetComponent<GameManager>();
+				f.missions = f.game.mmanager;
+			}
+			else
+			{
+				SmartFoxManager.airplaneIndex = (AirplaneType)0;
+				GameObject ui = new GameObject("UI");
+				ui.SetActive(false);
+				f.missions = Missions(ui);
+				f.game = Scenes.Child<GameManager>(ui, "GameManager");
+				f.game.mmanager = f.missions;
+				Models(f.game, 0, 2);
+				ui.SetActive(true);
+			}
 
 			f.baseGame = new GameObject("BaseGame");
 			f.baseGame.SetActive(false);
@@ -96,8 +103,52 @@ namespace Game.Tests
 			f.screen.joystickGUI.AddComponent<MeshRenderer>().sharedMaterial = new Material();
 			f.plane.screenManager = f.screen;
 			if (more != null) more(f);
+			if (prefab != null) Scenes.Prefab(prefab, root => f.baseGame.transform.parent = root.transform);
 			f.baseGame.SetActive(true);
 			return f;
+		}
+
+		/// <summary>The match's own objects: the chat feed, the carrier bars, the tutorial, and MultiplayerScript
+		/// with its mode descriptions on "match", which the scene switches on once the plane has started.</summary>
+		public static void Match(Flight f)
+		{
+			f.network.chatWindowGO = Scenes.Child<ChatWindow>(f.baseGame, "chatWindow").gameObject;
+			Scenes.Child<UISlider>(f.screen.hudManager.gameObject, "carrierSlider0");
+			Scenes.Child<UISlider>(f.screen.hudManager.gameObject, "carrierSlider1");
+			f.screen.multiplayerTutorial = Scenes.Child<MultiplayerTutorialScript>(f.baseGame, "multiplayerTutorial");
+			f.match = Scenes.Child<MultiplayerScript>(f.baseGame, "match");
+			foreach (ModeDescription d in f.match.GetComponentsInChildren<ModeDescription>()) d.gameObject.SetActive(false);
+			f.match.gameObject.SetActive(false);
+		}
+
+		/// <summary>The live copy of a content prefab, once loaded.</summary>
+		public static Flight Live(Flight f)
+		{
+			GameObject airplane = GameObject.Find("airplane");
+			f.baseGame = GameObject.Find("BaseGame");
+			f.plane = airplane.GetComponent<MovingAirplane>();
+			f.network = airplane.GetComponent<NetworkAirplane>();
+			f.screen = GameObject.Find("cameraHolder").GetComponent<SetScreen>();
+			f.holder = GameObject.Find("planeHolder").GetComponent<ShowHideAirplane>();
+			Transform match = f.baseGame.transform.Find("match");
+			if (match != null) f.match = match.GetComponent<MultiplayerScript>();
+			return f;
+		}
+
+		public static MissionManager Missions(GameObject parent)
+		{
+			MissionManager missions = Scenes.Child<MissionManager>(parent, "MissionManager");
+			Scenes.Wire(missions.warnings = Scenes.Child<WarningMessages>(missions.gameObject, "warnings"));
+			missions.centeredText = Scenes.Child<CenteredText>(missions.gameObject, "centeredText");
+			return missions;
+		}
+
+		/// <summary>GameManager's plane list: the models of these ids.</summary>
+		public static void Models(GameManager game, params int[] ids)
+		{
+			game.airplanesAvionesIdToPosition = ids;
+			game.airplanes = Array.ConvertAll(ids, Model);
+			game.airplanesResource = Array.ConvertAll(ids, id => "");
 		}
 
 		static GameObject Ground(GameObject parent, string name, string tag, Vector3 position, Vector3 size)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -35,6 +36,9 @@ namespace Game.Tests
 	public abstract class GameTest
 	{
 		protected readonly GameFixture Fixture;
+		static readonly System.Collections.Generic.Dictionary<System.Reflection.FieldInfo, object> firstValues = typeof(SmartFoxManager)
+			.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+			.Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
 
 		protected GameTest(GameFixture fixture)
 		{
@@ -43,6 +47,8 @@ namespace Game.Tests
 			PlayerPrefs.DeleteAll();
 			if (SmartFoxManager.Connection != null) SmartFoxManager.Connection.Disconnect();
 			foreach (SmartFoxManager kept in UnityEngine.Object.FindObjectsOfType<SmartFoxManager>()) UnityEngine.Object.DestroyImmediate(kept.gameObject);
+			// A fresh session: SmartFoxManager's static state takes its first values again.
+			foreach (var field in firstValues) field.Key.SetValue(null, field.Value);
 			SceneManager.LoadScene("Test");
 			Engine.QuitRequested = false;
 		}

@@ -25,7 +25,7 @@ namespace Game.Tests
 			{
 				if (f.GetValue(component) as UnityEngine.Object != null || f.IsInitOnly) continue;
 				Type t = f.FieldType;
-				if (t.IsArray && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
+				if (t.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(t.GetElementType()) && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
 				else if (t == typeof(GameObject)) f.SetValue(component, new GameObject(f.Name).SetParent(component));
 				else if (t == typeof(Transform)) f.SetValue(component, new GameObject(f.Name).SetParent(component).transform);
 				else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(MonoBehaviour) && Inert(t))
@@ -57,7 +57,6 @@ namespace Game.Tests
 		/// <summary>The main asset bundle, downloaded as the start does.</summary>
 		public static void LoadBundle()
 		{
-			if (SmartFoxManager.wwwMainAssetBundle != null) return;
 			AssetDownloader.Instance.BeginDownload();
 			Wait(() => SmartFoxManager.wwwMainAssetBundle != null, 30);
 		}
@@ -80,12 +79,10 @@ namespace Game.Tests
 			Menu menu = new Menu();
 			GameObject holder = new GameObject("Scene");
 			holder.SetActive(false);
-			MissionManager missions = Child<MissionManager>(holder, "MissionManager");
+			MissionManager missions = Flight.Missions(holder);
 			menu.game = Child<GameManager>(holder, "GameManager");
 			menu.game.mmanager = missions;
-			menu.game.airplanesAvionesIdToPosition = new[] { 0, 7, 3, 4, 8, 10, 41, 2, 1, 6, 5, 9, 11, 46 };
-			menu.game.airplanes = menu.game.airplanesAvionesIdToPosition.Select(id => Prefab("plane" + id, p => { })).ToArray();
-			menu.game.airplanesResource = menu.game.airplanesAvionesIdToPosition.Select(id => "plane" + id).ToArray();
+			Flight.Models(menu.game, 0, 7, 3, 4, 8, 10, 41, 2, 1, 6, 5, 9, 11, 46);
 			menu.game.tanks = new[] { Prefab("tank1", t => { }), Prefab("tank2", t => { }) };
 			menu.game.pilot = Prefab("pilot", p => { });
 			menu.game.airplaneSelectionPrefab = Prefab("preHangar", root => menu.hangar = Hangar(root));
@@ -142,6 +139,7 @@ namespace Game.Tests
 		static AirplaneSelectionMenu Hangar(GameObject root)
 		{
 			AirplaneSelectionMenu hangar = Child<AirplaneSelectionMenu>(root, "SelectPlaneBody");
+			hangar.cameraHolder.name = "hangarCameras";
 			hangar.buttons = hangar.airplaneButtons = hangar.tankButtons = hangar.parachuterButtons = hangar.paintingButtons = new AutoSpriteControlBase[] { hangar.continueButton };
 			hangar.alertPrefab = new GameObject("alert");
 			hangar.alertPrefab.transform.parent = root.transform;
