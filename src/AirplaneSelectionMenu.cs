@@ -954,8 +954,8 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 					};
 					alert.accepted += () => {
 						// The pending flag is set before the request starts. UpdateCharacteristics
-						// clears it when a successful response comes back. An error response
-						// leaves it set.
+						// clears it when a successful response comes back, and a refusal clears
+						// it too.
 						airplane.pendingUpgrade = true;
 						confirmPurchase = false;
 						StartCoroutine(serverBuyAirplaneCharacteristic());
@@ -1061,6 +1061,8 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 			} else {
 				Debug.LogError("Error purchasing characteristic:" + serverWWW.error);
 			}
+			// A refusal or a network error leaves the item ready for another try.
+			if(airplane.pendingUpgrade) { airplane.pendingUpgrade = false; RepositionAll(); }
 		}
 	}
 	
@@ -1091,6 +1093,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 			} else {
 				Debug.LogError("Error purchasing characteristic:" + serverWWW.error);
 			}
+			if(tank.pendingUpgrade) { tank.pendingUpgrade = false; RepositionAll(); }
 		}
 	}
 	
@@ -1124,6 +1127,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 			} else {
 				Debug.LogError("Error purchasing characteristic:" + serverWWW.error);
 			}
+			if(pilot.pendingUpgrade) { pilot.pendingUpgrade = false; RepositionAll(); }
 		}
 	}
 	
@@ -1181,6 +1185,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 			else {
 				Debug.LogError("Error purchasing characteristic:" + serverWWW.error);
 			}
+			if(airplane.pendingPurchase) { airplane.pendingPurchase = false; RepositionAll(); }
 		}
 	}
 	
@@ -1209,6 +1214,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 			} else {
 				Debug.LogError("Error purchasing characteristic:" + serverWWW.error);
 			}
+			if(tank.pendingPurchase) { tank.pendingPurchase = false; RepositionAll(); }
 		}
 	}
 
@@ -1404,7 +1410,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 			if(InputManager.leftPressed()){
 				if(airplaneTopRightPaintPanel.activeSelf){
 					PrevPaintButton();
-				}else if(resourceIndex >= 1){
+				}else if((displayingType == DisplayType.Tank ? resourceTankIndex : resourceIndex) >= 1){
 					PrevButton();	
 				}
 				SelectButton();

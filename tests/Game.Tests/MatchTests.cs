@@ -8,26 +8,12 @@ namespace Game.Tests
 	{
 		public MatchTests(GameFixture fixture) : base(fixture) { }
 
-		/// <summary>Biggles logs in from the menu and reaches the hangar of his side.</summary>
-		AirplaneSelectionMenu Hangar(Menu menu)
-		{
-			SmartFoxManager.Instance.displayScreenJoystick = false;
-			SmartFoxManager.Instance.gamePlayer = "Biggles";
-			SmartFoxManager.Instance.password = "camel";
-			SmartFoxManager.Instance.ConnectionIP = "127.0.0.1";
-			menu.game.DisplayPanelInMenu("Menu");
-			Assert.True(Scenes.Wait(() => menu.Showing("Menu")));
-			menu.Live.doMultiplayer();
-			Assert.True(Scenes.Wait(() => Object.FindObjectOfType<AirplaneSelectionMenu>() != null));
-			return Object.FindObjectOfType<AirplaneSelectionMenu>();
-		}
-
 		[Fact]
 		public void ContinueWithAnOwnedPlaneJoinsTheGameRoomAndStartsTheMatch()
 		{
 			Menu menu = Scenes.MenuScene();
 			Flight f = Flight.Build(Flight.Match, "multiplayer");
-			AirplaneSelectionMenu hangar = Hangar(menu);
+			AirplaneSelectionMenu hangar = Scenes.EnterHangar(menu, "Biggles", "camel");
 			Assert.True(menu.Live == null);
 
 			// Plane 7 is not his: Continue is refused.

@@ -116,6 +116,21 @@ namespace Game.Tests
 			return menu;
 		}
 
+		/// <summary>A pilot (keyboard and stick, no touch stick) opens the server list, which greets him by his
+		/// login, picks the first zone and reaches the hangar of his side.</summary>
+		public static AirplaneSelectionMenu EnterHangar(Menu menu, string pilot, string password)
+		{
+			SmartFoxManager.Instance.displayScreenJoystick = false;
+			SmartFoxManager.Instance.gamePlayer = pilot;
+			SmartFoxManager.Instance.email = pilot + "@example.com";
+			SmartFoxManager.Instance.password = password;
+			menu.game.DisplayPanelInMenu("ServersScreen");
+			Wait(() => SmartFoxManager.Instance.userId != "0" && SmartFoxManager.Instance.addressList.Count > 0);
+			Panel(menu.Live, "ServersScreen").GetComponent<ServerList>().servers[0].Pressed();
+			Wait(() => UnityEngine.Object.FindObjectOfType<AirplaneSelectionMenu>() != null);
+			return UnityEngine.Object.FindObjectOfType<AirplaneSelectionMenu>();
+		}
+
 		/// <summary>A row of the menu chat lists (a template, kept inactive).</summary>
 		public static GameObject ChatRow(GameObject root)
 		{
@@ -140,6 +155,24 @@ namespace Game.Tests
 		{
 			AirplaneSelectionMenu hangar = Child<AirplaneSelectionMenu>(root, "SelectPlaneBody");
 			hangar.cameraHolder.name = "hangarCameras";
+			string[] stats = { "speed", "arm", "man", "bomb", "fuel", "speed", "damage", "man", "distance", "reload", "fuel", "parachute", "weapon", "arm" };
+			CharacteristicsBars[] bars = { hangar.speed, hangar.arm, hangar.man, hangar.bomb, hangar.fuel, hangar.tankSpeed, hangar.tankDamage, hangar.tankMan, hangar.tankDistance, hangar.tankReload, hangar.tankFuel, hangar.pilotParachute, hangar.pilotWeapon, hangar.pilotArmament };
+			for (int i = 0; i < bars.Length; i++)
+			{
+				GameObject row = new GameObject("row" + bars[i].name);
+				row.transform.parent = hangar.transform;
+				bars[i].transform.parent = row.transform;
+				bars[i].characteristic = stats[i];
+				bars[i].menu = hangar;
+				UIButton upgrade = Child<UIButton>(bars[i].gameObject, "upgrade");
+				upgrade.scriptWithMethodToInvoke = bars[i];
+				upgrade.methodToInvoke = "UpgradePressed";
+			}
+			hangar.tutorial1.tutorialOrder = 1;
+			hangar.tutorial2.tutorialOrder = 2;
+			hangar.tutorial3.tutorialOrder = 3;
+			foreach (TutorialScript t in new[] { hangar.tutorial1, hangar.tutorial2, hangar.tutorial3 }) t.gameObject.SetActive(false);
+			hangar.airplaneTopRightPaintPanel.SetActive(false);
 			hangar.buttons = hangar.airplaneButtons = hangar.tankButtons = hangar.parachuterButtons = hangar.paintingButtons = new AutoSpriteControlBase[] { hangar.continueButton };
 			hangar.alertPrefab = new GameObject("alert");
 			hangar.alertPrefab.transform.parent = root.transform;
