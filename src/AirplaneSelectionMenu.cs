@@ -218,8 +218,11 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 				pricelb.Text = airplane.price.ToString("#,#");
 				LoadAirplaneFromCache(1, false);
 			}
-			paintInfo = airplane.paints[resourcePaintIndex];
-			ChangeTexture(paintInfo.idPaint);
+			// Single player has no paint catalogue: the model keeps its own skin.
+			if(airplane.paints.Count > 0) {
+				paintInfo = airplane.paints[resourcePaintIndex];
+				ChangeTexture(paintInfo.idPaint);
+			}
 			RepositionAll();
 		}else{
 			pricelb.Color=okColor;

@@ -16,6 +16,7 @@ public class M2Script : MonoBehaviour {
 		movingAirplane = (MovingAirplane) GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
 	}
 	bool displayed;
+	bool accomplished;
 	// Update is called once per frame
 	void Update () {
 		if (movingAirplane.isAtEnemyAirport())
@@ -29,8 +30,9 @@ public class M2Script : MonoBehaviour {
 					displayed = true;
 					warnings.setText(LanguageScript.Instance.getLanguage("HitBrakes"), Color.red, 2);	
 				}
-			} else {
-				// mission is accomplished
+			} else if (!accomplished) {
+				// mission is accomplished, once
+				accomplished = true;
 				missionManager.MissionAccomplished();
 				GameManager.Instance().unlockAchievement(Achievements.MISSION2, "Mission 2 Completed", -1);
 			}

@@ -280,11 +280,18 @@ namespace UnityEngine
 					object v = f.GetValue(c);
 					Object o = v as Object; Object m;
 					if ((object)o != null && map.TryGetValue(o, out m)) f.SetValue(c, m);
-					else if (v is Array && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
+					else if (v is Array)
 					{
 						Array a = (Array)((Array)v).Clone();
 						for (int i = 0; i < a.Length; i++) { Object e = a.GetValue(i) as Object; if ((object)e != null && map.TryGetValue(e, out m)) a.SetValue(m, i); }
 						f.SetValue(c, a);
+					}
+					else if (v is IList && v.GetType().IsGenericType)
+					{
+						// A serialized list is the copy's own, as Unity makes it.
+						IList list = (IList)Activator.CreateInstance(v.GetType());
+						foreach (object e in (IList)v) list.Add(e is Object && map.TryGetValue((Object)e, out m) ? m : e);
+						f.SetValue(c, list);
 					}
 				}
 		}

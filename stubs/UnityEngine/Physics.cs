@@ -276,7 +276,7 @@ namespace UnityEngine
 		static void Send(Component to, string message, object other)
 		{
 			foreach (MonoBehaviour b in to.gameObject.components.OfType<MonoBehaviour>().ToList())
-				if (b.enabled && !b.destroyed) Engine.Call(b, message, other, true);
+				if (b.enabled && !b.destroyed && b.gameObject.activeInHierarchy) Engine.Call(b, message, other, true);
 		}
 	}
 

@@ -96,6 +96,7 @@ namespace Game.Tests
 			f.screen.hudManager = Scenes.Child<CustomHudManager>(f.baseGame, "guiManager");
 			f.screen.hudManager.airplaneHud = Scenes.Child<HudManager>(f.screen.hudManager.gameObject, "airplaneHud");
 			f.screen.displayMenu = Scenes.Child<ExitMenu>(f.baseGame, "exitMenu");
+			f.screen.displayMenu.gameObject.SetActive(false);
 			f.screen.bulletLine = Scenes.Child<BulletLine>(holder, "bulletLine");
 			f.screen.bulletLine2 = Scenes.Child<BulletLine>(holder, "bulletLine2");
 			Scenes.Wire(f.screen);

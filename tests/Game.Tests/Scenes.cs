@@ -94,7 +94,7 @@ namespace Game.Tests
 				menus.transform.parent = root.transform;
 				menu.main = Wire(menus.AddComponent<MainMenu>());
 				menus.AddComponent<ScaleMenu>().mainMenu = menu.main;
-				foreach (string panel in new[] { "Menu", "ChooseLoginOrRegister", "LoginScreen", "About", "Register", "ServersScreen", "PurchaseSubscription", "PurchasePoints" })
+				foreach (string panel in new[] { "Menu", "ChooseLoginOrRegister", "LoginScreen", "About", "Register", "ServersScreen", "PurchaseSubscription", "PurchasePoints", "MissionList", "Mission1", "Mission2" })
 				{
 					GameObject p = new GameObject(panel);
 					p.transform.parent = menu.main.panel.transform;
@@ -105,6 +105,9 @@ namespace Game.Tests
 				menu.register = Wire(Panel(menu.main, "Register").AddComponent<FacebookRegisterScript>());
 				menu.register.mainMenu = menu.main;
 				menu.register.buttons = new AutoSpriteControlBase[] { menu.register.usernameTxt };
+				MissionIntroScript list = Panel(menu.main, "MissionList").AddComponent<MissionIntroScript>();
+				list.myskin = new GUISkin();
+				Wire(list).missionManager = missions;
 				ServerList servers = Wire(Panel(menu.main, "ServersScreen").AddComponent<ServerList>());
 				servers.menu = menu.main;
 				servers.panel = menu.main.panel;
