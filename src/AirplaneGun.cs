@@ -4,11 +4,8 @@ using UnityEngine;
 /// A gun that only shows shots (another player's, or the calibration's): bullets fly and mark
 /// what they hit; the damage is reported by the shooter's own game.
 /// </summary>
-public class AirplaneGun : MonoBehaviour
+public class AirplaneGun : GunTrajectory
 {
-	public GameObject bullet;
-	public ParticleEmitter[] hitParticles;
-	public float speed = 400;
 	public int layerMask;
 
 	public string id;
@@ -17,9 +14,6 @@ public class AirplaneGun : MonoBehaviour
 
 	public void Fire(Vector3 pos, Vector3 dir)
 	{
-		GameObject shot = (GameObject)ObjectInstantiator.Instantiate(bullet, pos, Quaternion.LookRotation(dir));
-		GameObject holder = GameObject.Find("cameraHolder");
-		SetScreen screen = holder != null ? holder.GetComponent<SetScreen>() : null;
-		shot.GetComponent<BulletScript>().SetInformation(true, pos, power, layerMask, screen, hitParticles, dir, speed, gameObject.layer);
+		Fire(pos, dir, layerMask, 1, power);
 	}
 }

@@ -97,6 +97,7 @@ public class Crosshair3D : MonoBehaviour
                         }
                         else
                         {
+                            GetComponent<Renderer>().enabled=true;
                             thisTransform.position = hit.point + (-forward * offsetFromObjects);
                             thisTransform.forward = -forward;
                         }

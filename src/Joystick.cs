@@ -156,9 +156,8 @@ public class Joystick : MonoBehaviour {
 				}
 				if (myCamera == null) {
 						foreach (EZCameraSettings c in UIManager.instance.uiCameras) {
-								// Compares cullingMask with the raw layer index, not with a bit
-								// mask, so it matches only when those two integers are equal.
-								if (myCamera == null && c.camera.gameObject.activeSelf && c.camera.cullingMask == gameObject.layer) {
+								// The first active UI camera that renders this layer.
+								if (myCamera == null && c.camera.gameObject.activeSelf && (c.camera.cullingMask & (1 << gameObject.layer)) != 0) {
 										gui.RenderCamera = c.camera;
 										myCamera = c.camera;
 								}

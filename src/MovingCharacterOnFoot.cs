@@ -4,28 +4,19 @@ using UnityEngine;
 /// What the soldier under his parachute and the soldier on foot share: the body they move, the
 /// pistol, and going down when hit too often.
 /// </summary>
-public abstract class MovingCharacterOnFoot : MovingCharacter
+public abstract class MovingCharacterOnFoot : MovingCharacterBody
 {
 	public Transform soldier;
 	public Transform headTarget;
 	public AudioSource gunSound;
 
-	protected Rigidbody body;
-	protected Transform bodyTransform;
-
 	// How many hits bring him down.
 	protected abstract int hits { get; }
 
-	public void SetRigidbody(Rigidbody rigidbody) { body = rigidbody; }
-	public void SetTransform(Transform t) { bodyTransform = t; }
-
 	public override void InitializeCharacter()
 	{
-		screen = GameObject.Find("cameraHolder").GetComponent<SetScreen>();
-		warnings = GameObject.Find("MissionManager").GetComponent<MissionManager>().warnings;
-		body = GetComponent<Rigidbody>();
-		bodyTransform = transform;
-		rotor = sc.propeller;
+		InitializeBody();
+		bullet = (Weapon)GameObject.Find("gun").GetComponent(typeof(Weapon));
 		hitNumber = hits;
 		numberOfBombs = 0;
 		numberOfFires = initNumberOfFires;
@@ -44,6 +35,9 @@ public abstract class MovingCharacterOnFoot : MovingCharacter
 	{
 		if (numberOfFires <= 0) return 0;
 		numberOfFires--;
+		// The pistol shoots where he looks, through the scene's gun as the plane's guns do.
+		Transform aim = targetToFollow.transform;
+		bullet.FireWithNetwork(aim.TransformPoint(0, 0, 0.4f), aim.forward, -1025, 1, 1);
 		rotor.FireBullet();
 		if (gunSound != null && SmartFoxManager.Instance.listenFX) gunSound.Play();
 		return numberOfFires;

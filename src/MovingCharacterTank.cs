@@ -4,29 +4,21 @@ using UnityEngine;
 /// Driving the tank: the left stick drives and turns, the right one turns the turret and raises
 /// the gun; shells go through the tank's gun.
 /// </summary>
-public class MovingCharacterTank : MovingCharacter
+public class MovingCharacterTank : MovingCharacterBody
 {
 	public AudioSource engineBeginning;
 	public AudioSource engineRunning;
 
-	private Rigidbody body;
-	private Transform bodyTransform;
 	private TankEngineManager engine;
 	private bool reverse;
 	private float torretY;
 	private float torretX;
 
-	public void SetRigidbody(Rigidbody rigidbody) { body = rigidbody; }
-	public void SetTransform(Transform t) { bodyTransform = t; }
-
 	public override void InitializeCharacter()
 	{
-		screen = GameObject.Find("cameraHolder").GetComponent<SetScreen>();
-		warnings = GameObject.Find("MissionManager").GetComponent<MissionManager>().warnings;
-		body = GetComponent<Rigidbody>();
-		bodyTransform = transform;
-		rotor = sc.propeller;
+		InitializeBody();
 		engine = (TankEngineManager)rotor;
+		bullet = (Weapon)engine.gun.GetComponent(typeof(Weapon));
 		initNumberOfBombs = 0;
 		initNumberOfFires = rotor.GunShoot();
 		Reload();
@@ -58,6 +50,8 @@ public class MovingCharacterTank : MovingCharacter
 	{
 		if (numberOfFires <= 0) return 0;
 		numberOfFires--;
+		// The shell leaves the barrel's mouth with the tank's own reach and damage.
+		bullet.FireWithNetwork(engine.canon.TransformPoint(0, 0, 3), engine.canon.forward, engine.gun.layermark, engine.distance, engine.damage);
 		rotor.FireBullet();
 		return numberOfFires;
 	}
