@@ -167,7 +167,8 @@ namespace UnityEngine
 		{
 			hit = new RaycastHit();
 			float d;
-			if (!c.bounds.IntersectRay(ray, out d) || d > max) return false;
+			// As in Unity, a ray that starts inside a collider does not hit it.
+			if (c.bounds.Contains(ray.origin) || !c.bounds.IntersectRay(ray, out d) || d > max) return false;
 			Bounds b = c.bounds;
 			Vector3 p = ray.GetPoint(d), normal = -ray.direction;
 			for (int i = 0; i < 3; i++)

@@ -47,14 +47,14 @@ namespace Game.Tests
 			f.baseGame = new GameObject("BaseGame");
 			f.baseGame.SetActive(false);
 			Ground(f.baseGame, "ground", "terrain", new Vector3(0, -1, 0), new Vector3(4000, 2, 4000));
-			Ground(f.baseGame, "takeoff", "Untagged", new Vector3(0, -0.9f, 0), new Vector3(40, 2, 600));
-			Ground(f.baseGame, "takeoffenemy", "Untagged", new Vector3(1000, -0.9f, 0), new Vector3(40, 2, 600));
+			Ground(f.baseGame, "takeoff", "Untagged", new Vector3(0, -0.9f, 0), new Vector3(600, 2, 1200));
+			Ground(f.baseGame, "takeoffenemy", "Untagged", new Vector3(1500, -0.9f, 0), new Vector3(600, 2, 1200));
 			f.friendSpawn = new GameObject("spawnFriend").transform;
 			f.friendSpawn.parent = f.baseGame.transform;
 			f.friendSpawn.position = new Vector3(0, 1.5f, -250);
 			f.enemySpawn = new GameObject("spawnEnemy").transform;
 			f.enemySpawn.parent = f.baseGame.transform;
-			f.enemySpawn.position = new Vector3(1000, 1.5f, -250);
+			f.enemySpawn.position = new Vector3(1500, 1.5f, -250);
 			BaseSceneManager scene = f.baseGame.AddComponent<BaseSceneManager>();
 
 			GameObject airplane = new GameObject("airplane");
@@ -67,6 +67,7 @@ namespace Game.Tests
 			f.plane = Scenes.Wire(airplane.AddComponent<MovingAirplane>());
 			f.network = Scenes.Wire(airplane.AddComponent<NetworkAirplane>());
 			f.plane.underWater = underwater;
+			underwater.movingAirplane = f.plane;
 			f.plane.network = f.network;
 			f.plane.audioSource = new[] { airplane.AddComponent<AudioSource>(), airplane.AddComponent<AudioSource>() };
 			f.plane.carriersLoadOnEnable = new LoadOnEnable[0];
@@ -82,7 +83,12 @@ namespace Game.Tests
 
 			GameObject gun = new GameObject("gun");
 			gun.transform.parent = f.baseGame.transform;
-			Scenes.Wire(gun.AddComponent<GunTrajectory>());
+			Scenes.Wire(gun.AddComponent<GunTrajectory>()).bullet = Scenes.Prefab("bullet", b => b.AddComponent<BulletScript>());
+			f.plane.bomb = Scenes.Prefab("bomb", b =>
+			{
+				b.AddComponent<Rigidbody>();
+				b.AddComponent<BombTrajectory>().explosion = Scenes.Prefab("explosion", e => e.AddComponent<AudioSource>());
+			});
 			f.plane.bombCamera = Scenes.Child<BombCamera>(f.baseGame, "bombCamera");
 			Scenes.Child<RepairBar>(f.baseGame, "Reporting");
 
@@ -100,6 +106,10 @@ namespace Game.Tests
 			f.screen.bulletLine = Scenes.Child<BulletLine>(holder, "bulletLine");
 			f.screen.bulletLine2 = Scenes.Child<BulletLine>(holder, "bulletLine2");
 			Scenes.Wire(f.screen);
+			GameObject crack = new GameObject("glassShot");
+			crack.transform.parent = f.screen.hud;
+			crack.SetActive(false);
+			f.screen.glassShots = new[] { crack };
 			f.screen.targetGUI.AddComponent<MeshRenderer>().sharedMaterial = new Material();
 			f.screen.joystickGUI.AddComponent<MeshRenderer>().sharedMaterial = new Material();
 			f.plane.screenManager = f.screen;

@@ -47,5 +47,93 @@ namespace Game.Tests
 			Input.SetAxis("Throttle", 0);
 			Assert.False(f.Character.isRealCrash());
 		}
+
+		/// <summary>A tank target of the mission: it burns under fire and goes when bombed.</summary>
+		static TankCollider Target(Flight f, Vector3 at)
+		{
+			GameObject tank = new GameObject("enemyTank", typeof(BoxCollider), typeof(ParticleEmitter));
+			tank.transform.parent = f.baseGame.transform;
+			tank.transform.position = at;
+			tank.transform.localScale = new Vector3(6, 6, 6);
+			return tank.AddComponent<TankCollider>();
+		}
+
+		static Flight Airborne()
+		{
+			SmartFoxManager.Instance.displayScreenJoystick = false;
+			Flight f = Flight.Build();
+			Scenes.Wait(() => f.Character != null, 1);
+			Input.SetAxis("Throttle", 1);
+			Scenes.Wait(() => f.plane.transform.position.y > 30, 30);
+			Input.SetAxis("Throttle", 0);
+			return f;
+		}
+
+		[Fact]
+		public void TheGunsHitWhatIsAhead()
+		{
+			Flight f = Airborne();
+			TankCollider target = Target(f, f.plane.transform.position + f.plane.transform.forward * 60);
+			Input.SetKey("space", true);
+			Assert.True(Scenes.Wait(() => target.destroyed, 1));
+			Input.SetKey("space", false);
+			Assert.True(target.GetComponent<ParticleEmitter>().emit);
+		}
+
+		[Fact]
+		public void ABombFallsOnWhatIsBelowAndThenThereAreNoMore()
+		{
+			Flight f = Airborne();
+			Assert.Equal(1, f.plane.numberOfBombs);
+			f.screen.BombButtonPress();
+			Assert.Equal(0, f.plane.numberOfBombs);
+			BombTrajectory bomb = Object.FindObjectOfType<BombTrajectory>();
+			Vector3 v = bomb.GetComponent<Rigidbody>().velocity;
+			float fall = (v.y + Mathf.Sqrt(v.y * v.y + 2 * 9.81f * (bomb.transform.position.y - 4))) / 9.81f;
+			TankCollider target = Target(f, new Vector3(bomb.transform.position.x + v.x * fall, 1, bomb.transform.position.z + v.z * fall));
+			Assert.True(Scenes.Wait(() => target.destroyed, 10));
+			Assert.True(Scenes.Wait(() => target == null, 31));
+			f.screen.BombButtonPress();
+			Assert.Equal(LanguageScript.Instance.getLanguage("OutOfBombs"), f.missions.warnings.text.Text);
+		}
+
+		[Fact]
+		public void HitsCountAfterTheSpawnImmunityAndTheLastOneEndsTheFlightAsAFastLandingDoes()
+		{
+			SmartFoxManager.Instance.displayScreenJoystick = false;
+			Flight f = Flight.Build();
+			Scenes.Wait(() => f.Character != null, 1);
+			f.screen.gotHit(3, "-1", "", "");
+			Assert.Equal(SmartFoxManager.hitNumber, f.Character.hitNumber);
+			Scenes.Wait(() => false, 5);
+			f.screen.gotHit(3, "-1", "", "");
+			Assert.Equal(SmartFoxManager.hitNumber - 3, f.Character.hitNumber);
+			Assert.False(f.screen.displayMenu.gameObject.activeSelf);
+			Assert.True(f.screen.hud.GetComponentsInChildren<Transform>(true).Length > 2);
+			while (!f.plane.isDead()) f.screen.gotHit(3, "-1", "", "");
+			Assert.True(f.screen.displayMenu.gameObject.activeSelf);
+			Assert.Equal(LanguageScript.Instance.getLanguage("Retry"), f.screen.displayMenu.leftButton.Text);
+
+			// Flown into the ground, the plane crashes.
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Test");
+			f = Airborne();
+			Hold("Vertical", 1, 8);
+			Assert.True(f.Character.isRealCrash());
+			Assert.Equal(LanguageScript.Instance.getLanguage("Crashed"), f.screen.displayMenu.message.Text);
+		}
+
+		[Fact]
+		public void StoppedOnTheOwnBaseThePlaneGetsItsBombsBack()
+		{
+			Flight f = Airborne();
+			f.screen.BombButtonPress();
+			Assert.Equal(0, f.plane.numberOfBombs);
+			Input.SetAxis("Throttle", -1);
+			Assert.True(Scenes.Wait(() => f.plane.isAirplaneGrounded(), 60));
+			Input.SetAxis("Throttle", 0);
+			Input.SetKey("x", true);
+			Assert.True(Scenes.Wait(() => f.plane.numberOfBombs == 1, 10));
+			Input.SetKey("x", false);
+		}
 	}
 }
