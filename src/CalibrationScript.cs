@@ -80,7 +80,7 @@ public class CalibrationScript : MonoBehaviour {
 		terrainManager.SetSkyQuality(QualityManager.Two.sky);
 		terrainManager.SetTerrainQuality(QualityManager.Two.terrain, TerrainWeatherType.Sun,QualityManager.Two.trees);
 		trees.gameObject.SetActive(QualityManager.Two.trees && QualityManager.Two.terrain!=QualityManager.TerrainType.Super);
-		waterManager.EnableWater(QualityManager.Three.detailedWater);
+		waterManager.EnableWater(QualityManager.Two.detailedWater);
 		nextLevel="Three";
 		Invoke("loadingDisplay",timeBetweenLevels);
 		strings+="Level 1: "+this.getFpsInInterval()+" FPS\n";

@@ -31,9 +31,9 @@ public class FishMovements : MonoBehaviour {
 	void OnCollisionEnter(Collision collision){
 		Debug.Log("Collision");
 		foreach (ContactPoint contact in collision.contacts){
-			// Sets the target to maxDist along the contact normal, measured from the world origin
-			// rather than the start point; with several contacts, the last one wins.
-			rndShift = maxDist*contact.normal;
+			// Sets the target to maxDist along the contact normal from the start point; with
+			// several contacts, the last one wins.
+			rndShift = startingPoint + maxDist*contact.normal;
 			rndShift.y = startingPoint.y;
 		}
 	}

@@ -32,7 +32,7 @@ public class GraphicsMenu : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		labelSizeSlider.Value = SmartFoxManager.Instance.LabelSizes;
+		labelSizeSlider.Value = (SmartFoxManager.Instance.LabelSizes - 0.2f) / 0.8f;
 		labelSample.localScale = Vector3.one * SmartFoxManager.Instance.LabelSizes;
 
 		// Toggle state 0 means enabled and 1 disabled; Save reads StateNum the same way.

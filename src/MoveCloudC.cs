@@ -43,7 +43,7 @@ public class MoveCloudC : MonoBehaviour {
 		pos.z = (float)((startPos.z + dist + timeInSeconds * randomSpeed) % (dist * 2f)) - dist;
 
 		if (pos.z > dist - 100)
-			scaleParticles ((pos.z - dist) / 100); // transparent to solid
+			scaleParticles ((dist - pos.z) / 100); // transparent to solid
 		else if(pos.z < -(dist - 100))
 			scaleParticles ((pos.z + dist) / 100);// solid to transparent
 		transform.localPosition = pos;

@@ -21,6 +21,20 @@ public class UniStormWeatherSystem_C : MonoBehaviour
 	public float startTime;
 	public MonoBehaviour movingAirplane;
 
+	// The asset's prefab holds its sun, moon and lightning light.
+	void Awake()
+	{
+		if (sun == null) sun = Light("Sun");
+		if (moon == null) moon = Light("Moon");
+		if (lightSource == null) lightSource = Light("Lightning");
+	}
+	Light Light(string name)
+	{
+		GameObject go = new GameObject(name, typeof(Light));
+		go.transform.parent = transform;
+		return go.GetComponent<Light>();
+	}
+
 	void Start()
 	{
 		startTime = startTimeNumber > 0 ? startTimeNumber / 24f : (hourCounter + minuteCounter / 60f) / 24f;

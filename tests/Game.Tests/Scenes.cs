@@ -94,7 +94,7 @@ namespace Game.Tests
 				menus.transform.parent = root.transform;
 				menu.main = Wire(menus.AddComponent<MainMenu>());
 				menus.AddComponent<ScaleMenu>().mainMenu = menu.main;
-				foreach (string panel in new[] { "Menu", "ChooseLoginOrRegister", "LoginScreen", "About", "Register", "ServersScreen", "PurchaseSubscription", "PurchasePoints", "MissionList", "Mission1", "Mission2" })
+				foreach (string panel in new[] { "Menu", "ChooseLoginOrRegister", "LoginScreen", "About", "Register", "ServersScreen", "PurchaseSubscription", "PurchasePoints", "MissionList", "Mission1", "Mission2", "Settings", "Graphics", "Keyboard", "Movement" })
 				{
 					GameObject p = new GameObject(panel);
 					p.transform.parent = menu.main.panel.transform;
@@ -105,6 +105,8 @@ namespace Game.Tests
 				menu.register = Wire(Panel(menu.main, "Register").AddComponent<FacebookRegisterScript>());
 				menu.register.mainMenu = menu.main;
 				menu.register.buttons = new AutoSpriteControlBase[] { menu.register.usernameTxt };
+				Wire(Panel(menu.main, "Graphics").AddComponent<GraphicsMenu>()).panel = menu.main.panel;
+				Wire(Panel(menu.main, "Keyboard").AddComponent<KeyboardScreen>()).panel = menu.main.panel;
 				MissionIntroScript list = Panel(menu.main, "MissionList").AddComponent<MissionIntroScript>();
 				list.myskin = new GUISkin();
 				Wire(list).missionManager = missions;
