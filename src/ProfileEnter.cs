@@ -1006,11 +1006,15 @@ public class ProfileEnter : MonoBehaviour
 
 			reportbt = ((ChatItem)tempBt.Data).rejectBt;
             reportbt.gameObject.SetActive(true);
+            // A row gets its handlers the first time it is selected only.
+            bool firstSelection = reportbt.Data == null;
             reportbt.Data = tempBt.Data;
             reportbt.Text = LanguageScript.Instance.getLanguage("Report");
-            reportbt.AddValueChangedDelegate(reportThisGuy);
-
-			tempBt.AddValueChangedDelegate(displayInfo);
+            if (firstSelection)
+            {
+                reportbt.AddValueChangedDelegate(reportThisGuy);
+                tempBt.AddValueChangedDelegate(displayInfo);
+            }
 		}
 	}
 
@@ -1038,14 +1042,13 @@ public class ProfileEnter : MonoBehaviour
 			report = ((ChatItem)tempBt.Data).userid;
 			reportInfo = string.Empty;
 
-			// The report is sent only on the Oculus path. Otherwise ignoringClicks stays set until
-			// reactivateReport is called.
+			// On Oculus the reason says where the report came from.
 			if (InputManager.isOculus)
 			{
 				reportInfo = "from oculus";
-				Invoke("reactivateReport", 2.0f);
-				StartCoroutine(SendReport(report, reportInfo));
 			}
+			Invoke("reactivateReport", 2.0f);
+			StartCoroutine(SendReport(report, reportInfo));
 		}
 	}
 

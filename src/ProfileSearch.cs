@@ -651,12 +651,8 @@ public class ProfileSearch : MonoBehaviour {
 							bts[0].rankNumber.Text=pilots[i++];
 							bts[0].lastSeenDaysAgo=int.Parse(pilots[i++]);
 
-							string squadronranking=pilots[i++];
-							if (squadronranking!="0") {
-								// Writes into the shared detail label rather than the row, so the
-								// last pilot with a non-zero value wins.
-								lbSquadronRanking2.Text=squadronranking;
-							} 
+							// The squadron ranking is shown with the pilot's details.
+							i++;
 							
 							bts[0].playerName.Text=pilots[i++];
 							string rankName=pilots[i++];

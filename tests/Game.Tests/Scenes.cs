@@ -94,7 +94,7 @@ namespace Game.Tests
 				menus.transform.parent = root.transform;
 				menu.main = Wire(menus.AddComponent<MainMenu>());
 				menus.AddComponent<ScaleMenu>().mainMenu = menu.main;
-				foreach (string panel in new[] { "Menu", "ChooseLoginOrRegister", "LoginScreen", "About", "Register", "ServersScreen", "PurchaseSubscription", "PurchasePoints", "MissionList", "Mission1", "Mission2", "Settings", "Graphics", "Keyboard", "Movement" })
+				foreach (string panel in new[] { "Menu", "ChooseLoginOrRegister", "LoginScreen", "About", "Register", "ServersScreen", "PurchaseSubscription", "PurchasePoints", "MissionList", "Mission1", "Mission2", "Settings", "Graphics", "Keyboard", "Movement", "ProfileEnter", "ProfileSearch", "FriendList", "SquadronEntry", "OrcsAds" })
 				{
 					GameObject p = new GameObject(panel);
 					p.transform.parent = menu.main.panel.transform;
@@ -107,6 +107,31 @@ namespace Game.Tests
 				menu.register.buttons = new AutoSpriteControlBase[] { menu.register.usernameTxt };
 				Wire(Panel(menu.main, "Graphics").AddComponent<GraphicsMenu>()).panel = menu.main.panel;
 				Wire(Panel(menu.main, "Keyboard").AddComponent<KeyboardScreen>()).panel = menu.main.panel;
+				GameObject alert = new GameObject("alertPrefab");
+				alert.transform.parent = root.transform;
+				Wire(alert.AddComponent<AlertScript>());
+				ProfileSearch search = Wire(Panel(menu.main, "ProfileSearch").AddComponent<ProfileSearch>());
+				search.menu = menu.main;
+				search.panel = menu.main.panel;
+				search.alertPrefab = alert;
+				search.profileItem = Row<ProfileInfoItem>(root);
+				search.buttons = new AutoSpriteControlBase[] { search.insertionButton, search.editButton, search.kickButton };
+				ProfileEnter profile = Wire(Panel(menu.main, "ProfileEnter").AddComponent<ProfileEnter>());
+				profile.menu = menu.main;
+				profile.panel = menu.main.panel;
+				profile.profileSearch = search;
+				profile.chatItem = ChatRow(root);
+				profile.buttons = new[] { profile.insertionButton };
+				profile.pilotButtons = new AutoSpriteControlBase[] { profile.sendBt };
+				profile.editButtons = new AutoSpriteControlBase[] { profile.sendClanBt };
+				FriendList friends = Wire(Panel(menu.main, "FriendList").AddComponent<FriendList>());
+				friends.menu = menu.main;
+				friends.panel = menu.main.panel;
+				friends.profileSearch = search;
+				friends.alertPrefab = alert;
+				friends.profileItem = Row<FriendInfoItem>(root);
+				friends.buttons = new AutoSpriteControlBase[] { friends.acceptBt, friends.rejectBt };
+				Wire(Panel(menu.main, "OrcsAds").AddComponent<OrcsAds>()).panel = menu.main.panel;
 				MissionIntroScript list = Panel(menu.main, "MissionList").AddComponent<MissionIntroScript>();
 				list.myskin = new GUISkin();
 				Wire(list).missionManager = missions;
@@ -143,6 +168,15 @@ namespace Game.Tests
 			row.gameObject.AddComponent<UIListItemContainer>();
 			row.gameObject.SetActive(false);
 			return row.gameObject;
+		}
+
+		/// <summary>A row template of a list (kept inactive) with its item holder.</summary>
+		static GameObject Row<T>(GameObject root) where T : Component
+		{
+			T item = Child<T>(root, typeof(T).Name);
+			item.gameObject.AddComponent<UIListItemContainer>();
+			item.gameObject.SetActive(false);
+			return item.gameObject;
 		}
 
 		static T Zone<T>(ServerList list, int zone) where T : ServerInfo

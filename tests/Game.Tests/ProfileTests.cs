@@ -1,0 +1,124 @@
+using System.Linq;
+using Server;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ProfileTests : GameTest
+	{
+		public ProfileTests(GameFixture fixture) : base(fixture) { }
+
+		/// <summary>A pilot of this test's own in the squadron, logged in to the web server.</summary>
+		Pilot LogIn(string name)
+		{
+			Pilot p = Fixture.State.Register(name, name + "@example.com", "pw", "");
+			p.RankId = 5;
+			p.RankName = "Sergeant";
+			p.Kills = 1234;
+			p.ClanId = 1;
+			p.ClanRankId = 3;
+			SmartFoxManager.Instance.gamePlayer = name;
+			SmartFoxManager.Instance.email = p.Email;
+			SmartFoxManager.Instance.password = "pw";
+			return p;
+		}
+
+		static T Open<T>(Menu menu, string panel) where T : Component
+		{
+			menu.game.DisplayPanelInMenu(panel);
+			Assert.True(Scenes.Wait(() => menu.Showing(panel)));
+			return Scenes.Panel(menu.Live, panel).GetComponent<T>();
+		}
+
+		static string[] Rows(UIScrollList list)
+		{
+			return Enumerable.Range(0, list.Count).Select(i => list.GetItem(i).gameObject.GetComponent<ChatItem>().msg.Text).ToArray();
+		}
+
+		int Requests(string path) { lock (Fixture.Web.Requests) return Fixture.Web.Requests.Count(r => r == path); }
+
+		[Fact]
+		public void TheProfileShowsThePilotAndARenameIsKeptUnlessBlankOrTaken()
+		{
+			Pilot pilot = LogIn("Renamer");
+			Menu menu = Scenes.MenuScene();
+			ProfileEnter profile = Open<ProfileEnter>(menu, "ProfileEnter");
+			Assert.True(Scenes.Wait(() => profile.lbKills2.Text == "1,234", 3));
+			Assert.Equal("Renamer", profile.lbName.Text);
+			Assert.Equal("Sergeant (5)", profile.lbRankName.Text);
+			Assert.Equal("$1,000", profile.lbSavings.Text);
+			Assert.Equal("Camel Flight", profile.lbSquadronName.Text);
+
+			profile.EditName();
+			Assert.Equal("Renamer", profile.pilotName.Text);
+			profile.pilotName.Text = "Ginger";
+			profile.SaveName();
+			Assert.True(Scenes.Wait(() => Requests("/server/changename.php") == 1));
+			Scenes.Wait(() => false, 0.5f);
+			Assert.Equal("Renamer", profile.lbName.Text);
+
+			profile.EditName();
+			profile.pilotName.Text = "  ";
+			profile.SaveName();
+			Scenes.Wait(() => false, 0.5f);
+			Assert.Equal(1, Requests("/server/changename.php"));
+
+			profile.EditName();
+			profile.pilotName.Text = "Renamed";
+			profile.SaveName();
+			Assert.True(Scenes.Wait(() => profile.lbName.Text == "Renamed"));
+			Assert.Equal("Renamed", pilot.Name);
+			Assert.Equal("Renamed", SmartFoxManager.Instance.gamePlayer);
+		}
+
+		[Fact]
+		public void TheMenuChatShowsAndPostsLinesAndAReportIsSent()
+		{
+			Pilot pilot = LogIn("Chatter");
+			Menu menu = Scenes.MenuScene();
+			ProfileEnter profile = Open<ProfileEnter>(menu, "ProfileEnter");
+			Assert.True(Scenes.Wait(() => Rows(profile.scrollList).Any(r => r.Contains("Anyone up for a dogfight?")), 3));
+			Assert.Contains(Rows(profile.clanScrollList), r => r.Contains("Camel Flight meets at dawn."));
+
+			// Lines keep coming, and a posted one comes back.
+			Fixture.State.Say(Fixture.State.FindByName("Ginger"), -1, "Who is flying tonight?");
+			Assert.True(Scenes.Wait(() => Rows(profile.scrollList).Any(r => r.Contains("Who is flying tonight?")), 6));
+			profile.formMessage.Text = "Me!";
+			profile.Send();
+			Assert.True(Scenes.Wait(() => Rows(profile.scrollList).Any(r => r.StartsWith("Chatter: Me!")), 3));
+			int rows = profile.scrollList.Count;
+			profile.formMessage.Text = "";
+			profile.Send();
+			Scenes.Wait(() => false, 6);
+			Assert.Equal(rows, profile.scrollList.Count);
+
+			// A row tapped twice shows its buttons once; its Report sends the report and lets go of the clicks.
+			ChatItem row = Enumerable.Range(0, profile.scrollList.Count).Select(i => profile.scrollList.GetItem(i).gameObject.GetComponent<ChatItem>()).First(c => c.msg.Text.Contains("Who is flying"));
+			Scenes.Tap(row.msg);
+			Assert.True(row.rejectBt.gameObject.activeSelf);
+			Scenes.Tap(row.rejectBt);
+			Assert.True(Scenes.Wait(() => Fixture.State.Reports.Any(r => r.StartsWith(Fixture.State.FindByName("Ginger").Id + "|" + pilot.Id)), 3));
+			Scenes.Wait(() => false, 2.1f);
+
+			// Selected again, the row's Info opens the pilot's profile once.
+			int profiles = Requests("/server/pilotInfo.php");
+			Scenes.Tap(row.msg);
+			Scenes.Tap(row.infoBt);
+			Assert.True(menu.Showing("ProfileSearch"));
+			Scenes.Wait(() => false, 1);
+			Assert.Equal(profiles + 1, Requests("/server/pilotInfo.php"));
+		}
+
+		[Fact]
+		public void ABannedPilotGetsNoChat()
+		{
+			LogIn("Banned").Banned = true;
+			Menu menu = Scenes.MenuScene();
+			ProfileEnter profile = Open<ProfileEnter>(menu, "ProfileEnter");
+			Scenes.Wait(() => false, 3);
+			Assert.DoesNotContain(Rows(profile.scrollList), r => r.Contains("Anyone up for a dogfight?"));
+			Assert.Equal(0, Requests("/management/chat/getChat.php"));
+		}
+	}
+}
