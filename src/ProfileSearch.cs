@@ -718,6 +718,8 @@ public class ProfileSearch : MonoBehaviour {
 			header.SetActive(true);
 			ProfileInfoItem item=(ProfileInfoItem) obj.Data;
 			lbRanking2.Text=item.rankNumber.Text;
+			// The row carries no squadron ranking; the detail shows none rather than another pilot's.
+			lbSquadronRanking2.Text="-";
 			lbName.Text=item.playerName.Text;
 			lbName2.Text=lbName.Text;
 			lbRankName.Text=item.rankName.Text;

@@ -114,11 +114,94 @@ namespace Game.Tests
 		public void ABannedPilotGetsNoChat()
 		{
 			LogIn("Banned").Banned = true;
+			int polls = Requests("/management/chat/getChat.php");
 			Menu menu = Scenes.MenuScene();
 			ProfileEnter profile = Open<ProfileEnter>(menu, "ProfileEnter");
 			Scenes.Wait(() => false, 3);
 			Assert.DoesNotContain(Rows(profile.scrollList), r => r.Contains("Anyone up for a dogfight?"));
-			Assert.Equal(0, Requests("/management/chat/getChat.php"));
+			Assert.Equal(polls, Requests("/management/chat/getChat.php"));
+		}
+
+		static ProfileInfoItem[] Pilots(ProfileSearch search)
+		{
+			return Enumerable.Range(0, search.clanScrollList.Count).Select(i => search.clanScrollList.GetItem(i).gameObject.GetComponent<ProfileInfoItem>()).ToArray();
+		}
+
+		[Fact]
+		public void ThePilotSearchListsTheMatchesAndShowsAPilotsProfile()
+		{
+			LogIn("Searcher");
+			Menu menu = Scenes.MenuScene();
+			ProfileSearch search = Open<ProfileSearch>(menu, "ProfileSearch");
+			Assert.True(Scenes.Wait(() => Pilots(search).Any(p => p.playerName.Text == "Richthofen"), 3));
+			search.formMessage.Text = "ging";
+			search.formMessage.Commit();
+			Assert.True(Scenes.Wait(() => Pilots(search).Length == 1 && Pilots(search)[0].playerName.Text == "Ginger", 3));
+
+			// Shown after a profile that had a squadron ranking, the row shows its own details and none of that.
+			search.LoadPilotInfo(Fixture.State.FindByName("Biggles").Id.ToString());
+			Assert.True(Scenes.Wait(() => search.lbName.Text == "Biggles", 3));
+			Assert.Equal("1", search.lbSquadronRanking2.Text);
+			Scenes.Tap(Pilots(search)[0].button);
+			Assert.Equal("Ginger", search.lbName.Text);
+			Assert.Equal("Camel Flight", search.lbSquadronName.Text);
+			Assert.Equal("-", search.lbSquadronRanking2.Text);
+
+			search.formMessage.Text = "nobody here";
+			search.formMessage.Commit();
+			Assert.True(Scenes.Wait(() => Pilots(search).Length == 1 && Pilots(search)[0].playerName.Text == "None", 3));
+		}
+
+		[Fact]
+		public void AnOfficerSetsRanksAndKicksAndTheOwnerHandsOverTheSquadron()
+		{
+			Pilot owner = LogIn("Owner");
+			owner.ClanRankId = 4;
+			Pilot member = Fixture.State.Register("Member", "member@example.com", "pw", "");
+			member.ClanId = 1;
+			Pilot rookie = Fixture.State.Register("Rookie", "rookie@example.com", "pw", "");
+			rookie.ClanId = 1;
+			Menu menu = Scenes.MenuScene();
+			ProfileEnter profile = Open<ProfileEnter>(menu, "ProfileEnter");
+			Assert.True(Scenes.Wait(() => SmartFoxManager.Instance.myClanRankId == 4, 3));
+			profile.PilotsPressed();
+			ProfileSearch search = Scenes.Panel(menu.Live, "ProfileSearch").GetComponent<ProfileSearch>();
+			Assert.True(Scenes.Wait(() => Pilots(search).Length > 1, 3));
+			search.formMessage.Text = "Rookie";
+			search.formMessage.Commit();
+			Assert.True(Scenes.Wait(() => Pilots(search).Length == 1 && Pilots(search)[0].playerName.Text == "Rookie", 3));
+			Scenes.Tap(Pilots(search)[0].button);
+			Assert.True(search.editButton.gameObject.activeSelf);
+
+			search.Edit();
+			Assert.True(search.kickButton.gameObject.activeSelf);
+			search.rankWingCommander();
+			search.SaveRank();
+			Assert.True(Scenes.Wait(() => rookie.ClanRankId == 1, 3));
+			Scenes.Wait(() => false, 0.6f);
+			search.Kick();
+			search.ConfirmedKick();
+			Assert.True(Scenes.Wait(() => rookie.ClanId == -1, 3));
+
+			// The squadron goes to another member: its owner becomes an Air Marshal.
+			Scenes.Wait(() => false, 0.6f);
+			search.formMessage.Text = "Member";
+			search.formMessage.Commit();
+			Assert.True(Scenes.Wait(() => Pilots(search).Length == 1 && Pilots(search)[0].playerName.Text == "Member", 3));
+			Scenes.Tap(Pilots(search)[0].button);
+			search.Edit();
+			search.rankMoraf();
+			search.SaveRank();
+			Assert.True(search.switchOwnerPanel.activeSelf);
+			search.SwitchSquadronOwner();
+			Assert.True(Scenes.Wait(() => member.ClanRankId == 4, 3));
+			Assert.Equal(3, owner.ClanRankId);
+			Assert.Equal(3, SmartFoxManager.Instance.myClanRankId);
+
+			// Below Air Marshal the Edit button stays hidden for a plain member.
+			SmartFoxManager.Instance.myClanRankId = 2;
+			Scenes.Tap(Pilots(search)[0].button);
+			Assert.False(search.editButton.gameObject.activeSelf);
 		}
 	}
 }

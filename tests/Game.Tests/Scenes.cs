@@ -116,6 +116,8 @@ namespace Game.Tests
 				search.alertPrefab = alert;
 				search.profileItem = Row<ProfileInfoItem>(root);
 				search.buttons = new AutoSpriteControlBase[] { search.insertionButton, search.editButton, search.kickButton };
+				search.rankButtons = new AutoSpriteControlBase[5];
+				for (int i = 0; i < 5; i++) search.rankButtons[i] = Child<UIStateToggleBtn>(search.editPanel, "rank" + i);
 				ProfileEnter profile = Wire(Panel(menu.main, "ProfileEnter").AddComponent<ProfileEnter>());
 				profile.menu = menu.main;
 				profile.panel = menu.main.panel;
