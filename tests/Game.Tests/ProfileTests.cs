@@ -203,5 +203,75 @@ namespace Game.Tests
 			Scenes.Tap(Pilots(search)[0].button);
 			Assert.False(search.editButton.gameObject.activeSelf);
 		}
+
+		static FriendInfoItem[] Friends(UIScrollList list)
+		{
+			return Enumerable.Range(0, list.Count).Select(i => list.GetItem(i).gameObject.GetComponent<FriendInfoItem>()).ToArray();
+		}
+
+		[Fact]
+		public void FriendsAndRequestsAreAcceptedRejectedRemovedAndAsked()
+		{
+			Pilot me = LogIn("Friendly");
+			Pilot old = Fixture.State.FindByName("Algy"), asking = Fixture.State.FindByName("Richthofen"), pest = Fixture.State.FindByName("Ginger");
+			me.Friends.Add(old.Id);
+			old.Friends.Add(me.Id);
+			me.Requests.Add(asking.Id);
+			me.Requests.Add(pest.Id);
+			Menu menu = Scenes.MenuScene();
+			FriendList list = Open<FriendList>(menu, "FriendList");
+			Assert.True(Scenes.Wait(() => Friends(list.requestsScrollList).Length == 2 && Friends(list.friendsScrollList).Any(f => f.pilotName == "Algy"), 3));
+
+			list.RequestsTab();
+			Scenes.Tap(Friends(list.requestsScrollList).First(f => f.pilotName == "Richthofen").button);
+			list.AddOrAccept();
+			list.alert.OkPressed();
+			Assert.True(Scenes.Wait(() => Friends(list.friendsScrollList).Any(f => f.pilotName == "Richthofen"), 3));
+			Assert.Contains(asking.Id, me.Friends);
+
+			Scenes.Tap(Friends(list.requestsScrollList).First(f => f.pilotName == "Ginger").button);
+			list.RemoveOrReject();
+			list.alert.OkPressed();
+			Assert.True(Scenes.Wait(() => !me.Requests.Contains(pest.Id), 3));
+			Assert.True(Scenes.Wait(() => Friends(list.requestsScrollList).All(f => f.pilotName != "Ginger"), 3));
+
+			list.FriendsTab();
+			Scenes.Tap(Friends(list.friendsScrollList).First(f => f.pilotName == "Algy").button);
+			Assert.False(list.acceptBt.gameObject.activeSelf);
+			list.RemoveOrReject();
+			list.alert.OkPressed();
+			Assert.True(Scenes.Wait(() => Friends(list.friendsScrollList).All(f => f.pilotName != "Algy"), 3));
+			Assert.DoesNotContain(old.Id, me.Friends);
+
+			// From the pilot search: a request is sent, and asking twice is refused.
+			list.PilosPressed();
+			ProfileSearch search = Scenes.Panel(menu.Live, "ProfileSearch").GetComponent<ProfileSearch>();
+			Assert.True(Scenes.Wait(() => Pilots(search).Length > 1, 3));
+			Scenes.Tap(Pilots(search).First(p => p.playerName.Text == "Biggles").button);
+			search.AddFriend();
+			search.alert.OkPressed();
+			Assert.True(Scenes.Wait(() => Fixture.State.FindByName("Biggles").Requests.Contains(me.Id), 3));
+			Assert.True(Scenes.Wait(() => search.alert.lbAlert.Text == "The request has been sent.", 1));
+			search.AddFriend();
+			search.alert.OkPressed();
+			Assert.True(Scenes.Wait(() => search.alert.lbAlert.Text == "You've already sent a request to this pilot.", 3));
+		}
+
+		[Fact]
+		public void FriendsAreInvitedOnlyOnceSignedIn()
+		{
+			LogIn("Inviter");
+			Menu menu = Scenes.MenuScene();
+			FriendList list = Open<FriendList>(menu, "FriendList");
+			int invitations = Fixture.State.Invitations.Count;
+			Facebook.FB.PickFriends("501", "502");
+			list.FacebookBt();
+			Scenes.Wait(() => false, 1);
+			Assert.Equal(invitations, Fixture.State.Invitations.Count);
+
+			Facebook.FB.HandIdentity("9001", "Inviter", "inviter@example.com");
+			list.FacebookBt();
+			Assert.True(Scenes.Wait(() => Fixture.State.Invitations.Contains("9001:501,502"), 3));
+		}
 	}
 }

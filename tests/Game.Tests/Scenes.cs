@@ -87,6 +87,7 @@ namespace Game.Tests
 			menu.game.pilot = Prefab("pilot", p => { });
 			menu.game.airplaneSelectionPrefab = Prefab("preHangar", root => menu.hangar = Hangar(root));
 			Child<GUIInit>(holder, "GUIInit").cameras = new GameObject[2];
+			menu.game.facebookRegistration = Child<FacebookRegistration>(holder, "facebook");
 			holder.SetActive(true);
 			Prefab("preMenus", root =>
 			{
