@@ -92,6 +92,7 @@ public class FlagController : MonoBehaviour {
 				if(position != Vector3.zero) {
 					tr.position = position;
 					tr.rotation = rotation;
+					atBase = false;
 				}
 				flagHouseSparks.SetActive(false);
 			} else {

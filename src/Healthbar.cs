@@ -11,12 +11,15 @@ public class Healthbar : MonoBehaviour, Colisionable
 	public Transform bar;
 
 	private bool down;
+	// The hits the fan started with (the room's zepFan value), taken at the first hit.
+	private float full;
 
 	public void gotHit(float power)
 	{
 		if (down) return;
+		if (full <= 0) full = hitsLeft;
 		hitsLeft -= power;
-		if (bar != null) bar.localScale = new Vector3(Mathf.Max(0, hitsLeft) / 10f, 1, 1);
+		if (bar != null) bar.localScale = new Vector3(Mathf.Max(0, hitsLeft) / full, 1, 1);
 		if (hitsLeft <= 5 && smoke != null) smoke.emit = true;
 		if (hitsLeft > 0) return;
 		down = true;

@@ -89,7 +89,8 @@ public class NetworkAirplane : MonoBehaviour {
 		internal float resettimestamp = 0f;
 	}
 
-	private string showAlert = null;
+	// Registration, connection and login errors go to the chat feed.
+	private string showAlert { set { if (value != null && ChatWindow.Instance() != null) ChatWindow.Instance().AddSystemMessage(value); } }
 
 	/// <summary>
 	/// Milliseconds of delay for remote rendering; see doPhysics.
@@ -101,7 +102,8 @@ public class NetworkAirplane : MonoBehaviour {
 	private int m_Immunity = 15;
 	int m_ExpiredBackTime = 4000; //the time to remove the dead players
 	private int m_ExtrapolationLimit = 500;
-	private long lastPackageTime = 0;
+	// The newest movement stamp seen from each sender, by user id.
+	private Dictionary<int, long> lastPackageTimes = new Dictionary<int, long>();
 
 	public CarrierMultiplayerMove[] carriers;
 	private bool restarting = false;
@@ -816,8 +818,8 @@ public class NetworkAirplane : MonoBehaviour {
 
             obj.PutFloat("r", speed);
 
-            // Tick count, so receivers can drop packets that are not newer than the last one (see
-            // lastPackageTime).
+            // Tick count, so receivers can drop packets that are not newer than the sender's last
+            // one (see lastPackageTimes).
             obj.PutLong("t", System.Convert.ToInt64(System.Environment.TickCount));
 
             try
@@ -1452,17 +1454,16 @@ public class NetworkAirplane : MonoBehaviour {
 				string cmd = (string)evt.Params["cmd"];
 			    ISFSObject dataObj = (SFSObject)evt.Params["params"];
 
-				// Every movement command drops any packet whose sender tick is not newer than
-				// lastPackageTime. That single field is shared by all remote players and all four
-				// movement commands, so one player's larger tick count can make packets from
-				// others fall below it.
+				// Every movement command drops any packet whose sender tick is not newer than the
+				// last one seen from that sender.
 				if(cmd == "m") {
 					long time = dataObj.GetLong("t");
 					// Packet time "t" is the sender's Environment.TickCount, which the server
 					// passes on; the value stored in gpsAirplane.timestamp is local TickCount, not
 					// this one.
-					if(time > lastPackageTime) {
-						lastPackageTime = time;
+					int sender = dataObj.GetInt("id");
+					if(!lastPackageTimes.ContainsKey(sender) || time > lastPackageTimes[sender]) {
+						lastPackageTimes[sender] = time;
 						Vector3 position = new Vector3(dataObj.GetFloat("x"), dataObj.GetFloat("y"), dataObj.GetFloat("z"));
 						Quaternion rotation = new Quaternion(dataObj.GetFloat("rx"),dataObj.GetFloat("ry"), dataObj.GetFloat("rz"), dataObj.GetFloat("rw"));
 						Vector3 velocity = new Vector3(dataObj.GetFloat("vx"), dataObj.GetFloat("vy"), dataObj.GetFloat("vz"));
@@ -1582,8 +1583,9 @@ public class NetworkAirplane : MonoBehaviour {
 					}
 				} else if(cmd == "mf") {
 					long time = dataObj.GetLong("t");
-					if(time > lastPackageTime) {
-						lastPackageTime = time;
+					int sender = dataObj.GetInt("id");
+					if(!lastPackageTimes.ContainsKey(sender) || time > lastPackageTimes[sender]) {
+						lastPackageTimes[sender] = time;
 						Vector3 position = new Vector3(dataObj.GetFloat("x"), dataObj.GetFloat("y"), dataObj.GetFloat("z"));
 						Quaternion rotation = new Quaternion(dataObj.GetFloat("rx"),dataObj.GetFloat("ry"), dataObj.GetFloat("rz"), dataObj.GetFloat("rw"));
 						Quaternion rotation2 = new Quaternion(dataObj.GetFloat("tx"),dataObj.GetFloat("ty"), dataObj.GetFloat("tz"), dataObj.GetFloat("tw"));
@@ -1701,8 +1703,9 @@ public class NetworkAirplane : MonoBehaviour {
 					}
 				} else if(cmd == "mp") {
 					long time = dataObj.GetLong("t");
-					if(time > lastPackageTime) {
-						lastPackageTime = time;
+					int sender = dataObj.GetInt("id");
+					if(!lastPackageTimes.ContainsKey(sender) || time > lastPackageTimes[sender]) {
+						lastPackageTimes[sender] = time;
 						Vector3 position = new Vector3(dataObj.GetFloat("x"), dataObj.GetFloat("y"), dataObj.GetFloat("z"));
 						Quaternion rotation = new Quaternion(dataObj.GetFloat("rx"),dataObj.GetFloat("ry"), dataObj.GetFloat("rz"), dataObj.GetFloat("rw"));
 						Vector3 velocity = new Vector3(dataObj.GetFloat("vx"), dataObj.GetFloat("vy"), dataObj.GetFloat("vz"));
@@ -1795,8 +1798,9 @@ public class NetworkAirplane : MonoBehaviour {
 					}
 				} else if(cmd == "mt") {
 					long time = dataObj.GetLong("t");
-					if(time > lastPackageTime) {
-						lastPackageTime = time;
+					int sender = dataObj.GetInt("id");
+					if(!lastPackageTimes.ContainsKey(sender) || time > lastPackageTimes[sender]) {
+						lastPackageTimes[sender] = time;
 						Vector3 position = new Vector3(dataObj.GetFloat("x"), dataObj.GetFloat("y"), dataObj.GetFloat("z"));
 						Quaternion rotation = new Quaternion(dataObj.GetFloat("rx"),dataObj.GetFloat("ry"), dataObj.GetFloat("rz"), dataObj.GetFloat("rw"));
 						// The turret angles arrive as tx/ty and become local Euler angles with z
@@ -2052,10 +2056,9 @@ public class NetworkAirplane : MonoBehaviour {
 					obj.PutLong("t",dataObj.GetLong("t"));
 					smartFox.Send(new ExtensionRequest("pong",obj,SmartFoxManager.room,false));
 				} else if (cmd == "pong") {
-					// "t" carries DateTime ticks from Ping. Seconds is only the seconds part of
-					// the TimeSpan (0–59), not its total, so a delay of 65 s reads as 5.
+					// "t" carries DateTime ticks from Ping; more than 4 s in all is slow.
 					System.DateTime other = new System.DateTime(dataObj.GetLong("t"));
-					if(System.DateTime.Now.Subtract(other).Seconds > 4)
+					if(System.DateTime.Now.Subtract(other).TotalSeconds > 4)
 						movingAirplane.DisplayNotification("Your internet is very slow.\nCheck your connection or\nswitch to different server\nplease.", Color.red, 7);
 				} else if (cmd == "ef") {
 					// Hits are tagged with the internal id the shooter saw. A hit aimed at an
@@ -2484,6 +2487,7 @@ public class NetworkAirplane : MonoBehaviour {
 				if(newLevel != SmartFoxManager.Instance.rankId) {
 					ChatWindow.Instance().AddLevelUpMessage(user.Name, true, newLevel);
                     levelBar.rankId = newLevel;
+                    SmartFoxManager.Instance.rankId = newLevel;
 				}
 			} else {
 				// changedVars is dereferenced without a null check in this branch, unlike the
@@ -2542,7 +2546,7 @@ public class NetworkAirplane : MonoBehaviour {
 			}
 			
 			if(changedVars.Contains("bombCarriersBegins")) {
-				if(!SmartFoxManager.allVsAll) {
+				if(!SmartFoxManager.bombCarriers) {
 					BeginBombCarriers(movingAirplane.spawns);
 					if(airplayer != null) {
 						airplayer.RelocateFromSpawns(GetComponent<Rigidbody>(), false);

@@ -96,6 +96,11 @@ namespace Server
 			user.variables["rankid"] = new SFSUserVariable("rankid", pilot.RankId);
 			user.variables["clanid"] = new SFSUserVariable("clanid", pilot.ClanId);
 			user.variables["clan"] = new SFSUserVariable("clan", State.SquadronName(pilot));
+			// The own progress the level bar shows: experience toward the next rank, savings, send rate.
+			user.variables["currentPoints"] = new SFSUserVariable("currentPoints", pilot.Kills);
+			user.variables["requiredPoints"] = new SFSUserVariable("requiredPoints", (pilot.RankId + 1) * 50);
+			user.variables["savings"] = new SFSUserVariable("savings", pilot.Savings);
+			user.variables["speed"] = new SFSUserVariable("speed", false);
 			client.MySelf = user;
 			client.UserManager.users[user.Id] = user;
 			client.Dispatch(SFSEvent.LOGIN, "success", true, "user", user, "data", new SFSObject());

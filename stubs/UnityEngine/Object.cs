@@ -12,7 +12,7 @@ namespace UnityEngine
 		static int nextId = 1;
 		int id = nextId++;
 		internal bool destroyed;
-		string objectName;
+		string objectName = "";
 		public virtual string name { get { return objectName; } set { objectName = value; } }
 
 		public static bool operator ==(Object x, Object y)

@@ -78,6 +78,7 @@ namespace Game.Tests
 			f.network.airplayer = f.holder;
 			f.network.movingAirplane = f.plane;
 			f.network.gameManager = f.game;
+			f.network.myairplane = null;
 			f.plane.targetToFollow.transform.parent = airplane.transform;
 			f.plane.targetToFollow.name = "targetToFollow";
 
@@ -124,6 +125,8 @@ namespace Game.Tests
 		public static void Match(Flight f)
 		{
 			f.network.chatWindowGO = Scenes.Child<ChatWindow>(f.baseGame, "chatWindow").gameObject;
+			LevelBar level = Scenes.Child<LevelBar>(f.baseGame, "Level");
+			level.bar = Scenes.Child<ProgressBar>(level.gameObject, "bar");
 			Scenes.Child<UISlider>(f.screen.hudManager.gameObject, "carrierSlider0");
 			Scenes.Child<UISlider>(f.screen.hudManager.gameObject, "carrierSlider1");
 			f.screen.multiplayerTutorial = Scenes.Child<MultiplayerTutorialScript>(f.baseGame, "multiplayerTutorial");
@@ -179,9 +182,14 @@ namespace Game.Tests
 		{
 			return Scenes.Prefab("plane" + avionid, root =>
 			{
+				root.AddComponent<Rigidbody>().isKinematic = true;
 				PropellerManager engine = Scenes.Wire(root.AddComponent<PropellerManager>());
 				engine.avionid = avionid;
 				Scenes.Wire(engine.colliders.AddComponent<AirplaneSound>()).audioSource = new[] { root.AddComponent<AudioSource>(), root.AddComponent<AudioSource>(), root.AddComponent<AudioSource>(), root.AddComponent<AudioSource>() };
+				engine.playerLabel.gameObject.AddComponent<MeshRenderer>();
+				GameObject body = new GameObject("body");
+				body.transform.parent = root.transform;
+				body.AddComponent<MeshRenderer>().material = new Material { name = "id0-body" };
 				engine.preAirplaneExplosion = Scenes.Prefab("explosion" + avionid, e => Scenes.Wire(e.AddComponent<AirplaneExplosion>()));
 				engine.propellerSlow = new[] { new GameObject("propellerSlow") };
 				engine.propellerFast = new[] { new GameObject("propellerFast") };

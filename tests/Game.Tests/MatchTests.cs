@@ -1,4 +1,9 @@
+using System.Linq;
+using Sfs2X;
+using Sfs2X.Core;
 using Sfs2X.Entities;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
 
@@ -7,6 +12,87 @@ namespace Game.Tests
 	public class MatchTests : GameTest
 	{
 		public MatchTests(GameFixture fixture) : base(fixture) { }
+
+		/// <summary>Biggles enters a match from the hangar on his first plane; the scene switches the match on.</summary>
+		Flight Join()
+		{
+			Menu menu = Scenes.MenuScene();
+			Flight f = Flight.Build(Flight.Match, "multiplayer");
+			Scenes.EnterHangar(menu, "Biggles", "camel").ContinueButtonPressed();
+			Scenes.Wait(() => GameObject.Find("airplane") != null);
+			Flight.Live(f);
+			Engine.Frame();
+			f.match.gameObject.SetActive(true);
+			Scenes.Wait(() => !f.missions.loadingText.enabled);
+			return f;
+		}
+
+		/// <summary>Another player, as another game would be: a plain client that logs in, takes a side and a plane.</summary>
+		class Other
+		{
+			public readonly SmartFox client = new SmartFox();
+			public Room room;
+			public Other(string name, string password, string side, int plane)
+			{
+				client.Connect("127.0.0.1", SmartFoxManager.defaultPort);
+				client.Send(new LoginRequest(name, password, SmartFoxManager.zoneName, new SFSObject()));
+				client.Send(new JoinRoomRequest(SmartFoxManager.lobbyName));
+				Send("team", o => o.PutUtfString("o", side), false);
+				Send("airplane", o => { o.PutUtfString("o", plane.ToString()); o.PutUtfString("t", "0"); }, false);
+				room = client.LastJoinedRoom;
+			}
+			public int Id { get { return client.MySelf.Id; } }
+			public void Send(string cmd, System.Action<SFSObject> fill, bool inRoom = true)
+			{
+				SFSObject o = new SFSObject();
+				fill(o);
+				client.Send(new ExtensionRequest(cmd, o, inRoom ? room : null));
+			}
+			/// <summary>A position report, stamped with this game's own clock.</summary>
+			public void Move(Vector3 p, long clock)
+			{
+				Send("m", o =>
+				{
+					o.PutFloat("x", p.x); o.PutFloat("y", p.y); o.PutFloat("z", p.z);
+					o.PutFloat("rx", 0); o.PutFloat("ry", 0); o.PutFloat("rz", 0); o.PutFloat("rw", 1);
+					o.PutFloat("vx", 0); o.PutFloat("vy", 0); o.PutFloat("vz", 40);
+					o.PutFloat("r", 50); o.PutLong("t", clock); o.PutInt("c", -1);
+				});
+			}
+		}
+
+		static GameObject[] Enemies() { return GameObject.FindGameObjectsWithTag("enemy").Where(g => g.GetComponent<PropellerManager>() != null).ToArray(); }
+
+		[Fact]
+		public void OtherPlayersAppearMoveFightAndGo()
+		{
+			Flight f = Join();
+			Other ginger = new Other("Ginger", "pup", "b", 2);
+			Other red = new Other("Richthofen", "triplane", "b", 2);
+			// Two games with different clocks: each one's reports count.
+			ginger.Move(new Vector3(0, 200, 0), 900000000);
+			red.Move(new Vector3(300, 200, 0), 1000);
+			Assert.True(Scenes.Wait(() => Enemies().Length == 2, 2));
+			ginger.Move(new Vector3(0, 200, 100), 900000100);
+			red.Move(new Vector3(300, 200, 100), 1100);
+			Assert.True(Scenes.Wait(() => Enemies().All(e => e.transform.position.z > 50), 2));
+
+			// His hit reaches only its target, once that target rolls away from its base.
+			Input.SetAxis("Throttle", 1);
+			Scenes.Wait(() => false, 5);
+			Input.SetAxis("Throttle", 0);
+			float hits = f.Character.hitNumber;
+			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 2); o.PutInt("in", MovingCharacter.internalId); });
+			Assert.True(Scenes.Wait(() => f.Character.hitNumber == hits - 2, 1));
+
+			// Brought down, then gone when he leaves; the match goes on.
+			ginger.Send("e", o => o.PutInt("n", -1));
+			Scenes.Wait(() => false, 1);
+			ginger.client.Disconnect();
+			Assert.True(Scenes.Wait(() => Enemies().Length == 1, 2));
+			Assert.True(SmartFoxManager.IsMultiplayer);
+			red.client.Disconnect();
+		}
 
 		[Fact]
 		public void ContinueWithAnOwnedPlaneJoinsTheGameRoomAndStartsTheMatch()
