@@ -330,6 +330,7 @@ public class GameManager : MonoBehaviour
         checkMenuLoaded = true;
         mmanager.CleanUp();
         mmanager.ResetMissionNumber();
+        LoadMenus();
     }
     public void BringIn(string panelName)
     {

@@ -108,7 +108,6 @@ public class MissionManager : MonoBehaviour
 	public void DisplayMainMenu()
 	{
 		GameManager.Instance().DisplayMainMenu();
-		GameManager.Instance().LoadMenus();
 	}
 
 	public void CleanUp()

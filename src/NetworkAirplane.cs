@@ -821,6 +821,7 @@ public class NetworkAirplane : MonoBehaviour {
             // Tick count, so receivers can drop packets that are not newer than the sender's last
             // one (see lastPackageTimes).
             obj.PutLong("t", System.Convert.ToInt64(System.Environment.TickCount));
+            obj.PutInt("c", carrierParented);
 
             try
             {
@@ -874,6 +875,7 @@ public class NetworkAirplane : MonoBehaviour {
             obj.PutFloat("vy", velocity.y);
             obj.PutFloat("vz", velocity.z);
             obj.PutLong("t", System.Convert.ToInt64(System.Environment.TickCount));
+            obj.PutInt("c", carrierParented);
             try
             {
 				smartFox.Send (new ExtensionRequest ("mp", obj, SmartFoxManager.room, true));
@@ -932,6 +934,7 @@ public class NetworkAirplane : MonoBehaviour {
 			obj.PutFloat("vy", velocity.y);
 			obj.PutFloat("vz", velocity.z);
 			obj.PutLong("t", System.Convert.ToInt64(System.Environment.TickCount));
+			obj.PutInt("c", carrierParented);
 			try {
 				smartFox.Send (new ExtensionRequest ("mf", obj, SmartFoxManager.room, true));
 			} catch (System.Exception exc) {
@@ -948,12 +951,13 @@ public class NetworkAirplane : MonoBehaviour {
 	public void SendAirplanePosition(Vector3 pos, Vector3 localPos, Quaternion rot, Vector3 velocity, float rotor) {
 		if(!multiplayer) return;
 		ISFSObject obj = new SFSObject();
-		obj.PutFloat("x", pos.x);
-		obj.PutFloat("y", pos.y);
-		obj.PutFloat("z", pos.z);
+		// On a carrier, as for the other vehicles: "x/y/z" carrier-local, "wx/wy/wz" world.
+		obj.PutFloat("x", carrierParented != -1 ? localPos.x : pos.x);
+		obj.PutFloat("y", carrierParented != -1 ? localPos.y : pos.y);
+		obj.PutFloat("z", carrierParented != -1 ? localPos.z : pos.z);
 		if(carrierParented != -1)
 		{
-			Vector3 pos2 = localPos;
+			Vector3 pos2 = pos;
 			obj.PutFloat("wx", pos2.x);
 			obj.PutFloat("wy", pos2.y);
 			obj.PutFloat("wz", pos2.z);

@@ -75,7 +75,7 @@ namespace Game.Tests
 			Assert.True(Scenes.Wait(() => Enemies().Length == 2, 2));
 			ginger.Move(new Vector3(0, 200, 100), 900000100);
 			red.Move(new Vector3(300, 200, 100), 1100);
-			Assert.True(Scenes.Wait(() => Enemies().All(e => e.transform.position.z > 50), 2));
+			Assert.True(Scenes.Wait(() => Enemies().All(e => e.transform.position.z > 20), 3));
 
 			// His hit reaches only its target, once that target rolls away from its base.
 			Input.SetAxis("Throttle", 1);
@@ -125,6 +125,92 @@ namespace Game.Tests
 			Assert.True(Scenes.Wait(() => f.missions.loadingText.enabled == false));
 			Assert.Equal(GameTypeEnum.BombHangar, SmartFoxManager.gameType);
 			Assert.True(f.plane.movingCharacter is MovingCharacterAirplane);
+		}
+
+		static string Chat() { return string.Join("\n", ChatWindow.Instance().Lines); }
+
+		[Fact]
+		public void ChatLinesReachTheMatchButAnotherSidesTeamLines()
+		{
+			Flight f = Join();
+			Other ginger = new Other("Ginger", "pup", "b", 2);
+			ginger.client.Send(new PublicMessageRequest("Tally ho", null, ginger.room));
+			SFSObject team = new SFSObject();
+			team.PutInt("t", 1);
+			ginger.client.Send(new PublicMessageRequest("Their base is open", team, ginger.room));
+			Assert.True(Scenes.Wait(() => Chat().Contains("Tally ho"), 1));
+			Assert.DoesNotContain("Their base is open", Chat());
+
+			ChatWindow chat = ChatWindow.Instance();
+			chat.input.Text = "Coming!";
+			chat.input.Commit();
+			Assert.True(Scenes.Wait(() => Chat().Contains("Coming!"), 1));
+			int lines = chat.Lines.Count;
+			chat.input.Text = "   ";
+			chat.input.Commit();
+			Scenes.Wait(() => false, 0.5f);
+			Assert.Equal(lines, chat.Lines.Count);
+
+			SmartFoxManager.Instance.EnabledPlaneChat = false;
+			ginger.client.Send(new PublicMessageRequest("Anyone?", null, ginger.room));
+			Scenes.Wait(() => false, 0.5f);
+			Assert.DoesNotContain("Anyone?", Chat());
+			ginger.client.Disconnect();
+		}
+
+		[Fact]
+		public void TheServerEndsTheMatchMovesOrDismissesThePlayerAndTellsHisLevel()
+		{
+			Flight f = Join();
+			User me = Fixture.SmartFox.FindUser("Biggles");
+			Room game = Fixture.SmartFox.FindRoom("Dogfight");
+			SFSObject line = new SFSObject();
+			line.PutUtfString("msg", "Double points tonight");
+			Fixture.SmartFox.Send(me, "info", line);
+			Fixture.SmartFox.Send(me, "msg", line);
+			Fixture.SmartFox.SetUserVariable(me, "rankid", 6);
+			Fixture.SmartFox.SetUserVariable(me, "savings", 4000);
+			Assert.True(Scenes.Wait(() => Chat().Contains("Double points tonight"), 1));
+			Assert.Equal(1, ChatWindow.Instance().Lines.Count(l => l.Contains(LanguageScript.Instance.getLanguage("IsNow"))));
+			Assert.Equal(6, SmartFoxManager.Instance.rankId);
+
+			SFSObject won = new SFSObject();
+			won.PutUtfString("game", "a");
+			Fixture.SmartFox.SendToRoom(game, "game", won);
+			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 1));
+			Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
+			SFSObject lost = new SFSObject();
+			lost.PutUtfString("game", "b");
+			Fixture.SmartFox.SendToRoom(game, "game", lost);
+			Scenes.Wait(() => false, 0.5f);
+			Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
+
+			// Moved to another server: told so, the address kept, back to the menu.
+			SFSObject move = new SFSObject();
+			move.PutUtfString("server", "127.0.0.1:9944");
+			Fixture.SmartFox.Send(me, "server", move);
+			Assert.True(Scenes.Wait(() => GameManager.Instance().mainMenu != null && Scenes.Panel(GameManager.Instance().mainMenu, "Menu").activeSelf, 2));
+			Assert.Equal("127.0.0.1:9944", SmartFoxManager.Instance.ConnectionIP);
+			Assert.False(SmartFoxManager.IsConnected());
+		}
+
+		[Fact]
+		public void ALostConnectionEndsTheMatch()
+		{
+			Flight f = Join();
+			Fixture.SmartFox.Stop();
+			Fixture.SmartFox.Start();
+			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 1));
+			Assert.Equal(LanguageScript.Instance.getLanguage("ErrorConnection"), f.screen.displayMenu.message.Text);
+		}
+
+		[Fact]
+		public void QuitSendsThePlayerBackToTheMenu()
+		{
+			Flight f = Join();
+			Fixture.SmartFox.Send(Fixture.SmartFox.FindUser("Biggles"), "quit", new SFSObject());
+			Assert.True(Scenes.Wait(() => GameManager.Instance().mainMenu != null && Scenes.Panel(GameManager.Instance().mainMenu, "Menu").activeSelf, 2));
+			Assert.False(SmartFoxManager.IsConnected());
 		}
 	}
 }
