@@ -340,6 +340,8 @@ namespace Server
 			}
 		}
 
+		public void RemoveRoom(Room room) { lock (sync) rooms.Remove(room); }
+
 		/// <summary>Moves the user into the room: ROOM_JOIN for him, USER_ENTER_ROOM for those there.</summary>
 		public void Join(User user, Room room)
 		{

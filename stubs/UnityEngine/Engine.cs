@@ -26,10 +26,10 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			WWW.Step();
-			foreach (MonoBehaviour b in Live()) if (!b.started && Alive(b)) { b.started = true; Call(b, "Start", null, false); }
-			foreach (MonoBehaviour b in Live()) if (Alive(b)) Call(b, "FixedUpdate", null, false);
+			foreach (MonoBehaviour b in Live()) Begin(b);
+			foreach (MonoBehaviour b in Live()) if (Begin(b)) Call(b, "FixedUpdate", null, false);
 			Physics.Step();
-			foreach (MonoBehaviour b in Live()) if (Alive(b)) Call(b, "Update", null, false);
+			foreach (MonoBehaviour b in Live()) if (Begin(b)) Call(b, "Update", null, false);
 			RunInvokes();
 			RunCoroutines();
 			foreach (MonoBehaviour b in Live()) if (Alive(b)) Call(b, "LateUpdate", null, false);
@@ -62,6 +62,13 @@ namespace UnityEngine
 		}
 		// A behaviour switched off earlier in the same phase gets no more messages.
 		static bool Alive(MonoBehaviour b) { return b.enabled && !b.destroyed && b.gameObject.activeInHierarchy; }
+		// Start comes before a behaviour's first update, also when it was switched on in this frame.
+		static bool Begin(MonoBehaviour b)
+		{
+			if (!Alive(b)) return false;
+			if (!b.started) { b.started = true; Call(b, "Start", null, false); }
+			return Alive(b);
+		}
 		internal static void Register(GameObject go) { objects.Add(go); }
 
 		internal static void ComponentAdded(Component c)

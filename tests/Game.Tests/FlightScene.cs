@@ -102,6 +102,8 @@ namespace Game.Tests
 			f.screen.target = f.plane.targetToFollow.transform;
 			f.screen.hudManager = Scenes.Child<CustomHudManager>(f.baseGame, "guiManager");
 			f.screen.hudManager.airplaneHud = Scenes.Child<HudManager>(f.screen.hudManager.gameObject, "airplaneHud");
+			UnityEngine.Object.DestroyImmediate(f.plane.guiManager.gameObject);
+			f.plane.guiManager = f.screen.hudManager.transform;
 			f.screen.displayMenu = Scenes.Child<ExitMenu>(f.baseGame, "exitMenu");
 			f.screen.displayMenu.gameObject.SetActive(false);
 			f.screen.bulletLine = Scenes.Child<BulletLine>(holder, "bulletLine");
@@ -127,12 +129,48 @@ namespace Game.Tests
 			f.network.chatWindowGO = Scenes.Child<ChatWindow>(f.baseGame, "chatWindow").gameObject;
 			LevelBar level = Scenes.Child<LevelBar>(f.baseGame, "Level");
 			level.bar = Scenes.Child<ProgressBar>(level.gameObject, "bar");
+			f.plane.countDown = Scenes.Child<CarrierCountDown>(f.baseGame, "countDown");
+			f.plane.countDown.gameObject.SetActive(false);
 			Scenes.Child<UISlider>(f.screen.hudManager.gameObject, "carrierSlider0");
 			Scenes.Child<UISlider>(f.screen.hudManager.gameObject, "carrierSlider1");
 			f.screen.multiplayerTutorial = Scenes.Child<MultiplayerTutorialScript>(f.baseGame, "multiplayerTutorial");
 			f.match = Scenes.Child<MultiplayerScript>(f.baseGame, "match");
 			foreach (ModeDescription d in f.match.GetComponentsInChildren<ModeDescription>()) d.gameObject.SetActive(false);
 			f.match.gameObject.SetActive(false);
+		}
+
+		/// <summary>The match's two carriers: each a LoadOnEnable under BaseGame that loads its carrier from the
+		/// bundle ("carriers/CarrierRight", ".../CarrierLeft"), and the path it sails along.</summary>
+		public static void Carriers(Flight f)
+		{
+			string[] names = { "CarrierRight", "CarrierLeft" };
+			f.plane.carriersLoadOnEnable = new LoadOnEnable[2];
+			for (int i = 0; i < 2; i++)
+			{
+				iTweenPath path = new GameObject("path" + names[i]).AddComponent<iTweenPath>();
+				path.transform.parent = f.baseGame.transform;
+				path.pathName = "path" + names[i];
+				for (int n = 0; n < 4; n++) path.nodes.Add(new Vector3(500 + 300 * i, 2, -1000 + 600 * n));
+				int id = i;
+				Scenes.Prefab(names[i], root =>
+				{
+					CarrierMultiplayerMove carrier = Scenes.Child<CarrierMultiplayerMove>(root, "carrier");
+					carrier.carrierId = id;
+					carrier.sliderName = "carrierSlider" + id;
+					carrier.pathName = "path" + names[id];
+					carrier.spawnPosition.localPosition = new Vector3(0, 12, 0);
+					GameObject deck = new GameObject("deck", typeof(Rigidbody), typeof(BoxCollider));
+					deck.transform.parent = carrier.transform;
+					deck.transform.localScale = new Vector3(30, 10, 200);
+					deck.tag = "carrier" + (id == 0 ? "Right" : "Left");
+					deck.GetComponent<Rigidbody>().isKinematic = true;
+					deck.AddComponent<CarrierMultiplayerParenting>().carrierMove = carrier;
+				});
+				LoadOnEnable load = Scenes.Child<LoadOnEnable>(f.baseGame, names[i]);
+				load.resource = "carriers/" + names[i];
+				load.gameObject.SetActive(false);
+				f.plane.carriersLoadOnEnable[i] = load;
+			}
 		}
 
 		/// <summary>The live copy of a content prefab, once loaded.</summary>

@@ -14,10 +14,10 @@ namespace Game.Tests
 		public MatchTests(GameFixture fixture) : base(fixture) { }
 
 		/// <summary>Biggles enters a match from the hangar on his first plane; the scene switches the match on.</summary>
-		Flight Join()
+		Flight Join(System.Action<Flight> more = null)
 		{
 			Menu menu = Scenes.MenuScene();
-			Flight f = Flight.Build(Flight.Match, "multiplayer");
+			Flight f = Flight.Build(m => { Flight.Match(m); if (more != null) more(m); }, "multiplayer");
 			Scenes.EnterHangar(menu, "Biggles", "camel").ContinueButtonPressed();
 			Scenes.Wait(() => GameObject.Find("airplane") != null);
 			Flight.Live(f);
@@ -211,6 +211,36 @@ namespace Game.Tests
 			Fixture.SmartFox.Send(Fixture.SmartFox.FindUser("Biggles"), "quit", new SFSObject());
 			Assert.True(Scenes.Wait(() => GameManager.Instance().mainMenu != null && Scenes.Panel(GameManager.Instance().mainMenu, "Menu").activeSelf, 2));
 			Assert.False(SmartFoxManager.IsConnected());
+		}
+
+		/// <summary>A room the stand-in makes with these mode variables.</summary>
+		void Mode(params object[] settings)
+		{
+			Room old = Fixture.SmartFox.FindRoom("Dogfight");
+			if (old != null) Fixture.SmartFox.RemoveRoom(old);
+			for (int i = 0; i + 1 < settings.Length; i += 2) Fixture.SmartFox.RoomSettings[(string)settings[i]] = settings[i + 1];
+		}
+
+		[Fact]
+		public void AllAgainstAllCreditsTheKillerAndShowsHisKills()
+		{
+			Mode("dogfightBegins", 0, "carrierBegins", 0);
+			try
+			{
+				Flight f = Join(Flight.Carriers);
+				Assert.True(SmartFoxManager.allVsAll);
+				Assert.Equal(GameTypeEnum.AllvsAll, SmartFoxManager.gameType);
+				Assert.Equal(4, f.holder.spawns.Length);
+				Other ginger = new Other("Ginger", "pup", "a", 0);
+				ginger.Move(new Vector3(0, 200, 0), 1);
+				Assert.True(Scenes.Wait(() => Enemies().Length == 1, 2));
+				int kills = Fixture.State.FindByName("Biggles").Kills;
+				ginger.Send("e", o => o.PutInt("n", SmartFoxManager.Connection.MySelf.Id));
+				Assert.True(Scenes.Wait(() => Chat().Contains("(" + (kills + 1) + " kills)"), 1));
+				Assert.Equal(kills + 1, Fixture.State.FindByName("Biggles").Kills);
+				ginger.client.Disconnect();
+			}
+			finally { Mode("dogfightBegins", -1, "carrierBegins", -1); }
 		}
 	}
 }
