@@ -159,6 +159,9 @@ namespace Game.Tests
 					carrier.sliderName = "carrierSlider" + id;
 					carrier.pathName = "path" + names[id];
 					carrier.spawnPosition.localPosition = new Vector3(0, 12, 0);
+					carrier.mySmokes = new[] { Scenes.Child<ParticleEmitter>(root, "smoke") };
+					carrier.myExplotions = new[] { Scenes.Child<ParticleEmitter>(root, "explosion") };
+					carrier.audios = new[] { carrier.myExplotions[0].gameObject.AddComponent<AudioSource>() };
 					GameObject deck = new GameObject("deck", typeof(Rigidbody), typeof(BoxCollider));
 					deck.transform.parent = carrier.transform;
 					deck.transform.localScale = new Vector3(30, 10, 200);

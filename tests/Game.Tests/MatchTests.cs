@@ -242,5 +242,38 @@ namespace Game.Tests
 			}
 			finally { Mode("dogfightBegins", -1, "carrierBegins", -1); }
 		}
+
+		[Fact]
+		public void BombsSinkTheEnemyCarrierAndWinTheMatch()
+		{
+			Mode("bombCarriersBegins", 0, "carrierBegins", 0, "carrierLife0", 500d, "carrierLife1", 201d);
+			try
+			{
+				Flight f = Join(Flight.Carriers);
+				Assert.True(SmartFoxManager.bombCarriers);
+				Assert.Equal(4, f.holder.spawns.Length);
+				Room game = Fixture.SmartFox.FindRoom("Dogfight");
+				Fixture.SmartFox.SetRoomVariable(game, "bombCarriersBegins", 1000);
+				Scenes.Wait(() => false, 0.5f);
+				Assert.Equal(4, f.holder.spawns.Length);
+
+				CarrierMultiplayerMove enemy = f.plane.carriers[1], own = f.plane.carriers[0];
+				CarrierMultiplayerParenting enemyDeck = enemy.GetComponentInChildren<CarrierMultiplayerParenting>();
+				own.GetComponentInChildren<CarrierMultiplayerParenting>().gotBombed("Biggles", 1);
+				enemyDeck.gotBombed("Biggles", 1);
+				Assert.True(Scenes.Wait(() => enemy.mySmokes[0].emit, 1));
+				Assert.Equal(200d, game.GetVariable("carrierLife1").GetDoubleValue());
+				Assert.Equal(500d, game.GetVariable("carrierLife0").GetDoubleValue());
+				Assert.True(Scenes.Wait(() => Chat().Contains(LanguageScript.Instance.getLanguage("CarrierBombedBy")), 1));
+
+				Fixture.SmartFox.SetRoomVariable(game, "carrierLife1", 1d);
+				Scenes.Wait(() => false, 0.2f);
+				enemyDeck.gotBombed("Biggles", 1);
+				Assert.True(Scenes.Wait(() => enemy.crashed, 1));
+				Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 6));
+				Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
+			}
+			finally { Mode("bombCarriersBegins", -1, "carrierBegins", -1); }
+		}
 	}
 }
