@@ -157,6 +157,7 @@ namespace Game.Tests
 					CarrierMultiplayerMove carrier = Scenes.Child<CarrierMultiplayerMove>(root, "carrier");
 					carrier.carrierId = id;
 					carrier.sliderName = "carrierSlider" + id;
+					UnityEngine.Object.DestroyImmediate(carrier.slider.gameObject);
 					carrier.pathName = "path" + names[id];
 					carrier.spawnPosition.localPosition = new Vector3(0, 12, 0);
 					carrier.mySmokes = new[] { Scenes.Child<ParticleEmitter>(root, "smoke") };

@@ -275,5 +275,33 @@ namespace Game.Tests
 			}
 			finally { Mode("bombCarriersBegins", -1, "carrierBegins", -1); }
 		}
+
+		[Fact]
+		public void APlaneOnTheCarrierCapturesItForItsSide()
+		{
+			Mode("carrierBegins", 0, "carrier0", 50d, "carrier1", 50d);
+			try
+			{
+				Flight f = Join(Flight.Carriers);
+				Assert.True(f.screen.hudManager.carriersHuds.activeSelf);
+				Assert.Equal(LanguageScript.Instance.getLanguage("FirstCaptureCarrier"), f.missions.centeredText.text.Text);
+				Scenes.Wait(() => false, 2.2f);
+				UISlider bar = GameObject.Find("carrierSlider0").GetComponent<UISlider>();
+				Assert.Equal(0.5f, bar.Value, 2);
+
+				// Set down on carrier 0's deck, the plane is held there and the capture runs.
+				Transform deck = f.plane.carriers[0].GetComponentInChildren<CarrierMultiplayerParenting>().transform;
+				f.Body.position = deck.position + Vector3.up * 7;
+				f.Body.velocity = Vector3.zero;
+				Assert.True(Scenes.Wait(() => f.plane.countDown.gameObject.activeSelf, 2));
+				Assert.Equal(0, f.network.carrierParented);
+				Room game = Fixture.SmartFox.FindRoom("Dogfight");
+				Assert.True(Scenes.Wait(() => game.GetVariable("carrier0").GetDoubleValue() >= 70, 6));
+				Assert.True(bar.Value < 0.33f);
+				Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 8));
+				Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
+			}
+			finally { Mode("carrierBegins", -1, "carrier0", 50d, "carrier1", 50d); }
+		}
 	}
 }
