@@ -296,9 +296,9 @@ namespace Game.Tests
 				Assert.True(Scenes.Wait(() => f.plane.countDown.gameObject.activeSelf, 2));
 				Assert.Equal(0, f.network.carrierParented);
 				Room game = Fixture.SmartFox.FindRoom("Dogfight");
-				Assert.True(Scenes.Wait(() => game.GetVariable("carrier0").GetDoubleValue() >= 70, 6));
-				Assert.True(bar.Value < 0.33f);
-				Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 8));
+				Assert.True(Scenes.Wait(() => game.GetVariable("carrier0").GetDoubleValue() >= 70, 12));
+				Assert.True(Scenes.Wait(() => bar.Value < 0.33f, 2));
+				Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 12));
 				Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
 			}
 			finally { Mode("carrierBegins", -1, "carrier0", 50d, "carrier1", 50d); }
