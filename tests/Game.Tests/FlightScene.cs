@@ -75,6 +75,14 @@ namespace Game.Tests
 			f.holder.gameObject.layer = LayerMask.NameToLayer("myself");
 			f.holder.airplane = airplane.transform;
 			f.holder.spawns = new[] { f.friendSpawn, f.enemySpawn };
+			f.holder.parachuterPre = Scenes.Prefab("parachuter", p =>
+			{
+				ParachuteMovement chute = Scenes.Wire(p.AddComponent<ParachuteMovement>());
+				chute.gun = Scenes.Child<AirplaneGun>(p, "gun");
+				chute.gun.bullet = Scenes.Prefab("bullet", b => b.AddComponent<BulletScript>());
+				chute.audioSource = new[] { p.AddComponent<AudioSource>() };
+				Scenes.Wire(p.AddComponent<AnimationController>());
+			});
 			f.network.airplayer = f.holder;
 			f.network.movingAirplane = f.plane;
 			f.network.gameManager = f.game;
@@ -102,6 +110,9 @@ namespace Game.Tests
 			f.screen.target = f.plane.targetToFollow.transform;
 			f.screen.hudManager = Scenes.Child<CustomHudManager>(f.baseGame, "guiManager");
 			f.screen.hudManager.airplaneHud = Scenes.Child<HudManager>(f.screen.hudManager.gameObject, "airplaneHud");
+			f.screen.hudManager.personHud = Hud<PersonHudManager>(f.screen.hudManager, "personHud");
+			f.screen.hudManager.tankHud = Hud<TankHudManager>(f.screen.hudManager, "tankHud");
+			f.screen.hudManager.tankHud.targetGUI.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material();
 			UnityEngine.Object.DestroyImmediate(f.plane.guiManager.gameObject);
 			f.plane.guiManager = f.screen.hudManager.transform;
 			f.screen.displayMenu = Scenes.Child<ExitMenu>(f.baseGame, "exitMenu");
@@ -199,6 +210,16 @@ namespace Game.Tests
 			return missions;
 		}
 
+		/// <summary>A soldier's or tank's HUD with its two sticks, off until the player becomes one.</summary>
+		static T Hud<T>(CustomHudManager huds, string name) where T : Component
+		{
+			T hud = Scenes.Wire(Scenes.Child<T>(huds.gameObject, name));
+			foreach (string stick in new[] { "leftJoystick", "rightJoystick" })
+				typeof(T).GetField(stick).SetValue(hud, Scenes.Child<Joystick>(hud.gameObject, stick));
+			hud.gameObject.SetActive(false);
+			return hud;
+		}
+
 		/// <summary>GameManager's plane list: the models of these ids.</summary>
 		public static void Models(GameManager game, params int[] ids)
 		{
@@ -233,6 +254,9 @@ namespace Game.Tests
 				body.transform.parent = root.transform;
 				body.AddComponent<MeshRenderer>().material = new Material { name = "id0-body" };
 				engine.preAirplaneExplosion = Scenes.Prefab("explosion" + avionid, e => Scenes.Wire(e.AddComponent<AirplaneExplosion>()));
+				engine.pilotAnimation = Scenes.Child<PilotAnimationController>(root, "pilotAnimation");
+				engine.pilotAnimation.prePilot = Scenes.Prefab("pilot", p => p.AddComponent<Animation>());
+				engine.pilotAnimation.jumpFromAirplane = "jump";
 				engine.propellerSlow = new[] { new GameObject("propellerSlow") };
 				engine.propellerFast = new[] { new GameObject("propellerFast") };
 				engine.wheelFR.localPosition = new Vector3(1, -0.8f, 1);

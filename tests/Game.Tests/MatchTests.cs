@@ -213,6 +213,44 @@ namespace Game.Tests
 			Assert.False(SmartFoxManager.IsConnected());
 		}
 
+		[Fact]
+		public void ABurningPilotBailsOutFloatsDownAndWalksOn()
+		{
+			// His pilot has the parachute.
+			Server.Pilot biggles = Fixture.State.Pilots.First(p => p.Name == "Biggles");
+			biggles.Upgrades["pilot/1/parachute"] = 1;
+			try { BailOut(); }
+			finally { biggles.Upgrades.Remove("pilot/1/parachute"); }
+		}
+
+		void BailOut()
+		{
+			Flight f = Join();
+			Input.SetAxis("Throttle", 1);
+			Scenes.Wait(() => false, 5);
+			Input.SetAxis("Throttle", 0);
+			f.Body.position += Vector3.up * 60;
+			Other ginger = new Other("Ginger", "pup", "b", 2);
+			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 1000); o.PutInt("in", MovingCharacter.internalId); });
+			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 1));
+			Assert.Equal(LanguageScript.Instance.getLanguage("AirplaneOnFire"), f.screen.displayMenu.message.Text);
+
+			f.screen.displayMenu.RightPressed();
+			Assert.True(Scenes.Wait(() => f.plane.movingCharacter is MovingCharacterParachuter, 3));
+			float high = f.Body.position.y;
+			Assert.True(Scenes.Wait(() => f.plane.movingCharacter is MovingCharacterFPS, 40));
+			Assert.True(f.Body.position.y < high - 30);
+			// Tanks are off in this room: none waits for him.
+			Assert.Null(((MovingCharacterFPS)f.plane.movingCharacter).tank);
+
+			Vector3 landed = f.Body.position;
+			Input.SetAxis("Vertical", 1);
+			Scenes.Wait(() => false, 2);
+			Input.SetAxis("Vertical", 0);
+			Assert.True(Vector3.Distance(landed, f.Body.position) > 3);
+			ginger.client.Disconnect();
+		}
+
 		/// <summary>A room the stand-in makes with these mode variables.</summary>
 		void Mode(params object[] settings)
 		{
