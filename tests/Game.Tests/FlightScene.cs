@@ -83,6 +83,16 @@ namespace Game.Tests
 				chute.audioSource = new[] { p.AddComponent<AudioSource>() };
 				Scenes.Wire(p.AddComponent<AnimationController>());
 			});
+			f.holder.tankplayer = new[] { Scenes.Prefab("tankplayer", t =>
+			{
+				TankEngineManager engine = Scenes.Wire(t.AddComponent<TankEngineManager>());
+				engine.audioSource = new[] { t.AddComponent<AudioSource>(), t.AddComponent<AudioSource>(), t.AddComponent<AudioSource>(), t.AddComponent<AudioSource>() };
+				engine.gun = Scenes.Wire(Scenes.Child<TankGun>(t, "gun"));
+				TankGunTrajectory shells = engine.gun.gameObject.AddComponent<TankGunTrajectory>();
+				shells.tankFireShot = Scenes.Prefab("tankFireShot", shot => { });
+				shells.tankBullet = Scenes.Prefab("tankBullet", b => { b.AddComponent<Rigidbody>(); Scenes.Wire(b.AddComponent<TankBombTrajectory>()); });
+			}) };
+			f.game.tanks = new[] { Scenes.Prefab("tank", t => { }) };
 			f.network.airplayer = f.holder;
 			f.network.movingAirplane = f.plane;
 			f.network.gameManager = f.game;

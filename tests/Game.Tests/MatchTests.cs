@@ -213,17 +213,17 @@ namespace Game.Tests
 			Assert.False(SmartFoxManager.IsConnected());
 		}
 
-		[Fact]
-		public void ABurningPilotBailsOutFloatsDownAndWalksOn()
+		/// <summary>His pilot has the parachute while this runs.</summary>
+		Flight WithParachute(System.Func<Flight> run)
 		{
-			// His pilot has the parachute.
 			Server.Pilot biggles = Fixture.State.Pilots.First(p => p.Name == "Biggles");
 			biggles.Upgrades["pilot/1/parachute"] = 1;
-			try { BailOut(); }
+			try { return run(); }
 			finally { biggles.Upgrades.Remove("pilot/1/parachute"); }
 		}
 
-		void BailOut()
+		/// <summary>Shot down high above the field, he jumps and lands.</summary>
+		Flight BailOut()
 		{
 			Flight f = Join();
 			Input.SetAxis("Throttle", 1);
@@ -234,12 +234,20 @@ namespace Game.Tests
 			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 1000); o.PutInt("in", MovingCharacter.internalId); });
 			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 1));
 			Assert.Equal(LanguageScript.Instance.getLanguage("AirplaneOnFire"), f.screen.displayMenu.message.Text);
+			ginger.client.Disconnect();
 
 			f.screen.displayMenu.RightPressed();
 			Assert.True(Scenes.Wait(() => f.plane.movingCharacter is MovingCharacterParachuter, 3));
 			float high = f.Body.position.y;
 			Assert.True(Scenes.Wait(() => f.plane.movingCharacter is MovingCharacterFPS, 40));
 			Assert.True(f.Body.position.y < high - 30);
+			return f;
+		}
+
+		[Fact]
+		public void ABurningPilotBailsOutFloatsDownAndWalksOn()
+		{
+			Flight f = WithParachute(BailOut);
 			// Tanks are off in this room: none waits for him.
 			Assert.Null(((MovingCharacterFPS)f.plane.movingCharacter).tank);
 
@@ -248,7 +256,29 @@ namespace Game.Tests
 			Scenes.Wait(() => false, 2);
 			Input.SetAxis("Vertical", 0);
 			Assert.True(Vector3.Distance(landed, f.Body.position) > 3);
-			ginger.client.Disconnect();
+		}
+
+		[Fact]
+		public void ALandedSoldierWalksToHisTankDrivesItAndFires()
+		{
+			Mode("tankEnabled", 1);
+			try
+			{
+				Flight f = WithParachute(BailOut);
+				Assert.NotNull(((MovingCharacterFPS)f.plane.movingCharacter).tank);
+				Input.SetAxis("Vertical", 1);
+				Assert.True(Scenes.Wait(() => f.plane.movingCharacter is MovingCharacterTank, 5));
+				Assert.True(f.screen.hudManager.isTankView());
+
+				Vector3 from = f.Body.position;
+				Scenes.Wait(() => false, 2);
+				Input.SetAxis("Vertical", 0);
+				Assert.True(Vector3.Distance(from, f.Body.position) > 5);
+				Input.SetKey("space", true);
+				Assert.True(Scenes.Wait(() => Object.FindObjectsOfType<TankBombTrajectory>().Length > 0, 1));
+				Input.SetKey("space", false);
+			}
+			finally { Mode("tankEnabled", 0); }
 		}
 
 		/// <summary>A room the stand-in makes with these mode variables.</summary>
