@@ -281,6 +281,71 @@ namespace Game.Tests
 			finally { Mode("tankEnabled", 0); }
 		}
 
+		/// <summary>The two flags on kinematic triggers at their bases, and the own base's flag house.</summary>
+		static void Flags(Flight f)
+		{
+			GameObject flags = new GameObject("flags");
+			flags.transform.parent = f.baseGame.transform;
+			flags.SetActive(false);
+			FlagHouse house = Scenes.Child<FlagHouse>(flags, "friendHouse");
+			house.transform.position = new Vector3(0, 1.5f, -150);
+			house.gameObject.AddComponent<BoxCollider>().size = new Vector3(20, 20, 20);
+			house.GetComponent<BoxCollider>().isTrigger = true;
+			house.myFlag = f.network.friendFlag = Flag(f, flags, true, f.plane.friendFlagPosition, house.transform.position);
+			house.theOtherFlag = f.network.enemyFlag = Flag(f, flags, false, f.plane.enemyFlagPosition, new Vector3(0, 1.5f, 150));
+		}
+
+		static FlagController Flag(Flight f, GameObject flags, bool friend, Transform home, Vector3 at)
+		{
+			FlagController flag = Scenes.Child<FlagController>(flags, friend ? "friendFlag" : "enemyFlag");
+			flag.friendFlag = friend;
+			flag.movingairplane = f.plane;
+			flag.network = f.network;
+			flag.baseGame = f.baseGame.transform;
+			Scenes.Wire(flag);
+			home.parent = f.baseGame.transform;
+			flag.transform.position = home.position = at;
+			Rigidbody body = flag.gameObject.AddComponent<Rigidbody>();
+			body.isKinematic = true;
+			body.useGravity = false;
+			flag.gameObject.AddComponent<BoxCollider>().size = new Vector3(4, 4, 4);
+			flag.GetComponent<BoxCollider>().isTrigger = true;
+			return flag;
+		}
+
+		[Fact]
+		public void TheEnemyFlagBroughtHomeWinsTheMatch()
+		{
+			Mode("flagBegins", 0);
+			Fixture.SmartFox.FlagScoreToWin = 1;
+			try
+			{
+				Flight f = Join(Flags);
+				FlagController enemy = f.network.enemyFlag;
+				Assert.True(enemy.gameObject.activeInHierarchy);
+				Room game = Fixture.SmartFox.FindRoom("Dogfight");
+				// Once set on his spawn, straight onto the enemy flag, then home with it.
+				Scenes.Wait(() => false, 1);
+
+				f.Body.position = enemy.transform.position;
+				f.Body.velocity = Vector3.zero;
+				Assert.True(Scenes.Wait(() => enemy.DoIHaveFlag(), 2));
+				Assert.True(Scenes.Wait(() => game.GetVariable("fue").GetIntValue() == SmartFoxManager.Connection.MySelf.Id, 1));
+
+				f.Body.position = f.network.friendFlag.transform.position;
+				f.Body.velocity = Vector3.zero;
+				Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 3));
+				Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
+				Assert.True(enemy.IsAtBase());
+				Assert.Equal(f.plane.enemyFlagPosition.position, enemy.transform.position);
+			}
+			finally
+			{
+				Mode("flagBegins", -1);
+				Fixture.SmartFox.FlagScoreToWin = 3;
+			}
+		}
+
 		/// <summary>A room the stand-in makes with these mode variables.</summary>
 		void Mode(params object[] settings)
 		{
