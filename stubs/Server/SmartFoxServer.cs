@@ -191,6 +191,10 @@ namespace Server
 					for (int p = 0; p < 2; p++)
 						if (room.GetVariable("carrierLife" + p) != null && room.GetVariable("carrierLife" + p).GetDoubleValue() <= 0) Decide(room, p == 0 ? "b" : "a");
 					return;
+				case "zdown":
+					// The zeppelin is down: its attackers, side b, win.
+					Decide(room, "b");
+					return;
 				case "fpu": case "fd": case "fc": case "fr": case "fp":
 					Flag(room, sender, request.Command, data, relayed);
 					return;

@@ -14,11 +14,12 @@ namespace Game.Tests
 		public MatchTests(GameFixture fixture) : base(fixture) { }
 
 		/// <summary>Biggles enters a match from the hangar on his first plane; the scene switches the match on.</summary>
-		Flight Join(System.Action<Flight> more = null)
+		Flight Join(System.Action<Flight> more = null, string pilot = "Biggles", string password = "camel", bool friendSide = true)
 		{
 			Menu menu = Scenes.MenuScene();
+			menu.main.friendSide = friendSide;
 			Flight f = Flight.Build(m => { Flight.Match(m); if (more != null) more(m); }, "multiplayer");
-			Scenes.EnterHangar(menu, "Biggles", "camel").ContinueButtonPressed();
+			Scenes.EnterHangar(menu, pilot, password).ContinueButtonPressed();
 			Scenes.Wait(() => GameObject.Find("airplane") != null);
 			Flight.Live(f);
 			Engine.Frame();
@@ -344,6 +345,70 @@ namespace Game.Tests
 				Mode("flagBegins", -1);
 				Fixture.SmartFox.FlagScoreToWin = 3;
 			}
+		}
+
+		/// <summary>The zeppelin, its hull "L9-zepp" between its two fans, off until the mode begins.</summary>
+		static void Zeppelin(Flight f)
+		{
+			GameObject sky = new GameObject("zeppelinSky");
+			sky.transform.parent = f.baseGame.transform;
+			sky.SetActive(false);
+			ZeppelinMultiplayerMove zeppelin = Scenes.Child<ZeppelinMultiplayerMove>(sky, "L9-zepp");
+			zeppelin.gameObject.AddComponent<BoxCollider>().size = new Vector3(10, 10, 10);
+			zeppelin.rotorSmokes = new[] { Fan(zeppelin, "Fan", 20), Fan(zeppelin, "FanTwo", -20) };
+			zeppelin.gameObject.SetActive(false);
+			f.match.zeppelin = zeppelin;
+		}
+
+		static Healthbar Fan(ZeppelinMultiplayerMove zeppelin, string name, float x)
+		{
+			Healthbar fan = Scenes.Child<Healthbar>(zeppelin.gameObject, name);
+			fan.transform.localPosition = new Vector3(x, 0, 0);
+			fan.gameObject.AddComponent<BoxCollider>().size = new Vector3(4, 4, 4);
+			return fan;
+		}
+
+		[Fact]
+		public void TheZeppelinsFansShieldItUntilTheyAreDownThenItsAttackersBringItDown()
+		{
+			Mode("zepBegins", 0, "zepFan1", 2d, "zepFan2", 2d, "zepLife", 3d);
+			try
+			{
+				Flight f = Join(Zeppelin, "Richthofen", "triplane", false);
+				ZeppelinMultiplayerMove zeppelin = f.match.zeppelin;
+				Assert.True(zeppelin.gameObject.activeInHierarchy);
+				Assert.Equal(LanguageScript.Instance.getLanguage("BringZepDown"), f.missions.centeredText.text.Text);
+				Assert.Equal(0, f.plane.numberOfBombs);
+
+				Input.SetAxis("Throttle", 1);
+				Scenes.Wait(() => false, 5);
+				f.Body.position += Vector3.up * 60;
+				// The zeppelin's path holds it 80 m ahead; each burst is aimed at one of its parts.
+				GameObject way = new GameObject("zeppelinPath");
+				way.SetActive(false);
+				iTweenPath path = way.AddComponent<iTweenPath>();
+				path.pathName = "zeppelin";
+				path.nodes.Add(f.plane.transform.position + f.plane.transform.forward * 80);
+				path.nodes.Add(path.nodes[0]);
+				way.SetActive(true);
+				System.Func<Transform, System.Func<bool>, bool> burst = (part, done) =>
+				{
+					Input.SetKey("space", true);
+					bool ok = Scenes.Wait(() =>
+					{
+						f.Body.rotation = Quaternion.LookRotation(part.position - f.plane.transform.position);
+						return done();
+					}, 1);
+					Input.SetKey("space", false);
+					return ok;
+				};
+				Assert.False(burst(zeppelin.transform, () => zeppelin.hitsLeft < 3));
+				Assert.True(burst(zeppelin.rotorSmokes[0].transform, () => zeppelin.rotorSmokes[0].hitsLeft <= 0));
+				Assert.True(burst(zeppelin.rotorSmokes[1].transform, () => zeppelin.rotorSmokes[1].hitsLeft <= 0));
+				Assert.True(burst(zeppelin.transform, () => f.screen.displayMenu.gameObject.activeSelf));
+				Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
+			}
+			finally { Mode("zepBegins", -1); }
 		}
 
 		/// <summary>A room the stand-in makes with these mode variables.</summary>
