@@ -108,6 +108,14 @@ namespace Game.Tests
 				b.AddComponent<Rigidbody>();
 				b.AddComponent<BombTrajectory>().explosion = Scenes.Prefab("explosion", e => e.AddComponent<AudioSource>());
 			});
+			// A match's plane carries its bomb, held still and harmless until dropped.
+			f.holder.bigBombPrefab = Scenes.Prefab("bigBomb", b =>
+			{
+				b.AddComponent<Rigidbody>().isKinematic = true;
+				BombTrajectory bomb = b.AddComponent<BombTrajectory>();
+				bomb.explosion = f.plane.bomb.GetComponent<BombTrajectory>().explosion;
+				bomb.bombEnabled = false;
+			});
 			f.plane.bombCamera = Scenes.Child<BombCamera>(f.baseGame, "bombCamera");
 			Scenes.Child<RepairBar>(f.baseGame, "Reporting");
 

@@ -214,6 +214,15 @@ namespace Game.Tests
 			Assert.False(SmartFoxManager.IsConnected());
 		}
 
+		/// <summary>Off the runway at full throttle, then lifted 60 m.</summary>
+		static void TakeOff(Flight f)
+		{
+			Input.SetAxis("Throttle", 1);
+			Scenes.Wait(() => false, 5);
+			Input.SetAxis("Throttle", 0);
+			f.Body.position += Vector3.up * 60;
+		}
+
 		/// <summary>His pilot has the parachute while this runs.</summary>
 		Flight WithParachute(System.Func<Flight> run)
 		{
@@ -227,10 +236,7 @@ namespace Game.Tests
 		Flight BailOut()
 		{
 			Flight f = Join();
-			Input.SetAxis("Throttle", 1);
-			Scenes.Wait(() => false, 5);
-			Input.SetAxis("Throttle", 0);
-			f.Body.position += Vector3.up * 60;
+			TakeOff(f);
 			Other ginger = new Other("Ginger", "pup", "b", 2);
 			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 1000); o.PutInt("in", MovingCharacter.internalId); });
 			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 1));
@@ -380,9 +386,7 @@ namespace Game.Tests
 				Assert.Equal(LanguageScript.Instance.getLanguage("BringZepDown"), f.missions.centeredText.text.Text);
 				Assert.Equal(0, f.plane.numberOfBombs);
 
-				Input.SetAxis("Throttle", 1);
-				Scenes.Wait(() => false, 5);
-				f.Body.position += Vector3.up * 60;
+				TakeOff(f);
 				// The zeppelin's path holds it 80 m ahead; each burst is aimed at one of its parts.
 				GameObject way = new GameObject("zeppelinPath");
 				way.SetActive(false);
@@ -409,6 +413,61 @@ namespace Game.Tests
 				Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
 			}
 			finally { Mode("zepBegins", -1); }
+		}
+
+		/// <summary>The enemy airfield, whose hangar "he1" HangarStatus loads a second in, and a breakable road.</summary>
+		static void Airfield(Flight f)
+		{
+			HangarStatus airfield = Scenes.Child<HangarStatus>(f.baseGame, "airportenemy");
+			airfield.load = 1;
+			airfield.treesPrefab = Scenes.Prefab("hangars", root =>
+			{
+				HangarCollider walls = Scenes.Child<HangarCollider>(new GameObject("he1"), "walls");
+				walls.transform.parent.parent = root.transform;
+				walls.gameObject.AddComponent<BoxCollider>().size = new Vector3(12, 6, 12);
+			});
+			GameObject roads = new GameObject("roads");
+			roads.transform.parent = f.baseGame.transform;
+			BreakableRoad road = Scenes.Child<BreakableRoad>(roads, "road1");
+			road.gameObject.AddComponent<BoxCollider>();
+			road.sides = new GameObject("sides", typeof(BoxCollider));
+			road.center = new GameObject("center", typeof(BoxCollider));
+			road.sides.transform.parent = road.center.transform.parent = road.transform;
+			f.network.roads = new[] { road };
+		}
+
+		[Fact]
+		public void ABombOnAHangarTakesItDownAndARoadBrokenElsewhereBreaksHere()
+		{
+			Mode("he1", "1");
+			try
+			{
+				Flight f = Join(Airfield);
+				Assert.Equal(GameTypeEnum.BombHangar, SmartFoxManager.gameType);
+				TakeOff(f);
+				HangarCollider hangar = Object.FindObjectOfType<HangarCollider>();
+
+				// The bomb's fall is worked out and the hangar stands where it lands.
+				Assert.True(Scenes.Wait(() => !f.plane.isAirplaneGrounded(), 1));
+				f.screen.BombButtonPress();
+				BombTrajectory bomb = Object.FindObjectOfType<BombTrajectory>();
+				Vector3 v = bomb.GetComponent<Rigidbody>().velocity;
+				float fall = (v.y + Mathf.Sqrt(v.y * v.y + 2 * 9.81f * (bomb.transform.position.y - 6))) / 9.81f;
+				hangar.transform.parent.position = new Vector3(bomb.transform.position.x + v.x * fall, 3, bomb.transform.position.z + v.z * fall);
+				Room game = Fixture.SmartFox.FindRoom("Dogfight");
+				Assert.True(Scenes.Wait(() => game.GetVariable("he1").GetStringValue() == "0", 10));
+				Assert.True(Scenes.Wait(() => Chat().Contains(LanguageScript.Instance.getLanguage("HangarBombedBy")), 1));
+				Assert.True(Scenes.Wait(() => !hangar.transform.parent.gameObject.activeSelf, 31));
+
+				Other ginger = new Other("Ginger", "pup", "b", 2);
+				ginger.Send("rd", o => { o.PutUtfString("n", "road1roads"); o.PutBool("d", true); });
+				BreakableRoad road = f.network.roads[0];
+				Assert.True(Scenes.Wait(() => road.destroyed, 1));
+				Assert.False(road.GetComponent<Collider>().enabled);
+				Assert.True(road.center.GetComponent<Collider>().enabled);
+				ginger.client.Disconnect();
+			}
+			finally { Fixture.SmartFox.RoomSettings.Remove("he1"); }
 		}
 
 		/// <summary>A room the stand-in makes with these mode variables.</summary>
