@@ -27,7 +27,8 @@ public class Healthbar : MonoBehaviour, Colisionable
 		if (zeppelin != null) zeppelin.OneDown();
 	}
 
-	public void gotHit(float power, string where) { }
+	// Fans get both overloads from BulletScript, as ZepellinWay counts them.
+	public void gotHit(float power, string where) { gotHit(power); }
 	public void gotBombed(string byWho, float damage) { }
 	public string getId() { return name; }
 	public string getName() { return name; }

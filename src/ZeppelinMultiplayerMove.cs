@@ -8,11 +8,20 @@ public class ZeppelinMultiplayerMove : MonoBehaviour, Colisionable, Colisionable
 {
 	public float hitsLeft = 20;
 	public Healthbar[] rotorSmokes;
+	// The hull's life bar, shown once both fans are down.
+	public Transform bar;
 	public string pathName = "zeppelin";
 	public float pathSeconds = 600;
 
 	private Vector3[] path;
 	private bool down;
+	// The hits the hull started with (the room's zepLife value), taken at the first hit.
+	private float full;
+
+	void Start()
+	{
+		if (bar != null) bar.gameObject.SetActive(!IsProtected());
+	}
 
 	void Update()
 	{
@@ -34,20 +43,23 @@ public class ZeppelinMultiplayerMove : MonoBehaviour, Colisionable, Colisionable
 
 	public void OneDown()
 	{
-		SmartFoxManager.Log("zeppelin fan down");
+		if (bar != null && !IsProtected()) bar.gameObject.SetActive(true);
 	}
 
 	public void gotHit(float power)
 	{
 		if (down || IsProtected()) return;
+		if (full <= 0) full = hitsLeft;
 		hitsLeft -= power;
+		if (bar != null) bar.localScale = new Vector3(Mathf.Max(0, hitsLeft) / full, 1, 1);
 		if (hitsLeft > 0) return;
 		down = true;
 		NetworkAirplane network = GameObject.Find("airplane").GetComponent<NetworkAirplane>();
 		network.ZeppelinDown();
 	}
 
-	public void gotHit(float power, string where) { }
+	// Named parts (the hull, BulletScript) get both overloads, as ZepellinWay counts them.
+	public void gotHit(float power, string where) { gotHit(power); }
 	public void gotBombed(string byWho, float damage) { }
 	public string getId() { return name; }
 	public string getName() { return name; }

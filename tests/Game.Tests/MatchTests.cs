@@ -362,6 +362,8 @@ namespace Game.Tests
 			ZeppelinMultiplayerMove zeppelin = Scenes.Child<ZeppelinMultiplayerMove>(sky, "L9-zepp");
 			zeppelin.gameObject.AddComponent<BoxCollider>().size = new Vector3(10, 10, 10);
 			zeppelin.rotorSmokes = new[] { Fan(zeppelin, "Fan", 20), Fan(zeppelin, "FanTwo", -20) };
+			zeppelin.bar = new GameObject("lifeBar").transform;
+			zeppelin.bar.parent = zeppelin.transform;
 			zeppelin.gameObject.SetActive(false);
 			f.match.zeppelin = zeppelin;
 		}
@@ -385,6 +387,8 @@ namespace Game.Tests
 				Assert.True(zeppelin.gameObject.activeInHierarchy);
 				Assert.Equal(LanguageScript.Instance.getLanguage("BringZepDown"), f.missions.centeredText.text.Text);
 				Assert.Equal(0, f.plane.numberOfBombs);
+				f.screen.BombButtonPress();
+				Assert.Equal(LanguageScript.Instance.getLanguage("NoBombsWithZep"), f.missions.warnings.text.Text);
 
 				TakeOff(f);
 				// The zeppelin's path holds it 80 m ahead; each burst is aimed at one of its parts.
@@ -407,8 +411,10 @@ namespace Game.Tests
 					return ok;
 				};
 				Assert.False(burst(zeppelin.transform, () => zeppelin.hitsLeft < 3));
+				Assert.False(zeppelin.bar.gameObject.activeSelf);
 				Assert.True(burst(zeppelin.rotorSmokes[0].transform, () => zeppelin.rotorSmokes[0].hitsLeft <= 0));
 				Assert.True(burst(zeppelin.rotorSmokes[1].transform, () => zeppelin.rotorSmokes[1].hitsLeft <= 0));
+				Assert.True(zeppelin.bar.gameObject.activeSelf);
 				Assert.True(burst(zeppelin.transform, () => f.screen.displayMenu.gameObject.activeSelf));
 				Assert.Equal(LanguageScript.Instance.getLanguage("YouWin"), f.screen.displayMenu.message.Text);
 			}
@@ -444,6 +450,7 @@ namespace Game.Tests
 			{
 				Flight f = Join(Airfield);
 				Assert.Equal(GameTypeEnum.BombHangar, SmartFoxManager.gameType);
+				Assert.Equal(LanguageScript.Instance.getLanguage("FirstToDestroy"), f.missions.centeredText.text.Text);
 				TakeOff(f);
 				HangarCollider hangar = Object.FindObjectOfType<HangarCollider>();
 
