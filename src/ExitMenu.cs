@@ -85,7 +85,14 @@ public class ExitMenu : MonoBehaviour
 		Choice c = choice;
 		Hide();
 		if (c == Choice.RetryOrMenu) GameManager.Instance().mmanager.Retry();
-		else if (c == Choice.RestartOrJump || c == Choice.RestartOrMenu) FindObjectOfType<MultiplayerScript>().RestartAirplane();
+		else if (c == Choice.RestartOrJump || c == Choice.RestartOrMenu) Restart();
+	}
+
+	// Back on a spawn point: the match respawns the plane and the screen starts it again.
+	private void Restart()
+	{
+		FindObjectOfType<MultiplayerScript>().RestartAirplane();
+		GameManager.Instance().getSetScreen().StartGame();
 	}
 
 	public void RightPressed()
@@ -95,7 +102,7 @@ public class ExitMenu : MonoBehaviour
 		if (c == Choice.RestartOrJump)
 		{
 			if (SmartFoxManager.isParachuterEnabled()) GameManager.Instance().getSetScreen().InitParachuter();
-			else FindObjectOfType<MultiplayerScript>().RestartAirplane();
+			else Restart();
 		}
 		else if (c != Choice.None)
 		{

@@ -223,6 +223,43 @@ namespace Game.Tests
 			f.Body.position += Vector3.up * 60;
 		}
 
+		[Fact]
+		public void OnlineTheGunsNeedFlightAndRoundsAndABurningPlaneRestartsOnItsSpawn()
+		{
+			Flight f = Join();
+			Other ginger = new Other("Ginger", "pup", "b", 2);
+			var heard = new System.Collections.Generic.List<string>();
+			ginger.client.AddEventListener(SFSEvent.EXTENSION_RESPONSE, e => heard.Add((string)e.Params["cmd"]));
+			Scenes.Wait(() => false, 1);
+			Vector3 spawn = f.Body.position;
+			int rounds = f.plane.numberOfFires;
+			Input.SetKey("space", true);
+			Scenes.Wait(() => false, 0.5f);
+			Input.SetKey("space", false);
+			Assert.Equal(rounds, f.plane.numberOfFires);
+
+			// Airborne with two rounds left: two shots, then the fire button tells him he is out.
+			TakeOff(f);
+			f.plane.numberOfFires = 2;
+			Input.SetKey("space", true);
+			Assert.True(Scenes.Wait(() => f.plane.numberOfFires == 0, 2));
+			Input.SetKey("space", false);
+			Scenes.Wait(() => false, 0.5f);
+			f.screen.FireButtonPress();
+			Assert.Equal(LanguageScript.Instance.getLanguage("OutOfAmmo"), f.missions.warnings.text.Text);
+
+			// Shot down, without a parachute: Retry sets him back on his spawn and tells the others.
+			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 1000); o.PutInt("in", MovingCharacter.internalId); });
+			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 1));
+			Assert.Contains(LanguageScript.Instance.getLanguage("NeedParachute"), f.screen.displayMenu.message.Text);
+			heard.Clear();
+			f.screen.displayMenu.LeftPressed();
+			Assert.True(Scenes.Wait(() => { ginger.client.ProcessEvents(); return heard.Contains("re"); }, 2));
+			Assert.True(Scenes.Wait(() => Vector3.Distance(spawn, f.Body.position) < 3, 1));
+			Assert.False(f.plane.isDead());
+			ginger.client.Disconnect();
+		}
+
 		/// <summary>His pilot has the parachute while this runs.</summary>
 		Flight WithParachute(System.Func<Flight> run)
 		{
