@@ -117,7 +117,8 @@ namespace Game.Tests
 				bomb.bombEnabled = false;
 			});
 			f.plane.bombCamera = Scenes.Child<BombCamera>(f.baseGame, "bombCamera");
-			Scenes.Child<RepairBar>(f.baseGame, "Reporting");
+			RepairBar repair = Scenes.Child<RepairBar>(f.baseGame, "Reporting");
+			repair.bar = Scenes.Child<ProgressBar>(repair.gameObject, "bar");
 
 			GameObject holder = new GameObject("cameraHolder", typeof(Camera), typeof(AudioSource));
 			holder.transform.parent = f.baseGame.transform;

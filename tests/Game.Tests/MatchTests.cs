@@ -214,6 +214,28 @@ namespace Game.Tests
 			Assert.False(SmartFoxManager.IsConnected());
 		}
 
+		[Fact]
+		public void OnlineAHitPlaneStoppedOnItsBaseIsRepairedAndEarnsASafeLanding()
+		{
+			PlayerPrefs.DeleteKey("achievement_" + Achievements.SAFELANDING);
+			Flight f = Join();
+			Other ginger = new Other("Ginger", "pup", "b", 2);
+			// Past the spawn immunity, rolling along his own runway: a hit counts there.
+			Scenes.Wait(() => false, 6);
+			Input.SetAxis("Throttle", 1);
+			Assert.True(Scenes.Wait(() => f.plane.getSpeed() > 5, 3));
+			float full = f.Character.hitNumber;
+			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 2); o.PutInt("in", MovingCharacter.internalId); });
+			Assert.True(Scenes.Wait(() => f.Character.hitNumber == full - 2, 1));
+
+			Input.SetAxis("Throttle", 0);
+			Input.SetKey("x", true);
+			Assert.True(Scenes.Wait(() => f.Character.hitNumber == full, 20));
+			Input.SetKey("x", false);
+			Assert.True(Scenes.Wait(() => PlayerPrefs.GetInt("achievement_" + Achievements.SAFELANDING) == 1, 2));
+			ginger.client.Disconnect();
+		}
+
 		/// <summary>Off the runway at full throttle, then lifted 60 m.</summary>
 		static void TakeOff(Flight f)
 		{
