@@ -70,6 +70,51 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheTouchStickSteersThePlane()
+		{
+			bool shown = SmartFoxManager.Instance.displayScreenJoystick;
+			SmartFoxManager.Instance.displayScreenJoystick = true;
+			try
+			{
+				// The cockpit's stick on the UI layer, which only the UI camera renders.
+				Joystick stick = null;
+				Flight f = Flight.Build(m =>
+				{
+					stick = Scenes.Child<Joystick>(m.screen.hudManager.airplaneHud.gameObject, "leftJoystick");
+					Object.DestroyImmediate(stick.myCamera.gameObject);
+					stick.gameObject.AddComponent<PackedSprite>();
+					stick.gameObject.layer = LayerMask.NameToLayer("UI");
+					m.screen.hudManager.airplaneHud.leftJoystick = m.plane.leftJoystick = stick;
+				});
+				Scenes.Wait(() => f.Character != null, 1);
+				Camera ui = new GameObject("uiCamera").AddComponent<Camera>();
+				ui.cullingMask = 1 << LayerMask.NameToLayer("UI");
+				ui.transform.position = stick.transform.position - Vector3.forward * 10;
+				UIManager.instance.uiCameras = new[] { new EZCameraSettings { camera = ui } };
+				Input.SetAxis("Throttle", 1);
+				Assert.True(Scenes.Wait(() => f.plane.transform.position.y > 30, 30));
+				Input.SetAxis("Throttle", 0);
+
+				// A finger set on the stick's middle and drawn to its right edge turns the plane right.
+				Vector2 middle = (Vector2)ui.WorldToScreenPoint(stick.transform.position) + new Vector2(32, 32);
+				Input.touches = new[] { new Touch { position = middle, phase = TouchPhase.Began } };
+				Engine.Frame();
+				Input.touches = new[] { new Touch { position = middle + new Vector2(64, 0), phase = TouchPhase.Moved } };
+				float heading = f.plane.transform.eulerAngles.y;
+				Scenes.Wait(() => false, 1);
+				Assert.True(stick.position.x > 0.5f);
+				Input.touches = new Touch[0];
+				Scenes.Wait(() => false, 2);
+				Assert.InRange(Mathf.DeltaAngle(heading, f.plane.transform.eulerAngles.y), 5, 120);
+			}
+			finally
+			{
+				Input.touches = new Touch[0];
+				SmartFoxManager.Instance.displayScreenJoystick = shown;
+			}
+		}
+
+		[Fact]
 		public void TheGunsHitWhatIsAhead()
 		{
 			Flight f = Airborne();
