@@ -168,6 +168,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APlaneLeftOnTheWaterSinks()
+		{
+			SmartFoxManager.Instance.displayScreenJoystick = false;
+			Flight f = Flight.Build();
+			Assert.True(Scenes.Wait(() => f.Character != null, 1));
+			// The mission Retry loads again, left empty here.
+			Scenes.Prefab("mission0", root => { });
+			GameObject lake = new GameObject("lake");
+			lake.layer = LayerMask.NameToLayer("Water");
+			lake.transform.position = f.plane.transform.position;
+			lake.AddComponent<BoxCollider>().size = new Vector3(400, 100, 400);
+			lake.GetComponent<BoxCollider>().isTrigger = true;
+			Assert.True(Scenes.Wait(() => f.missions.warnings.text.Text == LanguageScript.Instance.getLanguage("OnWater"), 1));
+			Assert.False(f.Character.isRealCrash());
+			Assert.True(Scenes.Wait(() => f.Character == null || f.Character.isRealCrash(), 8));
+		}
+
+		[Fact]
 		public void StoppedOnTheOwnBaseThePlaneGetsItsBombsBack()
 		{
 			Flight f = Airborne();
