@@ -236,6 +236,34 @@ namespace Game.Tests
 			ginger.client.Disconnect();
 		}
 
+		[Fact]
+		public void TheRoomsWeatherChangesTheSky()
+		{
+			Flight f = Join(m =>
+			{
+				TerrainManager world = Scenes.Child<TerrainManager>(m.baseGame, "terrainManager");
+				world.privDetailedTerrain = null;
+				m.network.terrainManager = world;
+				m.screen.snowParticles = new[] { new GameObject("snowNear", typeof(ParticleEmitter)), new GameObject("snowFar", typeof(ParticleEmitter)) };
+				m.screen.weatherParticles = new[] { new GameObject("rain", typeof(ParticleEmitter)) };
+			});
+			UniStormWeatherSystem_C sky = f.network.terrainManager.uniStorm;
+			Room game = Fixture.SmartFox.FindRoom("Dogfight");
+			Fixture.SmartFox.SetRoomVariable(game, "weather", "Snow");
+			Assert.True(Scenes.Wait(() => SmartFoxManager.weather == WeatherType.Snow, 1));
+			Assert.Equal(25, sky.temperature);
+			Fixture.SmartFox.SetRoomVariable(game, "weather", "Rain");
+			Assert.True(Scenes.Wait(() => SmartFoxManager.weather == WeatherType.Rain, 1));
+			Assert.Equal(60, sky.temperature);
+			Assert.Equal(3, sky.weatherForecaster);
+			// Another word changes nothing.
+			Fixture.SmartFox.SetRoomVariable(game, "weather", "Fog");
+			Scenes.Wait(() => false, 0.5f);
+			Assert.Equal(WeatherType.Rain, SmartFoxManager.weather);
+			Fixture.SmartFox.SetRoomVariable(game, "weather", "Sun");
+			Assert.True(Scenes.Wait(() => sky.weatherForecaster == 4, 1));
+		}
+
 		/// <summary>Off the runway at full throttle, then lifted 60 m.</summary>
 		static void TakeOff(Flight f)
 		{
