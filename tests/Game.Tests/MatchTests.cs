@@ -440,6 +440,39 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void TheOwnFlagDroppedByAnEnemyGoesBackToBaseWhenTouched()
+		{
+			Mode("flagBegins", 0);
+			try
+			{
+				Flight f = Join(Flags);
+				FlagController own = f.network.friendFlag;
+				Other ginger = new Other("Ginger", "pup", "b", 2);
+				Scenes.Wait(() => false, 1);
+				ginger.Send("fpu", o => o.PutBool("f", true));
+				Assert.True(Scenes.Wait(() => !own.IsAtBase(), 1));
+				Vector3 dropped = new Vector3(0, 1.5f, -100);
+				ginger.Send("fd", o =>
+				{
+					o.PutBool("f", true);
+					o.PutFloat("x", dropped.x); o.PutFloat("y", dropped.y); o.PutFloat("z", dropped.z);
+					o.PutFloat("rx", 0); o.PutFloat("ry", 0); o.PutFloat("rz", 0); o.PutFloat("rw", 1);
+				});
+				Assert.True(Scenes.Wait(() => Chat().Contains("Ginger dropped the flag."), 1));
+				Assert.True(Scenes.Wait(() => Vector3.Distance(own.transform.position, dropped) < 2, 2));
+
+				f.Body.position = own.transform.position;
+				f.Body.velocity = Vector3.zero;
+				Assert.True(Scenes.Wait(() => own.IsAtBase(), 2));
+				Assert.Equal(f.plane.friendFlagPosition.position, own.transform.position);
+				// The room forgets where it lay: a late joiner finds it at base.
+				Assert.True(Scenes.Wait(() => Fixture.SmartFox.FindRoom("Dogfight").GetVariable("fzf").GetDoubleValue() == 0, 1));
+				ginger.client.Disconnect();
+			}
+			finally { Mode("flagBegins", -1); }
+		}
+
 		/// <summary>The zeppelin, its hull "L9-zepp" between its two fans, off until the mode begins.</summary>
 		static void Zeppelin(Flight f)
 		{
