@@ -49,6 +49,11 @@ namespace Game.Tests
 				fill(o);
 				client.Send(new ExtensionRequest(cmd, o, inRoom ? room : null));
 			}
+			/// <summary>His shot on this game's player, in his current life.</summary>
+			public void HitMe(float power)
+			{
+				Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", power); o.PutInt("in", MovingCharacter.internalId); });
+			}
 			/// <summary>A position report, stamped with this game's own clock.</summary>
 			public void Move(Vector3 p, long clock)
 			{
@@ -83,7 +88,7 @@ namespace Game.Tests
 			Scenes.Wait(() => false, 5);
 			Input.SetAxis("Throttle", 0);
 			float hits = f.Character.hitNumber;
-			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 2); o.PutInt("in", MovingCharacter.internalId); });
+			ginger.HitMe(2);
 			Assert.True(Scenes.Wait(() => f.Character.hitNumber == hits - 2, 1));
 
 			// Brought down, then gone when he leaves; the match goes on.
@@ -225,7 +230,7 @@ namespace Game.Tests
 			Input.SetAxis("Throttle", 1);
 			Assert.True(Scenes.Wait(() => f.plane.getSpeed() > 5, 3));
 			float full = f.Character.hitNumber;
-			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 2); o.PutInt("in", MovingCharacter.internalId); });
+			ginger.HitMe(2);
 			Assert.True(Scenes.Wait(() => f.Character.hitNumber == full - 2, 1));
 
 			Input.SetAxis("Throttle", 0);
@@ -299,7 +304,7 @@ namespace Game.Tests
 			Assert.Equal(LanguageScript.Instance.getLanguage("OutOfAmmo"), f.missions.warnings.text.Text);
 
 			// Shot down, without a parachute: Retry sets him back on his spawn and tells the others.
-			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 1000); o.PutInt("in", MovingCharacter.internalId); });
+			ginger.HitMe(1000);
 			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 1));
 			Assert.Contains(LanguageScript.Instance.getLanguage("NeedParachute"), f.screen.displayMenu.message.Text);
 			heard.Clear();
@@ -325,7 +330,7 @@ namespace Game.Tests
 			Flight f = Join();
 			TakeOff(f);
 			Other ginger = new Other("Ginger", "pup", "b", 2);
-			ginger.Send("ef", o => { o.PutInt("n", SmartFoxManager.Connection.MySelf.Id); o.PutFloat("power", 1000); o.PutInt("in", MovingCharacter.internalId); });
+			ginger.HitMe(1000);
 			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 1));
 			Assert.Equal(LanguageScript.Instance.getLanguage("AirplaneOnFire"), f.screen.displayMenu.message.Text);
 			ginger.client.Disconnect();
