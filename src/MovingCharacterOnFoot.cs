@@ -16,6 +16,8 @@ public abstract class MovingCharacterOnFoot : MovingCharacterBody
 	public override void InitializeCharacter()
 	{
 		InitializeBody();
+		// He hangs and stands upright, whatever the plane's pitch and roll were.
+		bodyTransform.rotation = Quaternion.Euler(0, bodyTransform.eulerAngles.y, 0);
 		bullet = (Weapon)GameObject.Find("gun").GetComponent(typeof(Weapon));
 		hitNumber = hits;
 		numberOfBombs = 0;

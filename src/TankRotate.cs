@@ -32,8 +32,8 @@ public class TankRotate : MonoBehaviour
        
         float d = (newTarget- transform.position).magnitude;
 
-        // The aim moves from the cannon's line toward the lead point a little each frame.
-        Vector3 c = Vector3.Lerp(canon.forward * d, newTarget, Time.deltaTime * 2);
+        // Lerp clamps t to 0..1, so after the first second of play c is simply newTarget.
+        Vector3 c = Vector3.Lerp(canon.forward * d, newTarget, Time.time);
        
       
         // The body turns only around the vertical axis, and the cannon takes the pitch.

@@ -200,7 +200,12 @@ namespace UnityEngine
 			Bounds sphere = new Bounds(p, Vector3.one * radius * 2);
 			return Colliders(layerMask).Where(c => c.bounds.Intersects(sphere)).ToArray();
 		}
-		public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { }
+		// The layer collision matrix: pairs of layers whose colliders pass through each other.
+		static readonly HashSet<int> ignoredLayers = new HashSet<int>();
+		public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
+		{
+			foreach (int pair in new[] { a * 32 + b, b * 32 + a }) if (ignore) ignoredLayers.Add(pair); else ignoredLayers.Remove(pair);
+		}
 
 		/// <summary>Integrates rigidbodies on their wheels, keeps them out of solid colliders (OnCollisionEnter/Stay/Exit
 		/// to both sides) and sends OnTriggerEnter/Exit when bounds start or stop overlapping a trigger.</summary>
@@ -222,7 +227,7 @@ namespace UnityEngine
 				if (r == null || r.isKinematic) continue;
 				foreach (Collider o in all)
 				{
-					if (o.isTrigger || o is WheelCollider || o.attachedRigidbody == r || hits.ContainsKey(new KeyValuePair<Collider, Collider>(o, c))) continue;
+					if (o.isTrigger || o is WheelCollider || o.attachedRigidbody == r || ignoredLayers.Contains(c.gameObject.layer * 32 + o.gameObject.layer) || hits.ContainsKey(new KeyValuePair<Collider, Collider>(o, c))) continue;
 					Vector3 push;
 					if (!Separation(c.bounds, o.bounds, out push)) continue;
 					Vector3 relative = r.velocity - (o.attachedRigidbody != null ? o.attachedRigidbody.velocity : Vector3.zero);
@@ -284,7 +289,7 @@ namespace UnityEngine
 	public static class LayerMask
 	{
 		// Unity's built-in layers and the project's own (its tag manager settings).
-		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "terrain", "myself", "flag", "enemy" };
+		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "terrain", "flag", "myself", "enemy" };
 		public static int NameToLayer(string name) { return System.Array.FindIndex(names, n => string.Equals(n, name, System.StringComparison.OrdinalIgnoreCase)); }
 	}
 }

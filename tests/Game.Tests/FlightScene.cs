@@ -259,7 +259,7 @@ namespace Game.Tests
 			return ground;
 		}
 
-		/// <summary>A plane model: its engine, wheels at the four corners, its collider holder with the sounds.</summary>
+		/// <summary>A plane model: its engine, a solid body, wheels at the four corners, its collider holder with the sounds.</summary>
 		public static GameObject Model(int avionid)
 		{
 			return Scenes.Prefab("plane" + avionid, root =>
@@ -272,6 +272,8 @@ namespace Game.Tests
 				GameObject body = new GameObject("body");
 				body.transform.parent = root.transform;
 				body.AddComponent<MeshRenderer>().material = new Material { name = "id0-body" };
+				body.AddComponent<BoxCollider>();
+				body.layer = LayerMask.NameToLayer("myself");
 				engine.preAirplaneExplosion = Scenes.Prefab("explosion" + avionid, e => Scenes.Wire(e.AddComponent<AirplaneExplosion>()));
 				engine.pilotAnimation = Scenes.Child<PilotAnimationController>(root, "pilotAnimation");
 				engine.pilotAnimation.prePilot = Scenes.Prefab("pilot", p => p.AddComponent<Animation>());

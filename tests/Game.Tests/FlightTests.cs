@@ -151,8 +151,18 @@ namespace Game.Tests
 			f.screen.gotHit(3, "-1", "", "");
 			Assert.Equal(SmartFoxManager.hitNumber, f.Character.hitNumber);
 			Scenes.Wait(() => false, 5);
+			// A shooting enemy tank behind him turns its cannon to the plane and hits it.
+			TankCollider tank = Target(f, f.plane.transform.position - new Vector3(0, 0, 80));
+			TankRotate aim = tank.gameObject.AddComponent<TankRotate>();
+			aim.tankc = tank;
+			aim.canon = new GameObject("canon").transform;
+			aim.canon.parent = tank.transform;
+			aim.canon.position = tank.transform.position + Vector3.up * 4;
+			aim.bullet = Scenes.Child<GunTrajectory>(tank.gameObject, "enemygun");
+			aim.bullet.bullet = Scenes.Prefab("bullet", b => b.AddComponent<BulletScript>());
+			Assert.True(Scenes.Wait(() => f.Character.hitNumber == SmartFoxManager.hitNumber - 1, 2));
 			f.screen.gotHit(3, "-1", "", "");
-			Assert.Equal(SmartFoxManager.hitNumber - 3, f.Character.hitNumber);
+			Assert.Equal(SmartFoxManager.hitNumber - 4, f.Character.hitNumber);
 			Assert.False(f.screen.displayMenu.gameObject.activeSelf);
 			Assert.True(f.screen.hud.GetComponentsInChildren<Transform>(true).Length > 2);
 			while (!f.plane.isDead()) f.screen.gotHit(3, "-1", "", "");
