@@ -324,7 +324,7 @@ namespace Game.Tests
 			finally { biggles.Upgrades.Remove("pilot/1/parachute"); }
 		}
 
-		/// <summary>Shot down high above the field, he jumps and lands.</summary>
+		/// <summary>Shot down climbing high above the field, he jumps and lands; his own wreck does not end it.</summary>
 		Flight BailOut()
 		{
 			Flight f = Join();
@@ -336,9 +336,11 @@ namespace Game.Tests
 			ginger.client.Disconnect();
 
 			f.screen.displayMenu.RightPressed();
-			Assert.True(Scenes.Wait(() => f.plane.movingCharacter is MovingCharacterParachuter, 3));
+			// Still climbing steeply when he leaves the plane.
+			Assert.True(Scenes.Wait(() => { f.Body.transform.rotation = Quaternion.Euler(-30, 0, 0); return f.plane.movingCharacter is MovingCharacterParachuter; }, 3));
 			float high = f.Body.position.y;
 			Assert.True(Scenes.Wait(() => f.plane.movingCharacter is MovingCharacterFPS, 40));
+			Assert.False(f.screen.displayMenu.gameObject.activeSelf);
 			Assert.True(f.Body.position.y < high - 30);
 			return f;
 		}
