@@ -55,7 +55,7 @@ public class MovingCharacterFPS : MovingCharacterOnFoot
 
 	public override void gotHit(float power, string id, string playerName, string where)
 	{
-		Hit(power, id, LanguageScript.Instance.getLanguage("PilotBroughtDownBy") + playerName);
+		Hit(power, id, LanguageScript.Instance.getLanguage("ShotBy") + playerName);
 	}
 
 	public override bool isAirplaneGrounded() { return true; }

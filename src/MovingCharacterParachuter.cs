@@ -37,7 +37,7 @@ public class MovingCharacterParachuter : MovingCharacterOnFoot
 
 	public override void gotHit(float power, string id, string playerName, string where)
 	{
-		Hit(power, id, LanguageScript.Instance.getLanguage("PilotShotParachuteBy") + playerName);
+		Hit(power, id, LanguageScript.Instance.getLanguage("ParachuteShotBy") + playerName);
 	}
 
 	// On the ground when something lies less than a metre and a half below.

@@ -74,7 +74,8 @@ namespace Server
 		void SendBundle(HttpListenerResponse response)
 		{
 			byte[] bundle = new byte[BundleSize];
-			using (Stream list = typeof(WebServer).Assembly.GetManifestResourceStream("MainBundle.txt")) list.Read(bundle, 0, (int)list.Length);
+			byte[] list = Encoding.UTF8.GetBytes(BundleList());
+			Array.Copy(list, bundle, list.Length);
 			int part = BundleSize / 8;
 			response.ContentLength64 = BundleSize;
 			Stream output = response.OutputStream;
@@ -87,6 +88,25 @@ namespace Server
 			response.Close();
 		}
 	
+		/// <summary>The bundle's assets, a line each; a text asset's own lines (the game's src/Bundle) follow its line, each behind a tab.</summary>
+		static string BundleList()
+		{
+			var lines = new List<string>();
+			foreach (string line in Read("MainBundle.txt").Split('\n'))
+			{
+				lines.Add(line);
+				string text = Read(line.Split(' ')[0] + ".txt");
+				if (text != null) lines.AddRange(text.Split('\n').Select(l => "\t" + l));
+			}
+			return string.Join("\n", lines) + "\n";
+		}
+		static string Read(string resource)
+		{
+			Stream stream = typeof(WebServer).Assembly.GetManifestResourceStream(resource);
+			if (stream == null) return null;
+			using (StreamReader reader = new StreamReader(stream)) return reader.ReadToEnd();
+		}
+
 		static string Field(Dictionary<string, string> form, string name) { string v; return form.TryGetValue(name, out v) ? v : ""; }
 		static int Number(Dictionary<string, string> form, string name) { int v; return int.TryParse(Field(form, name), out v) ? v : -1; }
 		static string Lines(params object[] values) { return string.Join("\n", values); }

@@ -127,13 +127,17 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 		readonly Dictionary<string, string[]> assets = new Dictionary<string, string[]>();
+		readonly Dictionary<string, string> texts = new Dictionary<string, string>();
 
 		internal AssetBundle(byte[] data)
 		{
+			string last = null;
 			foreach (string line in Encoding.UTF8.GetString(data).Split('\n'))
 			{
+				// A text asset's lines follow its own, each behind a tab.
+				if (line.StartsWith("\t") && last != null) { texts[last] = (texts.ContainsKey(last) ? texts[last] : "") + line.Substring(1) + "\n"; continue; }
 				string[] words = line.Split(new[] { ' ', '\t', '\r', '\0' }, StringSplitOptions.RemoveEmptyEntries);
-				if (words.Length > 1) assets[words[0]] = words;
+				if (words.Length > 1) assets[last = words[0]] = words;
 			}
 		}
 
@@ -153,6 +157,8 @@ namespace UnityEngine
 			if (prefabs.TryGetValue(name, out prefab) && (type == null || type == typeof(GameObject))) return prefab;
 			string[] asset;
 			if (!assets.TryGetValue(name, out asset)) return type == null ? null : Placeholder.Make(name, type);
+			string text;
+			if (texts.TryGetValue(name, out text)) return new TextAsset(Encoding.UTF8.GetBytes(text));
 			Type own = typeof(Object).Assembly.GetType("UnityEngine." + asset[1]);
 			Object made = Placeholder.Make(name, type ?? own);
 			GameObject go = made as GameObject;

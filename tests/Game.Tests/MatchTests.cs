@@ -134,6 +134,8 @@ namespace Game.Tests
 		}
 
 		static string Chat() { return string.Join("\n", ChatWindow.Instance().Lines); }
+		/// <summary>The chat as it reads, without its colour marks.</summary>
+		static string Plain() { return System.Text.RegularExpressions.Regex.Replace(Chat(), @"\[#\w+\]", ""); }
 
 		[Fact]
 		public void ChatLinesReachTheMatchButAnotherSidesTeamLines()
@@ -244,6 +246,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheRoomsWeatherChangesTheSky()
 		{
+			QualityManager.Instance.qualityLevel = QualityManager.Six;
 			Flight f = Join(m =>
 			{
 				TerrainManager world = Scenes.Child<TerrainManager>(m.baseGame, "terrainManager");
@@ -251,7 +254,19 @@ namespace Game.Tests
 				m.network.terrainManager = world;
 				m.screen.snowParticles = new[] { new GameObject("snowNear", typeof(ParticleEmitter)), new GameObject("snowFar", typeof(ParticleEmitter)) };
 				m.screen.weatherParticles = new[] { new GameObject("rain", typeof(ParticleEmitter)) };
+				CloudC clouds = Scenes.Child<CloudC>(m.baseGame, "clouds");
+				clouds.terrainManager = world;
+				clouds.cloudMaterial = new Material();
+				typeof(CloudC).GetField("clouds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(clouds,
+					Enumerable.Range(0, 5).Select(i => Scenes.Child<MoveCloudC>(clouds.gameObject, "cloud" + i)).Select(c => { c.gameObject.AddComponent<ParticleEmitter>(); return c; }).ToArray());
+				clouds.gameObject.SetActive(false);
+				HUDFPS fps = Scenes.Child<HUDFPS>(m.baseGame, "fps");
+				fps.terrainManager = world;
+				fps.clouds = clouds.gameObject;
 			});
+			// The match sky holds the clouds laid out in the game's bundle.
+			MoveCloudC[] laidOut = Object.FindObjectOfType<CloudC>().getClouds();
+			Assert.Equal(7, laidOut.Sum(c => c.GetComponent<ParticleEmitter>().particleCount));
 			UniStormWeatherSystem_C sky = f.network.terrainManager.uniStorm;
 			Room game = Fixture.SmartFox.FindRoom("Dogfight");
 			Fixture.SmartFox.SetRoomVariable(game, "weather", "Snow");
@@ -627,8 +642,10 @@ namespace Game.Tests
 				Assert.True(Scenes.Wait(() => Enemies().Length == 1, 2));
 				int kills = Fixture.State.FindByName("Biggles").Kills;
 				ginger.Send("e", o => o.PutInt("n", SmartFoxManager.Connection.MySelf.Id));
-				Assert.True(Scenes.Wait(() => Chat().Contains("(" + (kills + 1) + " kills)"), 1));
+				Assert.True(Scenes.Wait(() => Plain().Contains("Ginger was brought down by Biggles (" + (kills + 1) + " kills)"), 1));
 				Assert.Equal(kills + 1, Fixture.State.FindByName("Biggles").Kills);
+				ginger.Send("pe", o => o.PutInt("n", SmartFoxManager.Connection.MySelf.Id));
+				Assert.True(Scenes.Wait(() => Plain().Contains("Ginger's parachute was shot by Biggles (" + (kills + 2) + " kills)"), 1));
 				ginger.client.Disconnect();
 			}
 			finally { Mode("dogfightBegins", -1, "carrierBegins", -1); }
