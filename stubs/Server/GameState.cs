@@ -26,8 +26,8 @@ namespace Server
 		public string Email = "", Password = "", FbId = "", Name, RankName = "Aspirant";
 		public bool Banned;
 		public readonly HashSet<int> Planes = new HashSet<int>(), Tanks = new HashSet<int>(), Friends = new HashSet<int>(), Requests = new HashSet<int>();
-		/// <summary>Owned paints as "plane/paint".</summary>
-		public readonly HashSet<string> Paints = new HashSet<string>();
+		/// <summary>Owned paints by their id: a bought paint is owned on every plane, as the hangar shows it.</summary>
+		public readonly HashSet<int> Paints = new HashSet<int>();
 		/// <summary>Raised stats as "kind/id/stat" (kind: plane, tank, pilot).</summary>
 		public readonly Dictionary<string, int> Upgrades = new Dictionary<string, int>();
 		public readonly List<string> Achievements = new List<string>();
@@ -90,7 +90,7 @@ namespace Server
 		public void Own(Pilot p, int plane)
 		{
 			p.Planes.Add(plane);
-			p.Paints.Add(plane + "/0");
+			p.Paints.Add(0);
 		}
 
 		/// <summary>A new account, as a registration makes it: a starter plane of each side.</summary>
@@ -160,9 +160,9 @@ namespace Server
 		public string BuyPaint(Pilot p, int plane, int paintId)
 		{
 			Paint paint = Paints.FirstOrDefault(x => x.Plane == plane && x.Id == paintId);
-			if (paint == null || !p.Planes.Contains(plane) || p.Paints.Contains(plane + "/" + paintId) || paint.MinRank > p.RankId || paint.Price > p.Savings) return null;
+			if (paint == null || !p.Planes.Contains(plane) || p.Paints.Contains(paintId) || paint.MinRank > p.RankId || paint.Price > p.Savings) return null;
 			p.Savings -= paint.Price;
-			p.Paints.Add(plane + "/" + paintId);
+			p.Paints.Add(paintId);
 			return paintId + "," + plane + "," + p.Savings;
 		}
 	}

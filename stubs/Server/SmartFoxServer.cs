@@ -258,7 +258,7 @@ namespace Server
 					r.PutInt("idpaint", paint.Id);
 					r.PutUtfString("name", paint.Name);
 					r.PutInt("price", paint.Price);
-					r.PutBool("bought", p.Paints.Contains(paint.Plane + "/" + paint.Id));
+					r.PutBool("bought", p.Paints.Contains(paint.Id));
 					r.PutInt("minrank", paint.MinRank);
 					paints.AddSFSObject(r);
 				}

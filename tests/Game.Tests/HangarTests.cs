@@ -149,6 +149,7 @@ namespace Game.Tests
 		public void APaintIsBoughtWithinTheRankAndTheChosenPaintIsFlown()
 		{
 			Pilot pilot = NewPilot("Painter", 5, 600);
+			Fixture.State.Own(pilot, 7);
 			Menu menu = Scenes.MenuScene();
 			Flight.Build(Flight.Match, "multiplayer");
 			AirplaneSelectionMenu hangar = Scenes.EnterHangar(menu, "Painter", "pw");
@@ -165,7 +166,15 @@ namespace Game.Tests
 			pilot.Savings = 600;
 			hangar.BuyPaint();
 			Assert.True(Scenes.Wait(() => hangar.buyPaintButton.Text == LanguageScript.Instance.getLanguage("Select")));
-			Assert.Contains("0/1", pilot.Paints);
+
+			// Signed in again, his other plane shows the paint as his: it is owned by its id.
+			hangar.GoBackToServerList();
+			Assert.True(Scenes.Wait(() => menu.Showing("Menu")));
+			hangar = Scenes.EnterHangar(menu, "Painter", "pw");
+			hangar.NextButton();
+			hangar.DisplayPaint();
+			hangar.NextPaintButton();
+			Assert.Equal(LanguageScript.Instance.getLanguage("Select"), hangar.buyPaintButton.Text);
 
 			hangar.NextPaintButton();
 			Assert.Equal("Ace", hangar.painttitle.Text);

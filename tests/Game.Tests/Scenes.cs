@@ -158,8 +158,9 @@ namespace Game.Tests
 			SmartFoxManager.Instance.email = pilot + "@example.com";
 			SmartFoxManager.Instance.password = password;
 			menu.game.DisplayPanelInMenu("ServersScreen");
-			Wait(() => SmartFoxManager.Instance.userId != "0" && SmartFoxManager.Instance.addressList.Count > 0);
-			Panel(menu.Live, "ServersScreen").GetComponent<ServerList>().servers[0].Pressed();
+			ServerInfo server = Panel(menu.Live, "ServersScreen").GetComponent<ServerList>().servers[0];
+			Wait(() => SmartFoxManager.Instance.userId != "0" && SmartFoxManager.Instance.addressList.Count > 0 && !server.serverDown && server.GetIp() != null);
+			server.Pressed();
 			Wait(() => UnityEngine.Object.FindObjectOfType<AirplaneSelectionMenu>() != null);
 			return UnityEngine.Object.FindObjectOfType<AirplaneSelectionMenu>();
 		}
