@@ -202,9 +202,10 @@ namespace UnityEngine
 		}
 		// The layer collision matrix: pairs of layers whose colliders pass through each other.
 		static readonly HashSet<int> ignoredLayers = new HashSet<int>();
-		public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
+		public static void IgnoreLayerCollision(int a, int b)
 		{
-			foreach (int pair in new[] { a * 32 + b, b * 32 + a }) if (ignore) ignoredLayers.Add(pair); else ignoredLayers.Remove(pair);
+			ignoredLayers.Add(a * 32 + b);
+			ignoredLayers.Add(b * 32 + a);
 		}
 
 		/// <summary>Integrates rigidbodies on their wheels, keeps them out of solid colliders (OnCollisionEnter/Stay/Exit

@@ -23,12 +23,7 @@ namespace Game.Tests
 			CalibrationScript calibration = Scenes.Wire(holder.AddComponent<CalibrationScript>());
 			calibration.terrainManager = terrain;
 			calibration.waterManager = water;
-			calibration.clouds = Scenes.Child<CloudC>(holder, "clouds");
-			calibration.clouds.cloudMaterial = new Material();
-			calibration.clouds.terrainManager = terrain;
-			MoveCloudC cloud = Scenes.Child<MoveCloudC>(calibration.clouds.gameObject, "cloud");
-			cloud.gameObject.AddComponent<ParticleEmitter>();
-			typeof(CloudC).GetField("clouds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(calibration.clouds, new[] { cloud });
+			calibration.clouds = Scenes.Clouds(holder, terrain, 1);
 			calibration.trees = Scenes.Child<TreesC>(holder, "trees");
 			calibration.airplaneGun = Scenes.Child<AirplaneGun>(holder, "redBaronGun");
 			calibration.airplaneGun.bullet = Scenes.Prefab("bullet", b => b.AddComponent<BulletScript>());
@@ -112,10 +107,7 @@ namespace Game.Tests
 			WaterManager water = Scenes.Child<WaterManager>(world, "water");
 			HUDFPS fps = Scenes.Child<HUDFPS>(world, "fps");
 			fps.terrainManager = terrain;
-			CloudC clouds = Scenes.Child<CloudC>(world, "clouds");
-			clouds.terrainManager = terrain;
-			clouds.cloudMaterial = new Material();
-			typeof(CloudC).GetField("clouds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(clouds, new MoveCloudC[0]);
+			CloudC clouds = Scenes.Clouds(world, terrain, 0);
 			clouds.gameObject.SetActive(false);
 			fps.clouds = clouds.gameObject;
 			fps.trees.SetActive(false);

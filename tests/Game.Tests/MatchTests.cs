@@ -254,11 +254,7 @@ namespace Game.Tests
 				m.network.terrainManager = world;
 				m.screen.snowParticles = new[] { new GameObject("snowNear", typeof(ParticleEmitter)), new GameObject("snowFar", typeof(ParticleEmitter)) };
 				m.screen.weatherParticles = new[] { new GameObject("rain", typeof(ParticleEmitter)) };
-				CloudC clouds = Scenes.Child<CloudC>(m.baseGame, "clouds");
-				clouds.terrainManager = world;
-				clouds.cloudMaterial = new Material();
-				typeof(CloudC).GetField("clouds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(clouds,
-					Enumerable.Range(0, 5).Select(i => Scenes.Child<MoveCloudC>(clouds.gameObject, "cloud" + i)).Select(c => { c.gameObject.AddComponent<ParticleEmitter>(); return c; }).ToArray());
+				CloudC clouds = Scenes.Clouds(m.baseGame, world, 5);
 				clouds.gameObject.SetActive(false);
 				HUDFPS fps = Scenes.Child<HUDFPS>(m.baseGame, "fps");
 				fps.terrainManager = world;

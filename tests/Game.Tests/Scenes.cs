@@ -223,6 +223,22 @@ namespace Game.Tests
 			return hangar;
 		}
 
+		/// <summary>The cloud layer: CloudC with its serialized clouds, MoveCloudC children with their emitters.</summary>
+		public static CloudC Clouds(GameObject parent, TerrainManager terrain, int count)
+		{
+			CloudC clouds = Child<CloudC>(parent, "clouds");
+			clouds.terrainManager = terrain;
+			clouds.cloudMaterial = new Material();
+			MoveCloudC[] each = new MoveCloudC[count];
+			for (int i = 0; i < count; i++)
+			{
+				each[i] = Child<MoveCloudC>(clouds.gameObject, "cloud" + i);
+				each[i].gameObject.AddComponent<ParticleEmitter>();
+			}
+			typeof(CloudC).GetField("clouds", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(clouds, each);
+			return clouds;
+		}
+
 		public static GameObject Panel(MainMenu main, string name) { return main.panel.transform.Find(name).gameObject; }
 	}
 
