@@ -82,9 +82,8 @@ public class AirplaneInfo
 			maxFuel = characteristics.GetInt("maxfuel");
 			// The bought list uses -1 for a plane that isn't owned.
 			bought = (SmartFoxManager.airplaneBought[index] == -1)?false:true;
-			// "#,#" adds thousand separators, e.g. 12345 becomes "12,345"; zero gives an empty
-			// string.
-			menu.YouHaveLb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+			// "#,0" adds thousand separators, e.g. 12345 becomes "12,345"; zero gives "0".
+			menu.YouHaveLb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 		}
 	}
 	

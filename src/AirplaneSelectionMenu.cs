@@ -170,8 +170,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 		}
 		if(paintInfo.requiredRank > SmartFoxManager.Instance.rankId){
 			// A required rank of 32 or above is shown as "available soon" and not as a rank name.
-			// The airplane check uses the same >= 32 threshold. The tank check uses > 32, so a
-			// tank at exactly rank 32 shows a rank name.
+			// The airplane and tank checks use the same >= 32 threshold.
 			if(paintInfo.requiredRank >= 32){
 				paintrequireslb.Text = LanguageScript.Instance.getLanguage("AvailableSoon");
 			}else{
@@ -298,7 +297,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 		title.Text = tank.name;
 		pricelb.Text = tank.bought ? LanguageScript.Instance.getLanguage("InHangar",pricelb) : tank.price.ToString("#,#");
 		if(tank.minRank > SmartFoxManager.Instance.rankId){
-			if(tank.minRank > 32){
+			if(tank.minRank >= 32){
 				requireslb.Text = LanguageScript.Instance.getLanguage("AvailableSoon");
 			}else{
 				requireslb.Text = Ranks.getRankName(tank.minRank) + " (" + tank.minRank + ")";
@@ -376,7 +375,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 		}
 		lbName.Text = SmartFoxManager.Instance.gamePlayer;
 		lbRank.Text = SmartFoxManager.Instance.rankName + " (" + SmartFoxManager.Instance.rankId + ")";
-		youhavelb.Text = "$" + SmartFoxManager.Instance.savings.ToString("#,#");
+		youhavelb.Text = "$" + SmartFoxManager.Instance.savings.ToString("#,0");
 		if(SmartFoxManager.Instance.myClanId != -1) {
 			lbSquadronName.Text = SmartFoxManager.Instance.myClanName;
 		}
@@ -593,7 +592,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 		type.Text=LanguageScript.Instance.getLanguage("Fighter",type);
 		price.Text=LanguageScript.Instance.getLanguage("Price",price);
 		if(!singlePlayer){
-			youhavelb.Text=SmartFoxManager.Instance.savings.ToString("#,#");
+			youhavelb.Text=SmartFoxManager.Instance.savings.ToString("#,0");
 		}
 
 		// The focus order is rebuilt from the base buttons plus the airplane buttons, and focus is
@@ -1246,7 +1245,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 						airplane.pendingPurchase = false;
 						airplane.bought = true;
 						pricelb.Text = LanguageScript.Instance.getLanguage("InHangar");
-						youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+						youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 						continueButton.gameObject.SetActive(true);
 					}
 				} else {
@@ -1316,7 +1315,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 					tank.pendingPurchase = false;
 					tank.bought = true;
 					pricelb.Text = LanguageScript.Instance.getLanguage("InHangar");
-					youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+					youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 					if(airplane.bought) {
 						continueButton.gameObject.SetActive(true);
 					} else {
@@ -1598,9 +1597,9 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 			}
 		} else if(cmd == "boughtCharacteristic") {
 			if(dataObj.ContainsKey("idaviones")) {
-				// Here the server upgrade message takes a third of the airplane price off savings
-				// locally, while the screen quotes half the price for an upgrade.
-				SmartFoxManager.Instance.savings = SmartFoxManager.Instance.savings - SmartFoxManager.airplanePrices[SmartFoxManager.findAirplaneIndex(dataObj.GetInt("idaviones"))]/3;
+				// The server upgrade message takes half the airplane price off savings, as the
+				// screen quotes it.
+				SmartFoxManager.Instance.savings = SmartFoxManager.Instance.savings - SmartFoxManager.airplanePrices[SmartFoxManager.findAirplaneIndex(dataObj.GetInt("idaviones"))]/2;
 				SmartFoxManager.airplaneCharacteristics.GetSFSObject(
 					SmartFoxManager.findAirplaneIndex(dataObj.GetInt("idaviones"))
 				).PutInt(dataObj.GetUtfString("characteristic"),dataObj.GetInt("value"));
@@ -1828,6 +1827,8 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 					} else {
 						buyPaintButton.gameObject.SetActive(true);
 					}
+				} else {
+					buyPaintButton.gameObject.SetActive(true);
 				}
 			} else {
 				buyPaintButton.gameObject.SetActive(true);
@@ -1890,7 +1891,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 				maxWeapon = characteristics.GetInt("maxweapon");
 				armament = characteristics.GetInt("arm");
 				maxArmament = characteristics.GetInt("maxarm");
-				this.menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+				this.menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 			}
 		}
 	}
@@ -1958,7 +1959,7 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 				// owned.
 				bought = SmartFoxManager.tankBought[index] != -1;
 				SmartFoxManager.Log("termine updatechacteristics");
-				this.menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+				this.menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 			}
 		}
 	}

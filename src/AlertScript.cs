@@ -3,7 +3,7 @@ using System;
 
 /// <summary>
 /// A modal OK or OK/Cancel dialog. The handlers added for one showing fire once and are then
-/// dropped.
+/// dropped; showing it again drops those of the showing it replaces.
 /// </summary>
 public class AlertScript : MonoBehaviour
 {
@@ -16,6 +16,8 @@ public class AlertScript : MonoBehaviour
 
 	public void ShowAlert(bool okCancel, string text)
 	{
+		accepted = null;
+		canceled = null;
 		lbAlert.Text = text;
 		cancelButton.SetActive(okCancel);
 		gameObject.SetActive(true);

@@ -48,6 +48,10 @@ public class CarrierMultiplayerParenting : MonoBehaviour, Colisionable {
     public void OnNonCarrierSpawn() {
         UnlockPosition();
     }
+
+    void OnDestroy() {
+        if (movingairplane != null) movingairplane.screenManager.airplayer.OnNonCarrierSpawn -= OnNonCarrierSpawn;
+    }
     
     public void FixedUpdate() {
         if (!speedTesting) {
@@ -108,6 +112,7 @@ public class CarrierMultiplayerParenting : MonoBehaviour, Colisionable {
 
     public void UnlockPosition() {
         landedInCarrier = false;
+        landedOnWheels = false;
         movingairplane.countDown.gameObject.SetActive(false);
 
         airplane.transform.parent = baseGame;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Owns the cloud layer: spawns or lays out the MoveCloudC children, picks their tint, and feeds
@@ -101,18 +102,18 @@ public class CloudC : MonoBehaviour {
 				if(!exceedsArraySize){
 					string[] parts = line.Split(new string[] { " " }, System.StringSplitOptions.RemoveEmptyEntries);
 					if(parts[0] == "emit"){
-						clouds [cloudNr].transform.position = new Vector3(float.Parse(parts[1]), float.Parse(parts[2]), float.Parse(parts[3]));
+						clouds [cloudNr].transform.position = new Vector3(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture), float.Parse(parts[3], CultureInfo.InvariantCulture));
 						clouds [cloudNr].dist = int.Parse(parts[5]);
-						clouds [cloudNr].randomSpeed = float.Parse(parts[6]);
+						clouds [cloudNr].randomSpeed = float.Parse(parts[6], CultureInfo.InvariantCulture);
 						// Once this branch is taken, every remaining layout line is ignored.
-						if(cloudNr < clouds.Length -2 )cloudNr++; else  {
+						if(cloudNr < clouds.Length -1 )cloudNr++; else  {
 							Debug.Log ("this was out of bound, skip");
 							exceedsArraySize = true;
 						}
 					}else{
 
-						float size = float.Parse(parts[3]);
-						clouds [cloudNr].GetComponent<ParticleEmitter>().Emit(new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2])), Vector3.zero, size, 3, Color.white);
+						float size = float.Parse(parts[3], CultureInfo.InvariantCulture);
+						clouds [cloudNr].GetComponent<ParticleEmitter>().Emit(new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture)), Vector3.zero, size, 3, Color.white);
 						
 					}
 				}

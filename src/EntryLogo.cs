@@ -47,6 +47,7 @@ public class EntryLogo : MonoBehaviour
 		AssetDownloader.OnReady -= AssetDownloader_OnReady;
 		AssetDownloader.OnProgress -= AssetDownloader_OnProgress;
 		AssetDownloader.OnError -= AssetDownloader_OnError;
+		EtceteraAndroidManager.alertButtonClickedEvent -= alertClicked;
 		hideMe();
 	}
 	
@@ -54,11 +55,12 @@ public class EntryLogo : MonoBehaviour
 	{
 		Debug.LogError("error downloading:" + error);
 
-		// The bar appears only on the first progress report, so errors before any progress raise
-		// no alert.
-		if (progressBar.gameObject.activeSelf)
+		// Any error before the next scene loads raises the alert, also before the first progress
+		// report shows the bar.
+		if (!loadingscene)
 		{
-			// A handler is added on each error, and any button press quits.
+			// One handler at a time, and any button press quits.
+			EtceteraAndroidManager.alertButtonClickedEvent -= alertClicked;
 			EtceteraAndroidManager.alertButtonClickedEvent += alertClicked;
 
 			EtceteraAndroid.showAlert("Error", "Please check your internet connection and try again", "Ok");

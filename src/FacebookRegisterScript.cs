@@ -265,6 +265,7 @@ public class FacebookRegisterScript : MonoBehaviour
 		// server address is deleted so the next attempt does not reuse it.
 		if (this.connectMe() != null)
 		{
+			CancelInvoke("CheckPing");
 			this.showAlert = LanguageScript.Instance.getLanguage("ErrorConnecting");
 			if (PlayerPrefs.HasKey("serverip")){
 				PlayerPrefs.DeleteKey("serverip");
@@ -336,6 +337,7 @@ public class FacebookRegisterScript : MonoBehaviour
 		this.mainMenu.chooseAirplane = false;
 		this.mainMenu.ignorePing = false;
 		this.ignorePing = false;
+		CancelInvoke("CheckPing");
 		Invoke("CheckPing", 90.0f);
 		SmartFoxManager.Instance.gamePlayer = this.usernameTxt.Text.Trim();
 		string returnMessage =  SmartFoxManager.Instance.connectMe();
@@ -411,6 +413,7 @@ public class FacebookRegisterScript : MonoBehaviour
 		if (flag1)
 		{
 			SmartFoxManager.Log("Login Script Logged in.");
+			this.waitMessage = null;
 			this.mainMenu.createWithEmailAccount = false;
 			this.mainMenu.loginWithEmailAccount = false;
 			this.mainMenu.askUsernameWithFacebook = false;

@@ -150,7 +150,7 @@ public class FriendList : MonoBehaviour
 			// Walks backward until the current button is the focused field. This only ends if
 			// field is in myButtons.
 			while(myButtons[tabIndex]!=field){
-					if((myButtons[tabIndex-1]) as UITextField && myButtons[tabIndex-1]!=field){
+					if((myButtons[mod(tabIndex-1, myButtons.Count)]) as UITextField && myButtons[mod(tabIndex-1, myButtons.Count)]!=field){
 						tabIndex-=2;
 					}else{
 						tabIndex-=1;

@@ -61,6 +61,7 @@ public class HangarCollider : MonoBehaviour,Colisionable {
             return;
         }
         destroyed = false;
+        CancelInvoke("Killed");
         if (emitter != null)
         {
             emitter.emit = false;

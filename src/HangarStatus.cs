@@ -83,16 +83,18 @@ public class HangarStatus : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The dictionary of destroyed states is kept, so a reload restores them; only the collider
-	/// references and the loaded object go.
+	/// The dictionary of destroyed states is kept, with the states stored first, so a reload
+	/// restores them; only the collider references and the loaded object go.
 	/// </summary>
 	public void OnDisable()
 	{
 		if (destroyOnHide)
 		{
+			CountUnderAttack();
 			hangarCollliders.Clear();
             Debug.Log("destroying:" + gameObject.name);
 			GameObject.Destroy(loadedObject,0.5f);
+			loadedObject = null;
 		}
 	}
 

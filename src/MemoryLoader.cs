@@ -37,9 +37,10 @@ public class MemoryLoader : MonoBehaviour {
 	public void OnDisable(){
 		if(destroyOnHide){
 			Debug.Log("destroying:"+gameObject.name);
-			// Destroyed half a second later. Unity's null check then treats it as null, so a later
-			// enable loads it again.
+			// Destroyed half a second later. The reference goes at once, so a later enable loads it
+			// again.
 			Destroy(loadedObject,0.5f);
+			loadedObject=null;
 		}
 	}
 }

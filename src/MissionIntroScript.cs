@@ -162,6 +162,7 @@ public class MissionIntroScript : MonoBehaviour {
 	}
 	public void LoadScene() {
 		GameManager.Instance().StopMusic();
+		tempmission=mission+1;
 		// Loads the mission stored in 'mission', which is 1 unless it was set earlier.
 		missionManager.LoadNext(mission);
 	}
@@ -173,10 +174,9 @@ public class MissionIntroScript : MonoBehaviour {
 	GUIStyle boxstyle=new GUIStyle();
 	void OnDisable () {
 		for(int i=0;i<missionTextures.Length;i++){
-				// Replaces the screenshots with 1x1 placeholders, dropping this script's
-				// references to the loaded textures.
-				missionTextures[i]=new Texture2D(1,1);
-				missionLargeTextures[i]=new Texture2D(1,1);
+				// Drops this script's references to the loaded screenshots.
+				missionTextures[i]=null;
+				missionLargeTextures[i]=null;
 		}
 	}
 	public void DisplayMainMenu() {

@@ -521,7 +521,7 @@ public class MovingAirplane : MonoBehaviour {
 			}
 		}
 		Destroy(parent,30);
-		MovingCharacter movingcharacter=GetComponent<MovingCharacter>();
+		MovingCharacter movingcharacter=movingCharacter;
 		movingcharacter.OnDropFlag-=DropFlagDelegate;
 		Destroy(movingcharacter,30);
 
@@ -751,10 +751,11 @@ public class MovingAirplane : MonoBehaviour {
 			else {
 				SmartFoxManager.tanksEnabled = false;
 			}
-			// walkEnabled is only ever set true here, never reset, so a value from an earlier room
-			// carries over.
 			if(SmartFoxManager.room.ContainsVariable("walkEnabled") && SmartFoxManager.room.GetVariable("walkEnabled").GetIntValue() == 1) {
 				SmartFoxManager.walkEnabled = true;
+			}
+			else {
+				SmartFoxManager.walkEnabled = false;
 			}
 		}
 		else {
@@ -1027,8 +1028,7 @@ public class MovingAirplane : MonoBehaviour {
 	/// <summary>
 	/// Maps world x/z to map-local coordinates. The terrain origin corner is (2220.2, 848.9) and it
 	/// spans 7433.2 units on both axes; e.g. position.x 0 gives x 2220.2, about 0.299 of map.width.
-	/// Returns Vector3.zero when outside, which every caller uses as "don't draw", so only the
-	/// low-side bound is checked here.
+	/// Returns Vector3.zero when outside, which every caller uses as "don't draw".
 	/// </summary>
 	Vector3 FindPositionInMap(Vector3 position)
 	{
@@ -1036,7 +1036,7 @@ public class MovingAirplane : MonoBehaviour {
 		float totalSize=7433.2f;
 		float x=2220.2f-position.x;
 		float y=848.9f-position.z;
-		if (x<0||y<0)//situations like carriers outside of the terrain can happen, so instead of faking just place them outside the map
+		if (x<0||y<0||x>totalSize||y>totalSize)//situations like carriers outside of the terrain can happen, so instead of faking just place them outside the map
 			return loc;
 		loc.x=(x*map.width)/totalSize+map.transform.localPosition.x;
 		loc.y=(y*map.height)/totalSize+map.transform.localPosition.y;

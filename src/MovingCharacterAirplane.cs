@@ -270,6 +270,7 @@ public class MovingCharacterAirplane : MovingCharacter {
     }
     private void stopEngineSound()
     {
+        CancelInvoke("fadeEngineIn");
         if (engineRunning.isPlaying)
         {
             engineRunning.Stop();

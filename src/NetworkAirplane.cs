@@ -945,8 +945,8 @@ public class NetworkAirplane : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Unlike the tank, parachuter and FPS senders, here "x/y/z" is always the world position and
-	/// "wx/wy/wz" the carrier-local one. "c" carries the carrier id, and -1 when there is none.
+	/// As in the tank, parachuter and FPS senders, on a carrier "x/y/z" is the carrier-local position
+	/// and "wx/wy/wz" the world one. "c" carries the carrier id, and -1 when there is none.
 	/// </summary>
 	public void SendAirplanePosition(Vector3 pos, Vector3 localPos, Quaternion rot, Vector3 velocity, float rotor) {
 		if(!multiplayer) return;
@@ -1252,9 +1252,10 @@ public class NetworkAirplane : MonoBehaviour {
 			
 			obj.PutInt("n",int.Parse(id));
 			SmartFoxManager.Log("id is:" + id);
-			// The user found for id is dereferenced without a null check.
+			// A shooter who has already left the room is named in no line.
 			User u = smartFox.UserManager.GetUserById(int.Parse(id));
-			if(!SmartFoxManager.allVsAll) {
+			if(u == null) {
+			} else if(!SmartFoxManager.allVsAll) {
                 ChatWindow.Instance().AddSystemMessage(LanguageScript.Instance.getLanguage("BroughtDownBy") + u.Name);
 			} else {
                 ChatWindow.Instance().AddSystemMessage(LanguageScript.Instance.getLanguage("BroughtDownBy") + u.Name + " (" + u.GetVariable("kills").Value + " kills)");
@@ -1278,7 +1279,7 @@ public class NetworkAirplane : MonoBehaviour {
 			obj.PutInt("n",int.Parse(id));
 			SmartFoxManager.Log("id is:" + id);
 			User u = smartFox.UserManager.GetUserById(int.Parse(id));
-            ChatWindow.Instance().AddSystemMessage(LanguageScript.Instance.getLanguage("DestroyedBy") + u.Name);
+            if(u != null) ChatWindow.Instance().AddSystemMessage(LanguageScript.Instance.getLanguage("DestroyedBy") + u.Name);
 
 		} else {
 			obj.PutInt("n",-1);
@@ -1298,7 +1299,8 @@ public class NetworkAirplane : MonoBehaviour {
 			obj.PutInt("n",int.Parse(id));
 			SmartFoxManager.Log("id is:" + id);
 			User u = smartFox.UserManager.GetUserById(int.Parse(id));
-			if(!SmartFoxManager.allVsAll) {
+			if(u == null) {
+			} else if(!SmartFoxManager.allVsAll) {
                 ChatWindow.Instance().AddSystemMessage(LanguageScript.Instance.getLanguage("BroughtDownBy") + u.Name);
 			} else {
                 ChatWindow.Instance().AddSystemMessage(LanguageScript.Instance.getLanguage("BroughtDownBy") + u.Name + " (" + u.GetVariable("kills").Value + " kills)");
@@ -1870,6 +1872,7 @@ public class NetworkAirplane : MonoBehaviour {
 								player.team = u.GetVariable("type").GetStringValue();
 								player.planeType = int.Parse(u.GetVariable("plane").GetStringValue());
 								player.instanceTank = (GameObject) ObjectInstantiator.Instantiate(tanks[0],position, rotation);
+								if(player.instanceTank.GetComponent<Rigidbody>() != null) player.instanceTank.GetComponent<Rigidbody>().mass = 1000;
 								player.tankEngine = player.instanceTank.GetComponent<TankEngineManager>();
 								player.clanid = u.GetVariable("clanid").GetIntValue();
 								player.clan = player.clanid==-1?null:u.GetVariable("clan").GetStringValue();

@@ -37,9 +37,9 @@ public class PilotAnimationController : MonoBehaviour
 	
 	public void Jump()
 	{
-		if (pilotInstance != null)
+		if (pilotInstance != null && !IsInvoking("EndJump"))
 		{
-			// Cleanup runs 1.7 s later regardless of clip length.
+			// Cleanup runs 1.7 s later regardless of clip length, once a jump.
 			Invoke ("EndJump", 1.7f);
 			target[jumpFromAirplane].speed = 1;
 		}

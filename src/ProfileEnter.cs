@@ -451,13 +451,13 @@ public class ProfileEnter : MonoBehaviour
 		{
 		    lbName.Text = SmartFoxManager.Instance.gamePlayer;
 		    lbRankName.Text = SmartFoxManager.Instance.rankName + " (" + SmartFoxManager.Instance.rankId + ")";
-		    // The "#,#" format turns 0 into an empty string, so a zero count shows as a blank
-		    // label. 12345 shows as "12,345" in a culture that groups with commas.
-		    lbSavings.Text = "$" + SmartFoxManager.Instance.savings.ToString("#,#");
-		    lbKills2.Text = SmartFoxManager.Instance.kills.ToString("#,#");
-		    lbHangars2.Text = SmartFoxManager.Instance.hangars.ToString("#,#");
-		    lbDeaths2.Text = SmartFoxManager.Instance.deaths.ToString("#,#");
-		    lbWon2.Text = SmartFoxManager.Instance.wins.ToString("#,#");
+		    // The "#,0" format shows a zero count as "0". 12345 shows as "12,345" in a culture
+		    // that groups with commas.
+		    lbSavings.Text = "$" + SmartFoxManager.Instance.savings.ToString("#,0");
+		    lbKills2.Text = SmartFoxManager.Instance.kills.ToString("#,0");
+		    lbHangars2.Text = SmartFoxManager.Instance.hangars.ToString("#,0");
+		    lbDeaths2.Text = SmartFoxManager.Instance.deaths.ToString("#,0");
+		    lbWon2.Text = SmartFoxManager.Instance.wins.ToString("#,0");
 			if (SmartFoxManager.Instance.myClanId != -1)
 			{
 				lbSquadronName.Text = SmartFoxManager.Instance.myClanName;
@@ -512,18 +512,18 @@ public class ProfileEnter : MonoBehaviour
 	    		    lbRankName.Text = SmartFoxManager.Instance.rankName + " (" + SmartFoxManager.Instance.rankId + ")";
 
 					SmartFoxManager.Instance.kills = int.Parse(list[i++]);
-	    		    lbKills2.Text = SmartFoxManager.Instance.kills.ToString("#,#");
+	    		    lbKills2.Text = SmartFoxManager.Instance.kills.ToString("#,0");
 					SmartFoxManager.Instance.hangars = int.Parse(list[i++]);
-	    		    lbHangars2.Text = SmartFoxManager.Instance.hangars.ToString("#,#");
+	    		    lbHangars2.Text = SmartFoxManager.Instance.hangars.ToString("#,0");
 					SmartFoxManager.Instance.deaths = int.Parse(list[i++]);
-	    		    lbDeaths2.Text = SmartFoxManager.Instance.deaths.ToString("#,#");
+	    		    lbDeaths2.Text = SmartFoxManager.Instance.deaths.ToString("#,0");
 					// The field after deaths is skipped.
 					i++;
 					SmartFoxManager.Instance.wins = int.Parse(list[i++]);
-	    		    lbWon2.Text = SmartFoxManager.Instance.wins.ToString("#,#");
+	    		    lbWon2.Text = SmartFoxManager.Instance.wins.ToString("#,0");
 					SmartFoxManager.Instance.myClanId = int.Parse(list[i++]);
 					SmartFoxManager.Instance.savings = int.Parse(list[i++]);
-					lbSavings.Text = "$" + SmartFoxManager.Instance.savings.ToString("#,#");
+					lbSavings.Text = "$" + SmartFoxManager.Instance.savings.ToString("#,0");
 
 					// always load the name in case we get kicked out
 					string myClanName = list[i++];

@@ -356,7 +356,7 @@ public class ProfileSearch : MonoBehaviour {
 		if (selectedUserId != null && selectedUserId != SmartFoxManager.Instance.userId + string.Empty)
 		{					
             alert.ShowAlert(true, "Are you sure you want to request this pilot's friendship?");
-            // Subscribes on every press, so repeated presses stack handlers on the shared alert.
+            // Each showing of the alert takes only the handler added for it.
             alert.accepted += delegate
 			{
 				StartCoroutine(getFriendsList("add", 1));	
@@ -395,9 +395,10 @@ public class ProfileSearch : MonoBehaviour {
 			    {
 				string[] friends=w.text.Split(new string[] { "\n"}, StringSplitOptions.RemoveEmptyEntries);
 
-				// The first non-empty response line is the status word; no line at all would make
-				// friends[0] throw.
-				if (friends[0].Trim()=="full") {
+				// The first non-empty response line is the status word; no line at all answers
+				// nothing.
+				if (friends.Length==0) {
+				} else if (friends[0].Trim()=="full") {
 					alert.ShowAlert(false, "Your friend list is full. We can't add more friends.");	
 				} else if (friends[0].Trim()=="already") {
 					alert.ShowAlert(false, "You've already sent a request to this pilot.");							
@@ -417,6 +418,10 @@ public class ProfileSearch : MonoBehaviour {
 	/// int.Parse or the index.
 	/// </summary>
 	IEnumerator loadPilotInfo(string userid) {
+		while(gettingMessage) {
+			yield return new WaitForSeconds(0.5f);
+		}
+		gettingMessage=true;
 		WWWForm form = new WWWForm();
 		form.AddField( "version", 1 );
 		form.AddField( "iduser", userid );	
@@ -451,20 +456,19 @@ public class ProfileSearch : MonoBehaviour {
 					lbRankName2.Text=lbRankName.Text;
 										
 					int kills=int.Parse(info[i++]);
-					// "#,#" groups thousands, 12345 becomes "12,345", but zero prints as an empty
-					// string.
-					lbKills2.Text=kills.ToString("#,#");
+					// "#,0" groups thousands, 12345 becomes "12,345", and zero prints as "0".
+					lbKills2.Text=kills.ToString("#,0");
 					
 					int hangars=int.Parse(info[i++]);
-					lbHangars2.Text=hangars.ToString("#,#");
+					lbHangars2.Text=hangars.ToString("#,0");
 					
 					int deaths=int.Parse(info[i++]);
-					lbDeaths2.Text=deaths.ToString("#,#");
+					lbDeaths2.Text=deaths.ToString("#,0");
 					
 					i++; //skipped losses
 					
 					int wins=int.Parse(info[i++]);
-					lbWon2.Text=wins.ToString("#,#");
+					lbWon2.Text=wins.ToString("#,0");
 					
 					int myClanId=int.Parse(info[i++]);
 					i++; // avoid ranking hangars
@@ -491,8 +495,6 @@ public class ProfileSearch : MonoBehaviour {
 				}
 			}
 			
-			// Resets the shared request flag even though this coroutine never waits for or sets
-			// it.
 			gettingMessage=false;
 	}
 	
@@ -630,8 +632,8 @@ public class ProfileSearch : MonoBehaviour {
 					
 		
 					
-					// An empty body yields no lines, and pilots[0] then throws.
-					if (pilots[0].Trim()=="none") {
+					// An empty body yields no lines, and lists no pilot.
+					if (pilots.Length==0 || pilots[0].Trim()=="none") {
 									IUIListObject item=clanScrollList.CreateItem(profileItem);
 									item.Data=null;
 									ProfileInfoItem[] bts = item.gameObject.GetComponentsInChildren<ProfileInfoItem>(true);
@@ -642,9 +644,9 @@ public class ProfileSearch : MonoBehaviour {
 									bts[0].button.Data=null;
 					} else {
 					
-						// Each record takes 13 lines, so a trailing partial record is ignored;
-						// with 26 lines i ends at 26 after two rows.
-						for (int i=0; i<=pilots.Length-13;) {
+						// Each record takes 14 lines, so a trailing partial record is ignored;
+						// with 28 lines i ends at 28 after two rows.
+						for (int i=0; i<=pilots.Length-14;) {
 							IUIListObject item=clanScrollList.CreateItem(profileItem);
 							ProfileInfoItem[] bts = item.gameObject.GetComponentsInChildren<ProfileInfoItem>(true);
 							
@@ -661,15 +663,15 @@ public class ProfileSearch : MonoBehaviour {
 							bts[0].rankName.Text=rankName+" ("+rankId+")";
 							
 							int kills=int.Parse(pilots[i++]);
-							bts[0].kills=kills.ToString("#,#");
+							bts[0].kills=kills.ToString("#,0");
 							int hangars=int.Parse(pilots[i++]);
-							bts[0].hangars=hangars.ToString("#,#");
+							bts[0].hangars=hangars.ToString("#,0");
 							int deaths=int.Parse(pilots[i++]);
-							bts[0].deaths=deaths.ToString("#,#");
+							bts[0].deaths=deaths.ToString("#,0");
 							i++; // skipped losses
 
 							int wins=int.Parse(pilots[i++]);
-							bts[0].won=wins.ToString("#,#");
+							bts[0].won=wins.ToString("#,0");
 							
 							int myClanId=int.Parse(pilots[i++]);
 							bts[0].clanid=myClanId;
@@ -733,10 +735,11 @@ public class ProfileSearch : MonoBehaviour {
 			
 			selectedUserId=item.userid;
 			selectedClanId=item.clanid;
-			// rankId is never set on search rows, so this falls back to Aspirant unless a value is
-			// supplied elsewhere.
+			// rankId is never set on search rows: until the pilot's info tells his squadron rank,
+			// he counts as the highest, so nobody may kick him.
 			if (string.IsNullOrEmpty(item.rankId)) {
-				selectedRankId=(int)SmartFoxManager.RANKNAME.Aspirant;
+				selectedRankId=(int)SmartFoxManager.RANKNAME.MarshalOfTheRoyalAirForce;
+				StartCoroutine(loadPilotInfo(item.userid));
 			} else {
 				selectedRankId=int.Parse(item.rankId);
 			}

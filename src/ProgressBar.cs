@@ -50,8 +50,10 @@ public class ProgressBar : MonoBehaviour
 		// from it remove the two edges
 		width -= (BgBarLeft.GetComponent<Renderer>().bounds.size.x * 2);
 		    
-		// Rescales by the ratio of wanted to current rendered width. For example, rendered 2 wide
-		// at scale 1 with width 4 gives scale 2.
+		// Rescales by the ratio of wanted to current rendered width, measured at the full scale so
+		// that an empty bar has a width too. For example, rendered 2 wide at scale 1 with width 4
+		// gives scale 2.
+		BarMiddle.transform.localScale = BarMiddleTotalScale;
 		BarMiddle.transform.localScale = new Vector3((width / BarMiddle.GetComponent<Renderer>().bounds.size.x) * BarMiddle.transform.localScale.x,
 														BarMiddle.transform.localScale.y, BarMiddle.transform.localScale.z);
 			
@@ -70,7 +72,7 @@ public class ProgressBar : MonoBehaviour
 															BarMiddle.GetComponent<Renderer>().bounds.size.x + BarRight.GetComponent<Renderer>().bounds.size.x / 2, 0, 0);
 		BgBarRight.transform.localPosition = BgBarMiddle.transform.localPosition + new Vector3((width / 2) + BgBarRight.GetComponent<Renderer>().bounds.size.x / 2, 0, 0);
 				
-		Text.transform.localPosition = new Vector3(width/2, Text.transform.localPosition.y, Text.transform.localPosition.z);
+		if(Text != null) Text.transform.localPosition = new Vector3(width/2, Text.transform.localPosition.y, Text.transform.localPosition.z);
 		
 		// Re-captured after layout so SetPercentage scales against the new width.
 		BarMiddleTotalScale = BarMiddle.transform.localScale;

@@ -551,14 +551,18 @@ public class PropellerManager : MonoBehaviour, Colisionable, EngineManager {
             }
         }
 
-        // Above rotor 20 the slow blades are hidden and the spinning is no longer driven here.
+        // Above rotor 20 the slow blades are hidden and the fast blades shown.
         if (rotor > 20)
         {
-            if (propellerSlow[0].active)
+            if (propellerSlow[0].active || propellerFast[0].active == false)
             {
                 for (int i = 0; i < propellerSlow.Length; i++)
                 {
                     propellerSlow[i].SetActiveRecursively(false);
+                }
+                for (int i = 0; i < propellerFast.Length; i++)
+                {
+                    propellerFast[i].SetActiveRecursively(true);
                 }
             }
         }
@@ -712,7 +716,7 @@ public class PropellerManager : MonoBehaviour, Colisionable, EngineManager {
         // the label is styled, and hits are reported.
         networkPlayer = true;
         GetComponent<Rigidbody>().isKinematic = false;
-        if (networkPlayer == true)
+        if (networkPlayer == true && playerLabel != null)
         {
             setTextSettings();
         }

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class RotateAnimation: MonoBehaviour
 {
-	private int v;
+	public int v;
 	void Update()
 	{
 		switch (v)

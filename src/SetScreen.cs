@@ -314,7 +314,7 @@ public class SetScreen : MonoBehaviour
     {
 	    if (distant < 0 || distance < 2)
 	    {
-		    distant = distant * (-1); 
+		    distant = Mathf.Abs(distant); 
 		    distance = Mathf.Max(distance + distant * Time.deltaTime * 25, 1);
 	    }
     }

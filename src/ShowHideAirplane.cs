@@ -277,8 +277,8 @@ public class ShowHideAirplane : MonoBehaviour {
 		currentPlane.transform.localPosition =  new Vector3(0, -0.4064059f, -1.5f);
 		currentPlane.transform.localRotation = Quaternion.Euler(0,-90,0);
 		// hit is only filled when the raycast succeeded; on a miss the normal here is a zero
-		// vector.
-		airplane.transform.rotation = Quaternion.FromToRotation(Vector3.up, hit.normal);
+		// vector and the tank stands upright. The heading is kept.
+		airplane.transform.rotation = Quaternion.FromToRotation(Vector3.up, hit.normal == Vector3.zero ? Vector3.up : hit.normal) * Quaternion.Euler(0, airplane.transform.eulerAngles.y, 0);
 		indexTank = index;
 		propeller = (EngineManager) currentPlane.GetComponent( typeof(EngineManager) );
 		if (InputManager.isOculus &&  propeller.oculusHeadp != null) {

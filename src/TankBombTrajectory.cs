@@ -53,6 +53,8 @@ public class TankBombTrajectory : MonoBehaviour
         // The blast radius grows with damage. For example, damage 2 gives a 14-unit sphere.
         Collider[] c = Physics.OverlapSphere(pos, 7f * damage);
         bool carrierHit = false;
+        // A body whose parts overlap the blast is bombed once.
+        System.Collections.Generic.List<Colisionable> bombed = new System.Collections.Generic.List<Colisionable>();
         for (int i=0;i<c.Length;i++)
         {
             Collider cc=c[i];
@@ -115,8 +117,9 @@ public class TankBombTrajectory : MonoBehaviour
                         )
                     {
                         colisionable = (Colisionable)body.gameObject.GetComponent(typeof(Colisionable));
-                        if (colisionable != null)
+                        if (colisionable != null && !bombed.Contains(colisionable))
                         {
+                            bombed.Add(colisionable);
                             if (SmartFoxManager.IsInitialized() && SmartFoxManager.Connection.IsConnected)
                             {
                                 if (!network.IsImmune(colisionable.getId()))

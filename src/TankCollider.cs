@@ -58,9 +58,9 @@ public class TankCollider : MonoBehaviour,Colisionable {
     public void gotBombed(string byWho, float damage)
     {
 
-        // Any bomb destroys it at once, whatever the damage. Repeat bombs are ignored so that
-        // Killed is scheduled only once.
-        if (destroyed) return;
+        // Any bomb destroys it at once, whatever the damage, also when gunfire set it burning.
+        // Repeat bombs are ignored so that Killed is scheduled only once.
+        if (IsInvoking("Killed")) return;
         GetComponent<ParticleEmitter>().emit = true;
         destroyed = true;
         Invoke("Killed", 30);

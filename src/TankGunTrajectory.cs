@@ -74,7 +74,7 @@ public class TankGunTrajectory : MonoBehaviour, Weapon {
 		// The rigidbody is only looked up in Start, so a shot fired before Start looks it up here.
 		if(tank==null)
 		{
-			tank=network.GetComponent<Rigidbody>();
+			tank=GameObject.Find("airplane").GetComponent<Rigidbody>();
 		}
 
 		if(tank!=null)

@@ -24,8 +24,9 @@ public class TankRotate : MonoBehaviour
             return;
         }
 
-        // Once the tank is destroyed, every later Update returns before aiming or firing.
+        // Once the tank is destroyed, Update returns before aiming or firing, that frame too.
         crashed = tankc.destroyed;
+        if (crashed) return;
 
         // Aims at where the plane will be one second ahead: its position plus its velocity.
         Vector3 newTarget = target.position + target.GetComponent<Rigidbody>().velocity;

@@ -188,7 +188,7 @@ public class TerrainManager : MonoBehaviour
 		}
 		
 		Terrain terrain = privDetailedTerrain.GetComponent<Terrain> ();
-		terrain.treeDistance = 2000;
+		terrain.treeDistance = trees ? 2000 : 0;
 	}
 
 	private Texture2D LoadTerrainFromCache (string weather, string terrainName)

@@ -233,7 +233,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 				maxArmament = characteristics.GetInt("maxarm");
 				SmartFoxManager.Log("termine updatechacteristics");
 				// "#,#" formats 0 as an empty string, so zero savings shows a blank label.
-				menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+				menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 			}
 		}
 	};
@@ -303,7 +303,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 				// In tankBought, -1 means not owned; any other value counts as owned.
 				bought = SmartFoxManager.tankBought[index] != -1;
 				SmartFoxManager.Log("termine updatechacteristics");
-				menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+				menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 			}
 		}
 	};
@@ -461,10 +461,9 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 		}
 		title.Text = tank.name;
 		pricelb.Text = tank.bought?LanguageScript.Instance.getLanguage("InHangar",pricelb):tank.price.ToString ("#,#");
-		// Tanks use > 32 for "AvailableSoon", so a required rank of exactly 32 shows its rank name
-		// here.
+		// Tanks use >= 32 for "AvailableSoon", as planes and paints do.
 		if(tank.minRank > SmartFoxManager.Instance.rankId){
-			if(tank.minRank > 32)
+			if(tank.minRank >= 32)
 				requireslb.Text = LanguageScript.Instance.getLanguage("AvailableSoon");
 			else
 				requireslb.Text = Ranks.getRankName(tank.minRank)+" ("+tank.minRank+")";
@@ -510,6 +509,8 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 	public bool singlePlayer;
 
 	public void ActivateSinglePlayer(){
+		// Tables built for the other mode are built again: only multiplayer reads the server's data.
+		if(!singlePlayer){ airplaneFriends = null; tankFriends = null; }
 		singlePlayer = true;
 		isFriend = true;
 		DoEnable();
@@ -529,6 +530,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 	}
 
 	public void ActivateWithTeam(bool team){
+		if(singlePlayer){ airplaneFriends = null; tankFriends = null; }
 		singlePlayer = false;
 		Debug.LogError("activate team:"+team);
 		DoEnable ();
@@ -735,8 +737,8 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 		// The pilot record is rebuilt on every enable with id 1, so it rereads the cached server
 		// data each time.
 		pilot = new PilotInfo(this, 0, 1, "Pilot");
-		// The plane and tank arrays are built only once and reused on later enables. Their
-		// constructors read the server caches, so those caches must be filled first in
+		// The plane and tank arrays are built only once per mode and reused on later enables.
+		// Their constructors read the server caches, so those caches must be filled first in
 		// multiplayer.
 		if(airplaneFriends == null){
 
@@ -774,7 +776,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 		type.Text = LanguageScript.Instance.getLanguage("Fighter",type);
 		price.Text = LanguageScript.Instance.getLanguage("Price",price);
 		if(!singlePlayer){
-			youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+			youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 		}
 		// Invoke finds the method by name at run time, so renaming it breaks the call without a
 		// compile error.
@@ -1185,8 +1187,8 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 					alert.accepted +=  delegate()
 						{
 							// The flag is set before the request starts. The confirm guard is
-							// dropped at once; the upgrade guard stays set until
-							// UpdateCharacteristics runs after a successful reply.
+							// dropped at once; the upgrade guard stays set until the reply
+							// comes back.
 							airplane.pendingUpgrade = true;
 							confirmPurchase = false;
 							StartCoroutine(serverBuyAirplaneCharacteristic());
@@ -1309,6 +1311,8 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 			} else {
 				Debug.LogError ("Error purchasing characteristic:" + serverWWW.error);
 			}
+			// A refusal or a network error leaves the item ready for another try.
+			if(airplane.pendingUpgrade) { airplane.pendingUpgrade = false; RepositionAll(); }
 		}
 	}
 
@@ -1342,6 +1346,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 			} else {
 				Debug.LogError ("Error purchasing characteristic:" + serverWWW.error);
 			}
+			if(tank.pendingUpgrade) { tank.pendingUpgrade = false; RepositionAll(); }
 		}
 	}
 
@@ -1378,6 +1383,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 			} else {
 				Debug.LogError ("Error purchasing characteristic:" + serverWWW.error);
 			}
+			if(pilot.pendingUpgrade) { pilot.pendingUpgrade = false; RepositionAll(); }
 		}
 	}
 
@@ -1442,6 +1448,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 			} else {
 				Debug.LogError ("Error purchasing characteristic:" + serverWWW.error);
 			}
+			if(airplane.pendingPurchase) { airplane.pendingPurchase = false; RepositionAll(); }
 		}
 	}
 
@@ -1472,6 +1479,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 			} else {
 				Debug.LogError ("Error purchasing characteristic:" + serverWWW.error);
 			}
+			if(tank.pendingPurchase) { tank.pendingPurchase = false; RepositionAll(); }
 		}
 	}
 	
@@ -1505,7 +1513,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 						airplane.pendingPurchase = false;
 						airplane.bought = true;
 						pricelb.Text = LanguageScript.Instance.getLanguage("InHangar");
-						youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+						youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 						continueButton.gameObject.SetActive(true);
 					}
 				}
@@ -1573,7 +1581,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 					tank.pendingPurchase = false;
 					tank.bought = true;
 					pricelb.Text = LanguageScript.Instance.getLanguage("InHangar");
-					youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,#");
+					youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 					continueButton.gameObject.SetActive(true);
 				}
 			}
@@ -1873,9 +1881,9 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
         }
         else if(cmd=="boughtCharacteristic"){
         	if(response.ContainsKey("idaviones")){
-	            // This path charges a third of the price, while the HTTP upgrade path relies on
-	            // the savings returned by the server.
-	            SmartFoxManager.Instance.savings =  SmartFoxManager.Instance.savings-SmartFoxManager.airplanePrices[SmartFoxManager.findAirplaneIndex(response.GetInt("idaviones"))]/3;
+	            // This path charges half the price, as quoted, while the HTTP upgrade path relies
+	            // on the savings returned by the server.
+	            SmartFoxManager.Instance.savings =  SmartFoxManager.Instance.savings-SmartFoxManager.airplanePrices[SmartFoxManager.findAirplaneIndex(response.GetInt("idaviones"))]/2;
 	            SmartFoxManager.airplaneCharacteristics.GetSFSObject(SmartFoxManager.findAirplaneIndex(response.GetInt("idaviones"))).PutInt(response.GetUtfString("characteristic"), response.GetInt("value"));
 	            airplane.UpdateCharacteristics();
 	        }
@@ -2107,6 +2115,9 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 					else{
 						buyPaintButton.gameObject.SetActive (true);
 					}
+				}
+				else{
+					buyPaintButton.gameObject.SetActive (true);
 				}
 			} else {
 				buyPaintButton.gameObject.SetActive (true);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Owns the tree groups and fills them from the "trees" text resource or by random scatter.
@@ -111,8 +112,8 @@ public class TreesC : MonoBehaviour {
 				chunk ++;
 			}else{
 
-				float size = float.Parse(row[3]);
-				Vector3 position = new Vector3(float.Parse(row[0]), float.Parse(row[1]), float.Parse(row[2]));
+				float size = float.Parse(row[3], CultureInfo.InvariantCulture);
+				Vector3 position = new Vector3(float.Parse(row[0], CultureInfo.InvariantCulture), float.Parse(row[1], CultureInfo.InvariantCulture), float.Parse(row[2], CultureInfo.InvariantCulture));
 				
 				MoveTreesC.TreeInfo info = new MoveTreesC.TreeInfo();
 				info.position = position;
@@ -136,9 +137,9 @@ public class TreesC : MonoBehaviour {
 			}
 		}
 
-		//Emit last bulk of emit
-		if (positions.Count > 0) {
-			EmitChunk(chunk);
+		//Emit last bulk of emit; with no "emit" line at all it is group 0
+		if (positions.Count > 0 && chunk < clouds.Length) {
+			EmitChunk(Mathf.Max(chunk, 0));
 		}
 		
 		Debug.Log("Grand total:" + allPositions.Count);

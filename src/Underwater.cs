@@ -16,7 +16,7 @@ public class Underwater : MonoBehaviour {
 			displayingWater=true;
 			GameManager.Instance().mmanager.warnings.setText(LanguageScript.Instance.getLanguage("OnWater"),Color.red,4);
 			// After 7 seconds the plane crashes only if it is still in the water. Leaving earlier
-			// cancels the crash, not the call.
+			// cancels the call.
 			Invoke("SinkAirplane",7);
 		
 		}
@@ -30,6 +30,7 @@ public class Underwater : MonoBehaviour {
 		if(underwater && other.gameObject.layer==LayerMask.NameToLayer("Water")) {
 			Debug.LogError("underwater trigger exit with:"+other.gameObject+name);
 			underwater=false;
+			CancelInvoke("SinkAirplane");
 		}
 	}
 	#endregion

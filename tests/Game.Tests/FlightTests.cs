@@ -29,6 +29,10 @@ namespace Game.Tests
 			Assert.True(Scenes.Wait(() => f.plane.transform.position.y > start.y + 10, 20));
 			Assert.False(f.plane.isAirplaneGrounded());
 			Assert.True(f.plane.transform.position.z - start.z > 100);
+			// At speed the fast blades show in place of the slow ones.
+			PropellerManager engine = (PropellerManager)f.Character.rotor;
+			Assert.True(engine.propellerFast[0].activeSelf);
+			Assert.False(engine.propellerSlow[0].activeSelf);
 			Assert.NotEqual(Quaternion.identity, f.Character.speedText.transform.localRotation);
 			Assert.NotEqual(Quaternion.identity, f.Character.heightText.transform.localRotation);
 			float climb = f.Body.velocity.y;

@@ -38,6 +38,8 @@ namespace Game.Tests
 		public void CalibrationKeepsTheLastLevelWhoseFramesHeldAndIsNotRunAgain()
 		{
 			CalibrationScript calibration = Calibration();
+			// The first level is measured without trees.
+			Assert.Equal(0, calibration.terrainManager.privDetailedTerrain.GetComponent<Terrain>().treeDistance);
 			Assert.True(Scenes.Wait(() => SceneManager.GetActiveScene().name == "IntroVideo", 80));
 			Assert.Equal(QualityManager.Seven.sky, QualityManager.Instance.qualityLevel.sky);
 			Assert.Equal(QualityManager.Seven.detailedWater, QualityManager.Instance.qualityLevel.detailedWater);
@@ -133,6 +135,19 @@ namespace Game.Tests
 			// Fast again: the clouds come back, then the particles.
 			Assert.True(Scenes.Wait(() => fps.clouds.activeSelf, 6));
 			Assert.True(Scenes.Wait(() => QualityManager.Instance.qualityLevel.highQualityParticles, 11));
+
+			// Trees loaded on show, hidden and shown again at once, are there again.
+			GameObject trees = new GameObject("grove");
+			trees.SetActive(false);
+			MemoryLoader grove = trees.AddComponent<MemoryLoader>();
+			grove.treesPrefab = Scenes.Prefab("trees", t => { });
+			grove.load = 0.1f;
+			trees.SetActive(true);
+			Assert.True(Scenes.Wait(() => grove.transform.Find("trees(Clone)") != null, 1));
+			grove.gameObject.SetActive(false);
+			grove.gameObject.SetActive(true);
+			Scenes.Wait(() => false, 1);
+			Assert.NotNull(grove.transform.Find("trees(Clone)"));
 		}
 	}
 }

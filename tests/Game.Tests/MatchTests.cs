@@ -107,6 +107,8 @@ namespace Game.Tests
 			Flight f = Flight.Build(Flight.Match, "multiplayer");
 			AirplaneSelectionMenu hangar = Scenes.EnterHangar(menu, "Biggles", "camel");
 			Assert.True(menu.Live == null);
+			// Walking was on in an earlier room; this one does not say so.
+			SmartFoxManager.walkEnabled = true;
 
 			// Plane 7 is not his: Continue is refused.
 			hangar.NextButton();
@@ -131,6 +133,7 @@ namespace Game.Tests
 			Assert.True(Scenes.Wait(() => f.missions.loadingText.enabled == false));
 			Assert.Equal(GameTypeEnum.BombHangar, SmartFoxManager.gameType);
 			Assert.True(f.plane.movingCharacter is MovingCharacterAirplane);
+			Assert.False(SmartFoxManager.walkEnabled);
 		}
 
 		static string Chat() { return string.Join("\n", ChatWindow.Instance().Lines); }
@@ -247,6 +250,9 @@ namespace Game.Tests
 		public void TheRoomsWeatherChangesTheSky()
 		{
 			QualityManager.Instance.qualityLevel = QualityManager.Six;
+			// A device that writes decimals with a comma reads the layout as any other.
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 			Flight f = Join(m =>
 			{
 				TerrainManager world = Scenes.Child<TerrainManager>(m.baseGame, "terrainManager");
@@ -262,7 +268,9 @@ namespace Game.Tests
 			});
 			// The match sky holds the clouds laid out in the game's bundle.
 			MoveCloudC[] laidOut = Object.FindObjectOfType<CloudC>().getClouds();
+			System.Globalization.CultureInfo.CurrentCulture = culture;
 			Assert.Equal(7, laidOut.Sum(c => c.GetComponent<ParticleEmitter>().particleCount));
+			Assert.Equal(1.5f, laidOut[0].randomSpeed);
 			UniStormWeatherSystem_C sky = f.network.terrainManager.uniStorm;
 			Room game = Fixture.SmartFox.FindRoom("Dogfight");
 			Fixture.SmartFox.SetRoomVariable(game, "weather", "Snow");

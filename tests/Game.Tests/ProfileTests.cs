@@ -147,6 +147,8 @@ namespace Game.Tests
 			Assert.Equal("Camel Flight", search.lbSquadronName.Text);
 			Assert.Equal("-", search.lbSquadronRanking2.Text);
 
+			// Once her profile has come, the next search goes.
+			Scenes.Wait(() => false, 1);
 			search.formMessage.Text = "nobody here";
 			search.formMessage.Commit();
 			Assert.True(Scenes.Wait(() => Pilots(search).Length == 1 && Pilots(search)[0].playerName.Text == "None", 3));
@@ -173,6 +175,8 @@ namespace Game.Tests
 			Scenes.Tap(Pilots(search)[0].button);
 			Assert.True(search.editButton.gameObject.activeSelf);
 
+			// His squadron rank comes with his profile.
+			Scenes.Wait(() => false, 1);
 			search.Edit();
 			Assert.True(search.kickButton.gameObject.activeSelf);
 			search.rankWingCommander();
@@ -189,6 +193,7 @@ namespace Game.Tests
 			search.formMessage.Commit();
 			Assert.True(Scenes.Wait(() => Pilots(search).Length == 1 && Pilots(search)[0].playerName.Text == "Member", 3));
 			Scenes.Tap(Pilots(search)[0].button);
+			Scenes.Wait(() => false, 1);
 			search.Edit();
 			search.rankMoraf();
 			search.SaveRank();
@@ -197,6 +202,12 @@ namespace Game.Tests
 			Assert.True(Scenes.Wait(() => member.ClanRankId == 4, 3));
 			Assert.Equal(3, owner.ClanRankId);
 			Assert.Equal(3, SmartFoxManager.Instance.myClanRankId);
+
+			// The new owner outranks the Air Marshal: nobody offers to kick him.
+			Scenes.Tap(Pilots(search)[0].button);
+			Scenes.Wait(() => false, 1);
+			search.Edit();
+			Assert.False(search.kickButton.gameObject.activeSelf);
 
 			// Below Air Marshal the Edit button stays hidden for a plain member.
 			SmartFoxManager.Instance.myClanRankId = 2;

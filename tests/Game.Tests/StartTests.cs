@@ -48,14 +48,15 @@ namespace Game.Tests
 			Console.SetOut(log);
 			try
 			{
-				// An error before any progress: no bar, no alert.
+				// An error before any progress: no bar, but the alert.
 				string url = SmartFoxManager.parentUrl;
 				SmartFoxManager.parentUrl = url + "/missing";
 				EntryLogo logo = Player.EntryScene.Build();
 				Engine.RunUntil(() => false, 20);
 				SmartFoxManager.parentUrl = url;
 				Assert.False(logo.progressBar.gameObject.activeSelf);
-				Assert.DoesNotContain("Android alert", log.ToString());
+				Assert.Contains("Android alert", log.ToString());
+				log.GetStringBuilder().Clear();
 
 				SceneManager.LoadScene("Entry");
 				Fixture.Web.DropDownloads = true;
