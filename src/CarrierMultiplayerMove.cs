@@ -346,10 +346,10 @@ public class CarrierMultiplayerMove : MonoBehaviour {
         // mark held in pauseIn.
         if (Mathf.FloorToInt(percent100) != pauseIn)
         {
-            if (percent100 > pauseIn)
+            if (percent100 > pauseIn || percent100 < pauseIn - 3)
             {
-                // Sets the next pause 3 points ahead; counter increases once per stretch and
-                // offsets the ping-pong phase.
+                // Sets the next pause 3 points ahead, also once a lap wraps to 0; counter
+                // increases once per stretch and offsets the ping-pong phase.
                 pauseIn = Mathf.FloorToInt(percent100)+3;
                 counter++;
             }

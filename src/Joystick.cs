@@ -136,7 +136,7 @@ public class Joystick : MonoBehaviour {
 		Vector3 buttonLocation = Vector3.zero;
 		Vector3 defaultPos;
 		public void Start() {			
-				if (myCamera == null) {
+				if (myCamera == null || gui == null) {
 						InitJoystick();
 				}
 		}
@@ -149,6 +149,7 @@ public class Joystick : MonoBehaviour {
 				this.gui = GetComponent<PackedSprite>();
 				Vector2 sImageSize = gui.PixelSize;
 				if (Single.IsInfinity(sImageSize.x)) {
+						gui = null;
 						return false;
 				}
 				if (myCamera == null && gui != null) {
@@ -259,7 +260,7 @@ public class Joystick : MonoBehaviour {
 						enumeratedJoysticks = true;
 				}
 				
-				if (myCamera == null && !InitJoystick()) {
+				if ((myCamera == null || gui == null) && !InitJoystick()) {
 						return;
 				}
 				

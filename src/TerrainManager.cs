@@ -74,13 +74,13 @@ public class TerrainManager : MonoBehaviour
 					if (SmartFoxManager.IsMultiplayer) {
 						uniStorm.startTimeNumber = 0;
 						// gameBegins is in milliseconds; 90000 moves the date on by 1.5 minutes.
-						// The result is stored back in cloudDate, so every build shifts it again.
+						// cloudDate itself stays, so a rebuild does not shift it again.
 						System.TimeSpan length = new System.TimeSpan (0, 0, 0, 0, SmartFoxManager.gameBegins);
-						SmartFoxManager.cloudDate = SmartFoxManager.cloudDate.Add (length);
-						uniStorm.yearCounter = SmartFoxManager.cloudDate.Year;
-						uniStorm.monthCounter = SmartFoxManager.cloudDate.Month;
-						uniStorm.hourCounter = SmartFoxManager.cloudDate.Hour;
-						uniStorm.minuteCounter = SmartFoxManager.cloudDate.Minute;
+						System.DateTime cloudDate = SmartFoxManager.cloudDate.Add (length);
+						uniStorm.yearCounter = cloudDate.Year;
+						uniStorm.monthCounter = cloudDate.Month;
+						uniStorm.hourCounter = cloudDate.Hour;
+						uniStorm.minuteCounter = cloudDate.Minute;
 					}
 					// Weather other than Rain or Snow keeps UniStorm's own values here, while
 					// ChangeWeather sets 60 and 4 for it.
