@@ -1252,9 +1252,9 @@ public class NetworkAirplane : MonoBehaviour {
 			
 			obj.PutInt("n",int.Parse(id));
 			SmartFoxManager.Log("id is:" + id);
-			// A shooter who has already left the room is named in no line.
 			User u = smartFox.UserManager.GetUserById(int.Parse(id));
 			if(u == null) {
+				// The shooter has already left the room: no line names him.
 			} else if(!SmartFoxManager.allVsAll) {
                 ChatWindow.Instance().AddSystemMessage(LanguageScript.Instance.getLanguage("BroughtDownBy") + u.Name);
 			} else {
@@ -1300,6 +1300,7 @@ public class NetworkAirplane : MonoBehaviour {
 			SmartFoxManager.Log("id is:" + id);
 			User u = smartFox.UserManager.GetUserById(int.Parse(id));
 			if(u == null) {
+				// The shooter has already left the room: no line names him.
 			} else if(!SmartFoxManager.allVsAll) {
                 ChatWindow.Instance().AddSystemMessage(LanguageScript.Instance.getLanguage("BroughtDownBy") + u.Name);
 			} else {
@@ -1872,7 +1873,8 @@ public class NetworkAirplane : MonoBehaviour {
 								player.team = u.GetVariable("type").GetStringValue();
 								player.planeType = int.Parse(u.GetVariable("plane").GetStringValue());
 								player.instanceTank = (GameObject) ObjectInstantiator.Instantiate(tanks[0],position, rotation);
-								if(player.instanceTank.GetComponent<Rigidbody>() != null) player.instanceTank.GetComponent<Rigidbody>().mass = 1000;
+								Rigidbody rb = player.instanceTank.GetComponent<Rigidbody>();
+								if(rb != null) rb.mass = 1000;
 								player.tankEngine = player.instanceTank.GetComponent<TankEngineManager>();
 								player.clanid = u.GetVariable("clanid").GetIntValue();
 								player.clan = player.clanid==-1?null:u.GetVariable("clan").GetStringValue();

@@ -395,9 +395,9 @@ public class ProfileSearch : MonoBehaviour {
 			    {
 				string[] friends=w.text.Split(new string[] { "\n"}, StringSplitOptions.RemoveEmptyEntries);
 
-				// The first non-empty response line is the status word; no line at all answers
-				// nothing.
+				// The first non-empty response line is the status word.
 				if (friends.Length==0) {
+					// No line at all: nothing to tell.
 				} else if (friends[0].Trim()=="full") {
 					alert.ShowAlert(false, "Your friend list is full. We can't add more friends.");	
 				} else if (friends[0].Trim()=="already") {

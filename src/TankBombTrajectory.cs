@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 /// <summary>
 /// Shell or bomb that explodes near what it hits. It damages everything Colisionable within 7 *
@@ -54,7 +55,7 @@ public class TankBombTrajectory : MonoBehaviour
         Collider[] c = Physics.OverlapSphere(pos, 7f * damage);
         bool carrierHit = false;
         // A body whose parts overlap the blast is bombed once.
-        System.Collections.Generic.List<Colisionable> bombed = new System.Collections.Generic.List<Colisionable>();
+        List<Colisionable> bombed = new List<Colisionable>();
         for (int i=0;i<c.Length;i++)
         {
             Collider cc=c[i];
