@@ -159,6 +159,9 @@ namespace Sfs2X
 			{
 				BaseEvent e;
 				lock (events) { if (events.Count == 0) return; e = events.Dequeue(); }
+				// The user manager knows the users of the room this client is in.
+				if (e.Type == SFSEvent.USER_EXIT_ROOM) UserManager.users.Remove(((User)e.Params["user"]).Id);
+				else if (e.Type == SFSEvent.USER_ENTER_ROOM) UserManager.users[((User)e.Params["user"]).Id] = (User)e.Params["user"];
 				EventListenerDelegate d;
 				if (listeners.TryGetValue(e.Type, out d) && d != null) d(e);
 			}

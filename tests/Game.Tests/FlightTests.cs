@@ -110,6 +110,20 @@ namespace Game.Tests
 				Input.touches = new Touch[0];
 				Scenes.Wait(() => false, 2);
 				Assert.InRange(Mathf.DeltaAngle(heading, f.plane.transform.eulerAngles.y), 5, 120);
+
+				// A stick whose camera the scene names answers a finger alike.
+				Joystick named = Scenes.Child<Joystick>(f.screen.hudManager.airplaneHud.gameObject, "rightJoystick");
+				named.myCamera = ui;
+				named.gameObject.AddComponent<PackedSprite>();
+				named.gameObject.layer = LayerMask.NameToLayer("UI");
+				named.transform.position = stick.transform.position + Vector3.right * 50;
+				Engine.Frame();
+				Vector2 at = (Vector2)ui.WorldToScreenPoint(named.transform.position) + new Vector2(32, 32);
+				Input.touches = new[] { new Touch { position = at, phase = TouchPhase.Began } };
+				Engine.Frame();
+				Input.touches = new[] { new Touch { position = at + new Vector2(64, 0), phase = TouchPhase.Moved } };
+				Scenes.Wait(() => false, 0.2f);
+				Assert.True(named.position.x > 0.5f);
 			}
 			finally
 			{

@@ -228,7 +228,7 @@ namespace Game.Tests
 		public void OnlineAHitPlaneStoppedOnItsBaseIsRepairedAndEarnsASafeLanding()
 		{
 			PlayerPrefs.DeleteKey("achievement_" + Achievements.SAFELANDING);
-			Flight f = Join();
+			Flight f = Join(m => m.network.bomb = m.plane.bomb);
 			Other ginger = new Other("Ginger", "pup", "b", 2);
 			// Past the spawn immunity, rolling along his own runway: a hit counts there.
 			Scenes.Wait(() => false, 6);
@@ -243,7 +243,17 @@ namespace Game.Tests
 			Assert.True(Scenes.Wait(() => f.Character.hitNumber == full, 20));
 			Input.SetKey("x", false);
 			Assert.True(Scenes.Wait(() => PlayerPrefs.GetInt("achievement_" + Achievements.SAFELANDING) == 1, 2));
+
+			// A bomb he let go above the plane before leaving still brings it down.
+			Vector3 above = f.Body.position + Vector3.up * 30;
+			ginger.Send("b", o =>
+			{
+				o.PutFloat("x", above.x); o.PutFloat("y", above.y); o.PutFloat("z", above.z);
+				o.PutFloat("dx", 0); o.PutFloat("dy", 0); o.PutFloat("dz", 0); o.PutFloat("dw", 1);
+				o.PutFloat("vx", 0); o.PutFloat("vy", 0); o.PutFloat("vz", 0);
+			});
 			ginger.client.Disconnect();
+			Assert.True(Scenes.Wait(() => f.screen.displayMenu.gameObject.activeSelf, 5));
 		}
 
 		[Fact]
