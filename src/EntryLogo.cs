@@ -91,11 +91,10 @@ public class EntryLogo : MonoBehaviour
 	private void transposeTransform(GUITexture change)
 	{
 		if (change == null) return;
-		float multiply = InputManager.isOculus ? 2 : 1;
 		w = InputManager.isOculus ? SmartFoxManager.OCULUSWIDTH : Screen.width;
 		h = InputManager.isOculus ? SmartFoxManager.OCULUSHEIGHT : Screen.height;
 		// The inset is one pixel larger than the target in each dimension.
-		change.pixelInset = new Rect(0, 0, (w ) + 1, (h) + 1);
+		change.pixelInset = new Rect(0, 0, w + 1, h + 1);
 	}
 	void Update()
 	{

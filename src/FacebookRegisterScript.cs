@@ -7,9 +7,6 @@ using Sfs2X;
 using Sfs2X.Core;
 using System.Security.Cryptography;
 using System.Collections.Generic;
-using Hashtable = Sfs2X.Entities.Data.SFSObject;
-using ExtensionData = Sfs2X.Entities.Data.ISFSObject;
-using UserVariable = Sfs2X.Entities.Variables.SFSUserVariable;
 
 /// <summary>
 /// Registration screen for a player signing in through a social account. Validates the chosen name,
@@ -154,11 +151,11 @@ public class FacebookRegisterScript : MonoBehaviour
 	/// focusDelegate so the TV keyboard opens.
 	/// </summary>
 	public void SelectButton(){
-		foreach (AutoSpriteControlBase command in this.buttons) {
-			if (command is UIButton){
-				((UIButton)command).SetControlState((this.buttons[tabIndex]==command)?UIButton.CONTROL_STATE.OVER:UIButton.CONTROL_STATE.NORMAL);
+		foreach (AutoSpriteControlBase button in this.buttons) {
+			if (button is UIButton){
+				((UIButton)button).SetControlState((this.buttons[tabIndex]==button)?UIButton.CONTROL_STATE.OVER:UIButton.CONTROL_STATE.NORMAL);
 			}
-			if (this.buttons[tabIndex] == command){
+			if (this.buttons[tabIndex] == button){
 				if (buttons[tabIndex] is UITextField)
 					focusDelegate((UITextField)buttons[tabIndex]);
 				else
@@ -350,18 +347,18 @@ public class FacebookRegisterScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The error message is optional in the event, so text stays null when the server sends none.
+	/// The error message is optional in the event, so error stays null when the server sends none.
 	/// </summary>
 	public void OnConnection(BaseEvent evt)
 	{
-		bool flag = (bool)evt.Params["success"];
-		string text = null;
+		bool success = (bool)evt.Params["success"];
+		string error = null;
 		if (evt.Params.Contains("errorMessage"))
 		{
-			text = (string)evt.Params["errorMessage"];
+			error = (string)evt.Params["errorMessage"];
 		}
-		SmartFoxManager.Log("FacebookRegisterScript.cs: On Connection callback got success: " + flag + " (error : <" + text + ">)");
-		if (flag)
+		SmartFoxManager.Log("FacebookRegisterScript.cs: On Connection callback got success: " + success + " (error : <" + error + ">)");
+		if (success)
 		{
 			SmartFoxManager.Log("FacebookRegisterScript Connected: Removing errors from screen");
 			this.smartFox = SmartFoxManager.Connection;
@@ -377,7 +374,7 @@ public class FacebookRegisterScript : MonoBehaviour
 			// Listeners are removed before this call, so this screen does not react to the
 			// connection-lost event the disconnect may produce.
 			smartFox.Disconnect();
-			SmartFoxManager.Log("Main Menu Connection Error: " + text);
+			SmartFoxManager.Log("Main Menu Connection Error: " + error);
 			if (PlayerPrefs.HasKey("serverip")){
 				PlayerPrefs.DeleteKey("serverip");
 			}
@@ -409,8 +406,7 @@ public class FacebookRegisterScript : MonoBehaviour
 	{
 		SmartFoxManager.registering = false;
 		
-		bool flag1 = (!evt.Params.Contains("success") || (bool)evt.Params["success"] == true);
-		if (flag1)
+		if (!evt.Params.Contains("success") || (bool)evt.Params["success"])
 		{
 			SmartFoxManager.Log("Login Script Logged in.");
 			this.waitMessage = null;
@@ -478,7 +474,7 @@ public class FacebookRegisterScript : MonoBehaviour
 			
 			// Every failure path stops the timeout and sets ignorePing so a late CheckPing does
 			// nothing, then disconnects.
-			base.CancelInvoke("CheckPing");
+			CancelInvoke("CheckPing");
 			ignorePing = true;
 			SmartFoxManager.Log(errorMessage);
 			smartFox.Disconnect();
@@ -546,7 +542,7 @@ public class FacebookRegisterScript : MonoBehaviour
 			
 		}
 		SmartFoxManager.Log("Main Menu Login failed: " + errorMessage);
-		base.CancelInvoke("CheckPing");
+		CancelInvoke("CheckPing");
 		ignorePing = true;
 		PlayerPrefs.Save();
 		

@@ -349,15 +349,15 @@ public class FriendList : MonoBehaviour
 
 		// Each list shows a "Loading..." row with null Data until its fetch replaces it.
 		// pilotSelectedBt treats null Data as no selection.
-		IUIListObject list = friendsScrollList.CreateItem(profileItem);
-		list.Data = null;
-		FriendInfoItem[] bts =list.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+		IUIListObject item = friendsScrollList.CreateItem(profileItem);
+		item.Data = null;
+		FriendInfoItem[] bts =item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 		bts[0].playerName.Text="Loading...";
 		bts[0].button.Data= null;
 
-		list = requestsScrollList.CreateItem(profileItem);
-		list.Data = null;
-		bts =list.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+		item = requestsScrollList.CreateItem(profileItem);
+		item.Data = null;
+		bts =item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 		bts[0].playerName.Text="Loading...";
 		bts[0].button.Data= null;
 
@@ -492,15 +492,15 @@ public class FriendList : MonoBehaviour
 				if(list.Length>1){
 					if(list[1].Trim()=="none"){
 						if(accepted == 1){
-							IUIListObject list1 = friendsScrollList.CreateItem(profileItem);
-							list1.Data = null;
-							FriendInfoItem[] bts=list1.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+							IUIListObject item = friendsScrollList.CreateItem(profileItem);
+							item.Data = null;
+							FriendInfoItem[] bts=item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 							bts[0].playerName.Text="None";
 							bts[0].button.Data= null;
 						}else{
-							IUIListObject list1 = requestsScrollList.CreateItem(profileItem);
-							list1.Data = null;
-							FriendInfoItem[] bts=list1.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+							IUIListObject item = requestsScrollList.CreateItem(profileItem);
+							item.Data = null;
+							FriendInfoItem[] bts=item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 							bts[0].playerName.Text="None";
 							bts[0].button.Data= null;
 
@@ -514,19 +514,19 @@ public class FriendList : MonoBehaviour
 						// i is the status line. With 25 lines, records start at 0 and 12; 24
 						// exceeds 25-12, so the loop stops.
 						for(int i=0;i<=(list.Length-12);){
-							IUIListObject list1 = null;
+							IUIListObject item = null;
 							// The record's own flag, not the accepted argument, decides which list
 							// gets the row.
 							if(int.Parse(list[i+1])==1){
-								list1 = friendsScrollList.CreateItem(profileItem);
+								item = friendsScrollList.CreateItem(profileItem);
 							}else{
-								list1 = requestsScrollList.CreateItem(profileItem);
+								item = requestsScrollList.CreateItem(profileItem);
 							}
-							FriendInfoItem[] bts=list1.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+							FriendInfoItem[] bts=item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 							i++;
 							bts[0].accepted=int.Parse(list[i++])==1;
 							string userid=list[i++];
-							list1.Data = userid;
+							item.Data = userid;
 							bts[0].userid=userid;
 							bts[0].ranking.Text=list[i++];
 							bts[0].pilotName=list[i++];
@@ -558,16 +558,16 @@ public class FriendList : MonoBehaviour
 				// "None" row below from being added.
 				if(accepted == 1){
 					friendsScrollList.ClearList( true );
-					IUIListObject list1 = friendsScrollList.CreateItem(profileItem);
-					list1.Data = null;
-					FriendInfoItem[] bts=list1.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+					IUIListObject item = friendsScrollList.CreateItem(profileItem);
+					item.Data = null;
+					FriendInfoItem[] bts=item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 					bts[0].playerName.Text= LanguageScript.Instance.getLanguage("ErrorConnection");
 					bts[0].button.Data= null;
 				}else{
 					requestsScrollList.ClearList( true );
-					IUIListObject list1 = requestsScrollList.CreateItem(profileItem);
-					list1.Data = null;
-					FriendInfoItem[] bts=list1.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+					IUIListObject item = requestsScrollList.CreateItem(profileItem);
+					item.Data = null;
+					FriendInfoItem[] bts=item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 					bts[0].playerName.Text= LanguageScript.Instance.getLanguage("ErrorConnection");
 					bts[0].button.Data= null;
 				}
@@ -578,17 +578,17 @@ public class FriendList : MonoBehaviour
 		// An empty list gets a "None" row with null Data so it is never blank.
 		if(accepted == 1){
 			if(friendsScrollList.Count==0){
-				IUIListObject list1 = friendsScrollList.CreateItem(profileItem);
-				list1.Data = null;
-				FriendInfoItem[] bts=list1.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+				IUIListObject item = friendsScrollList.CreateItem(profileItem);
+				item.Data = null;
+				FriendInfoItem[] bts=item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 				bts[0].playerName.Text="None";
 				bts[0].button.Data= null;
 			}
 		}else{
 			if(requestsScrollList.Count==0){
-				IUIListObject list1 = requestsScrollList.CreateItem(profileItem);
-				list1.Data = null;
-				FriendInfoItem[] bts=list1.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
+				IUIListObject item = requestsScrollList.CreateItem(profileItem);
+				item.Data = null;
+				FriendInfoItem[] bts=item.gameObject.GetComponentsInChildren<FriendInfoItem>(true);
 				bts[0].playerName.Text="None";
 				bts[0].button.Data= null;
 			}

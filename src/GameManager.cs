@@ -269,7 +269,7 @@ public class GameManager : MonoBehaviour
             GameObject cc = GameObject.Find("OVRCameraRig");
             Instance().ovrCamera = cc.GetComponent<OVRCameraRig>();
 
-            Instance().ovrCrossHair = cc.GetComponentInChildren<Crosshair3D>(true) as Crosshair3D;
+            Instance().ovrCrossHair = cc.GetComponentInChildren<Crosshair3D>(true);
 
             Instance().ovrCrossHair.gameObject.SetActive(true);
 

@@ -46,7 +46,7 @@ public class ProfileSearch : MonoBehaviour {
 				g.transform.parent = transform;
 				g.transform.localPosition = new Vector3(0, 0, 0);
 				g.transform.localScale = Vector3.one;
-				alertScript = (AlertScript) g.GetComponent<AlertScript>();
+				alertScript = g.GetComponent<AlertScript>();
 				g.SetActive(false);
 			}
 		

@@ -289,14 +289,14 @@ public class ServerList : MonoBehaviour
 			if (globalChat){
 				IUIListObject a = scrollList.CreateItem(chatItem,0,true);
 				a.Data = "0";
-				ChatItem bt = a.gameObject.GetComponent<ChatItem>();
-				bt.msg.Text = LanguageScript.Instance.getLanguage("SelectZoneRight");
+				ChatItem item = a.gameObject.GetComponent<ChatItem>();
+				item.msg.Text = LanguageScript.Instance.getLanguage("SelectZoneRight");
 				formMessage.Text = string.Empty;
 			}else{
 				IUIListObject a = clanScrollList.CreateItem(chatItem,0,true);
 				a.Data = "0";
-				ChatItem bt = a.gameObject.GetComponent<ChatItem>();
-				bt.msg.Text = LanguageScript.Instance.getLanguage("SelectZoneRight");
+				ChatItem item = a.gameObject.GetComponent<ChatItem>();
+				item.msg.Text = LanguageScript.Instance.getLanguage("SelectZoneRight");
 				formClanMessage.Text = string.Empty;
 			}
 		}
@@ -846,14 +846,14 @@ public class ServerList : MonoBehaviour
 				if (globalChat){
 					IUIListObject a = scrollList.CreateItem(chatItem,0,true);
 					a.Data = "0";
-					ChatItem bt = a.gameObject.GetComponent<ChatItem>();
-					bt.msg.Text = LanguageScript.Instance.getLanguage("WorldChatDisabled");
+					ChatItem item = a.gameObject.GetComponent<ChatItem>();
+					item.msg.Text = LanguageScript.Instance.getLanguage("WorldChatDisabled");
 					formMessage.Text = string.Empty;
 				}else{
 					IUIListObject a = clanScrollList.CreateItem(chatItem,0,true);
 					a.Data = "0";
-					ChatItem bt = a.gameObject.GetComponent<ChatItem>();
-					bt.msg.Text = LanguageScript.Instance.getLanguage("WorldChatDisabled");
+					ChatItem item = a.gameObject.GetComponent<ChatItem>();
+					item.msg.Text = LanguageScript.Instance.getLanguage("WorldChatDisabled");
 					formClanMessage.Text = string.Empty;
 				}
 			}else{
@@ -895,14 +895,14 @@ public class ServerList : MonoBehaviour
 			if (globalChat){
 				IUIListObject a = scrollList.CreateItem(chatItem,0,true);
 				a.Data = "0";
-				ChatItem bt = a.gameObject.GetComponent<ChatItem>();
-				bt.msg.Text = LanguageScript.Instance.getLanguage("SelectZoneRight");
+				ChatItem item = a.gameObject.GetComponent<ChatItem>();
+				item.msg.Text = LanguageScript.Instance.getLanguage("SelectZoneRight");
 				formMessage.Text = string.Empty;
 			}else{
 				IUIListObject a = clanScrollList.CreateItem(chatItem,0,true);
 				a.Data = "0";
-				ChatItem bt = a.gameObject.GetComponent<ChatItem>();
-				bt.msg.Text = LanguageScript.Instance.getLanguage("SelectZoneRight");
+				ChatItem item = a.gameObject.GetComponent<ChatItem>();
+				item.msg.Text = LanguageScript.Instance.getLanguage("SelectZoneRight");
 				formClanMessage.Text = string.Empty;
 			}
 		}
