@@ -22,15 +22,13 @@ public class AirplaneInfo
 		if(menu != null && !menu.IsSinglePlayer) {
 			// Only paints whose "idavion" equals this airplane's id are kept.
 			for (int i=0; i< SmartFoxManager.airplanePaints.Count; i++) {
-				ISFSObject sfsObject = (ISFSObject)SmartFoxManager.airplanePaints.GetSFSObject(i);
-				if(((ISFSObject)sfsObject).GetInt("idavion") == this.idaviones) {
+				ISFSObject sfsObject = SmartFoxManager.airplanePaints.GetSFSObject(i);
+				if(sfsObject.GetInt("idavion") == this.idaviones) {
 					paints.Add(new PaintInfo(sfsObject));	
 				}
 			}			
 			
-			var index = SmartFoxManager.findAirplaneIndex(idaviones);
-				
-			this.index = index;
+			this.index = SmartFoxManager.findAirplaneIndex(idaviones);
 			UpdateCharacteristics();
 			// The id is overwritten with the one in the server characteristics found for
 			// idaviones.
@@ -81,7 +79,7 @@ public class AirplaneInfo
 			fuel = characteristics.GetInt("fuel");
 			maxFuel = characteristics.GetInt("maxfuel");
 			// The bought list uses -1 for a plane that isn't owned.
-			bought = (SmartFoxManager.airplaneBought[index] == -1)?false:true;
+			bought = SmartFoxManager.airplaneBought[index] != -1;
 			// "#,0" adds thousand separators, e.g. 12345 becomes "12,345"; zero gives "0".
 			menu.YouHaveLb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 		}

@@ -1051,11 +1051,11 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 					if(stats[i++] != "error") {
 						int idaviones = int.Parse(stats[i++]);
 						string charac = stats[i++];
-						int newvar = int.Parse(stats[i++]);
+						int newValue = int.Parse(stats[i++]);
 						int savings = int.Parse(stats[i++]);
 						SmartFoxManager.Instance.savings = savings;
 						SmartFoxManager.airplaneCharacteristics.GetSFSObject(
-							SmartFoxManager.findAirplaneIndex(idaviones)).PutInt(charac,newvar);
+							SmartFoxManager.findAirplaneIndex(idaviones)).PutInt(charac,newValue);
 						airplane.UpdateCharacteristics();
 						RepositionAll();
 					}
@@ -1084,10 +1084,10 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 					if(stats[i++] != "error") {
 						int idtanks = int.Parse(stats[i++]);
 						string charac = stats[i++];
-						int newvar = int.Parse(stats[i++]);
+						int newValue = int.Parse(stats[i++]);
 						int savings = int.Parse(stats[i++]);
 						SmartFoxManager.Instance.savings = savings;
-						SmartFoxManager.tankCharacteristics.GetSFSObject(SmartFoxManager.findTankIndex(idtanks)).PutInt(charac,newvar);
+						SmartFoxManager.tankCharacteristics.GetSFSObject(SmartFoxManager.findTankIndex(idtanks)).PutInt(charac,newValue);
 						tank.UpdateCharacteristics();
 						RepositionAll();
 					}
@@ -1118,10 +1118,10 @@ public class AirplaneSelectionMenu : MonoBehaviour, IAirplaneSelection
 					if(stats[i++] != "error") {
 						int idpilots = int.Parse(stats[i++]);
 						string charac = stats[i++];
-						int newvar = int.Parse(stats[i++]);
+						int newValue = int.Parse(stats[i++]);
 						int savings = int.Parse(stats[i++]);
 						SmartFoxManager.Instance.savings = savings;
-						SmartFoxManager.pilotCharacteristics.GetSFSObject(SmartFoxManager.findPilotIndex(idpilots)).PutInt(charac,newvar);
+						SmartFoxManager.pilotCharacteristics.GetSFSObject(SmartFoxManager.findPilotIndex(idpilots)).PutInt(charac,newValue);
 						pilot.UpdateCharacteristics();
 						RepositionAll();
 					}

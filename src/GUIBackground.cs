@@ -48,15 +48,14 @@ public class GUIBackground : MonoBehaviour {
 
 		if (change == null) return;
 		
-		float oculusFactor=(InputManager.isOculus )?2f:1f;
 		w = (InputManager.isOculus)?SmartFoxManager.OCULUSWIDTH:Screen.width;
 		h =  (InputManager.isOculus)?SmartFoxManager.OCULUSHEIGHT:Screen.height;
 
 		if(reposition) {
 			// Offsets scale from a 480x320 reference. At 960x640 both factors are 2 and the inset
 			// starts at (-480, -320), half the screen.
-			float factorW = (float)Screen.width/(480*1.0f);
-			float factorH = (float)Screen.height/(320*1.0f);
+			float factorW = Screen.width/480f;
+			float factorH = Screen.height/320f;
 			change.pixelInset=new Rect(-240*factorW,-160*factorH,w+1,h+1);
 		}else{
 			change.pixelInset=new Rect(0,0,w+1,h+1);

@@ -121,12 +121,12 @@ public class GUIInit : MonoBehaviour
 	{		
 		if(!string.IsNullOrEmpty(text))
 		{
-			Color withoutOutline = Color.black;
+			Color outlineColor = Color.black;
 			
 			// The caller's style is changed for the black passes and must be restored before the
 			// final draw.
 			Color previous = style.normal.textColor;
-			style.normal.textColor = withoutOutline;
+			style.normal.textColor = outlineColor;
 			GUILayout.Label(text, style, options);
 			Rect rect = GUILayoutUtility.GetLastRect();
 			// The outline pass draws the black copy offset left, right, up and down by one pixel;

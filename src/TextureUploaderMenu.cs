@@ -37,12 +37,12 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
     		// menu shares one alert. It is parented to rotationCamera 7 units ahead and starts
     		// inactive; ShowAlert is expected to make it visible.
     		if(alertScript == null){
-    			GameObject b = GameObject.Instantiate(alertPrefab) as GameObject;
-    			b.transform.parent = rotationCamera.transform;
-    			b.transform.localPosition = new Vector3(0f,0f,7f);
-    			b.transform.localScale = Vector3.one;
-    			alertScript = b.GetComponent<AlertScript>();
-    			b.SetActive(false);
+    			GameObject go = GameObject.Instantiate(alertPrefab) as GameObject;
+    			go.transform.parent = rotationCamera.transform;
+    			go.transform.localPosition = new Vector3(0f,0f,7f);
+    			go.transform.localScale = Vector3.one;
+    			alertScript = go.GetComponent<AlertScript>();
+    			go.SetActive(false);
     		}
     		return alertScript;
     	}
@@ -792,11 +792,11 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
  	/// joystick select taps the highlighted button.
  	/// </summary>
  	private void SelectButton(){
-		foreach(AutoSpriteControlBase u in buttons){
-			if(u is UIButton) {
-				((UIButton)u).SetControlState(buttons[tabIndex] == u ? UIButton.CONTROL_STATE.OVER : UIButton.CONTROL_STATE.NORMAL);
+		foreach(AutoSpriteControlBase button in buttons){
+			if(button is UIButton) {
+				((UIButton)button).SetControlState(buttons[tabIndex] == button ? UIButton.CONTROL_STATE.OVER : UIButton.CONTROL_STATE.NORMAL);
 			}
-			if(buttons[tabIndex] == u)
+			if(buttons[tabIndex] == button)
 				UIManager.instance.FocusObject = buttons[tabIndex];
 		}
 	}
@@ -999,7 +999,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 		}
 		else if(displayingType == DisplayType.Pilot){
 			alert.ShowAlert(false, LanguageScript.Instance.getLanguage("NeedMorePoints")+"\n"+
-			                       LanguageScript.Instance.getLanguage("ItWillCost")+" "+Mathf.RoundToInt((float)pilot.price));
+			                       LanguageScript.Instance.getLanguage("ItWillCost")+" "+Mathf.RoundToInt(pilot.price));
 		}
 	}
 
@@ -1119,7 +1119,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 		}
 		else if(displayingType == DisplayType.Pilot){
 			string restText = " "+LanguageScript.Instance.getLanguage("GetNowQ")+"\n"+
-				LanguageScript.Instance.getLanguage("ItWillCost")+" "+Mathf.RoundToInt((float)pilot.price);
+				LanguageScript.Instance.getLanguage("ItWillCost")+" "+Mathf.RoundToInt(pilot.price);
 			bool show = true;
 			if(current == max){
 				restText = "\n"+LanguageScript.Instance.getLanguage("PilotMaxUpgraded");
@@ -1252,7 +1252,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 					confirmCharacteristic = characteristic;
 					confirmPurchase = true;
 					alert.ShowAlert(true, LanguageScript.Instance.getLanguage("ItWillCost")+" "+
-					                              Mathf.RoundToInt((float)pilot.price)+LanguageScript.Instance.getLanguage("Proceed"));
+					                              Mathf.RoundToInt(pilot.price)+LanguageScript.Instance.getLanguage("Proceed"));
 					alert.canceled +=  delegate()
 						{
 							confirmPurchase = false;
@@ -1297,13 +1297,13 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 					if(list[i++]!="error"){
 						int idaviones = int.Parse(list[i++]);
 						string charac = list[i++];
-						int newvar = int.Parse(list[i++]);
+						int newValue = int.Parse(list[i++]);
 						int savings = int.Parse(list[i++]);
 						SmartFoxManager.Instance.savings = savings;
 						// The new value goes into the shared cache first, because
 						// UpdateCharacteristics rereads from that cache rather than from the
 						// reply.
-						SmartFoxManager.airplaneCharacteristics.GetSFSObject(SmartFoxManager.findAirplaneIndex(idaviones)).PutInt(charac, newvar);
+						SmartFoxManager.airplaneCharacteristics.GetSFSObject(SmartFoxManager.findAirplaneIndex(idaviones)).PutInt(charac, newValue);
 						airplane.UpdateCharacteristics();
 						RepositionAll();
 					}
@@ -1333,12 +1333,12 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 					if(list[i++]!="error"){
 						int idtanks = int.Parse(list[i++]);
 						string charac = list[i++];
-						int newvar = int.Parse(list[i++]);
+						int newValue = int.Parse(list[i++]);
 						int savings = int.Parse(list[i++]);
 						SmartFoxManager.Instance.savings = savings;
 						// Same order as for airplanes: update the cached tank record, then reread
 						// it into tank.
-						SmartFoxManager.tankCharacteristics.GetSFSObject(SmartFoxManager.findTankIndex(idtanks)).PutInt(charac, newvar);
+						SmartFoxManager.tankCharacteristics.GetSFSObject(SmartFoxManager.findTankIndex(idtanks)).PutInt(charac, newValue);
 						tank.UpdateCharacteristics();
 						RepositionAll();
 					}
@@ -1370,12 +1370,12 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 					if(list[i++]!="error"){
 						int idpilots = int.Parse(list[i++]);
 						string charac = list[i++];
-						int newvar = int.Parse(list[i++]);
+						int newValue = int.Parse(list[i++]);
 						int savings = int.Parse(list[i++]);
 						SmartFoxManager.Instance.savings = savings;
 						// Same order as for airplanes: update the cached pilot record, then reread
 						// it into pilot.
-						SmartFoxManager.pilotCharacteristics.GetSFSObject(SmartFoxManager.findPilotIndex(idpilots)).PutInt(charac, newvar);
+						SmartFoxManager.pilotCharacteristics.GetSFSObject(SmartFoxManager.findPilotIndex(idpilots)).PutInt(charac, newValue);
 						pilot.UpdateCharacteristics();
 						RepositionAll();
 					}
