@@ -88,7 +88,7 @@ public abstract class MovingCharacter : MonoBehaviour {
 		protected GameObject currentlyObjectHit;
 		
 		protected float maxspeed;
-		protected float pv;
+		protected float speed;
 		
 		protected bool controlReleased;
 		
@@ -165,7 +165,7 @@ public abstract class MovingCharacter : MonoBehaviour {
 	}
 		
 	public virtual float getSpeed(){
-			return pv;
+			return speed;
 	}
 		
 	public virtual bool isAtEnemyAirport(){

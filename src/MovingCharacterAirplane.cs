@@ -498,35 +498,35 @@ public class MovingCharacterAirplane : MovingCharacter {
         SendAirplanePosition();
 
 
-        // A downward ray against layers 8 and 4 finds terrain, runways, carriers and water. The
-        // smallest distance becomes height, and the surface being overflown becomes
+        // A downward ray against layer 8 and the water layer finds terrain, runways, carriers and
+        // water. The smallest distance becomes height, and the surface being overflown becomes
         // currentlyObjectHit.
-        RaycastHit[] soleil = Physics.RaycastAll(getTransform().position, -Vector3.up, float.PositiveInfinity, 1 << 8 | 1 << 4);
+        RaycastHit[] groundHits = Physics.RaycastAll(getTransform().position, -Vector3.up, float.PositiveInfinity, 1 << 8 | 1 << (int)UnityLayers.Water);
         RaycastHit hitInfo;
 
         bool displayed = false;
 
-        if (soleil.Length > 0)
+        if (groundHits.Length > 0)
         {
-            float ht = 9e6f;
+            float lowest = 9e6f;
             currentlyObjectHit = null;
-            for (int i = 0; i < soleil.Length; i++)
+            for (int i = 0; i < groundHits.Length; i++)
             {
-                GameObject hit = soleil[i].collider.gameObject;
+                GameObject hit = groundHits[i].collider.gameObject;
                 string hitTag = hit.tag;
 
                 if (hitTag == "terrain")
                 {
-                    float dist = soleil[i].distance;
+                    float dist = groundHits[i].distance;
 
                     // Terrain closer than earlier water means the plane is over land, so the water
                     // match is cleared.
-                    if (currentlyObjectHit!=null && dist < ht && currentlyObjectHit.name == "water")
+                    if (currentlyObjectHit!=null && dist < lowest && currentlyObjectHit.name == "water")
                     {
                         currentlyObjectHit = null;
                     }
 
-                    ht = Mathf.Min(Mathf.Max(dist, 0f), ht);
+                    lowest = Mathf.Min(Mathf.Max(dist, 0f), lowest);
 
                     if (!controlReleased)
                     {
@@ -540,13 +540,13 @@ public class MovingCharacterAirplane : MovingCharacter {
 
                         if (!displayed && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic)
                         {
-                            if (ht < 20f)
+                            if (lowest < 20f)
                             {
                                 displayed = true;
 
                                 weatherFloor.gameObject.SetActive(true);
-                                weatherFloor.position = soleil[i].point;
-                                weatherFloor.rotation = Quaternion.FromToRotation(Vector3.up, soleil[i].normal);
+                                weatherFloor.position = groundHits[i].point;
+                                weatherFloor.rotation = Quaternion.FromToRotation(Vector3.up, groundHits[i].normal);
                             }
                             else
                             {
@@ -563,45 +563,45 @@ public class MovingCharacterAirplane : MovingCharacter {
                         displayed = true;
 
                         weatherFloor.gameObject.SetActive(true);
-                        weatherFloor.position = soleil[i].point;
-                        weatherFloor.rotation = Quaternion.FromToRotation(Vector3.up, soleil[i].normal);
+                        weatherFloor.position = groundHits[i].point;
+                        weatherFloor.rotation = Quaternion.FromToRotation(Vector3.up, groundHits[i].normal);
                     }
-                    ht = Mathf.Min(Mathf.Max(soleil[i].distance, 0f), ht);
+                    lowest = Mathf.Min(Mathf.Max(groundHits[i].distance, 0f), lowest);
 
                     currentlyObjectHit = hit;
                 }
                 else if (hitTag.StartsWith("carrier"))
                 {
-                    ht = Mathf.Min(Mathf.Max(soleil[i].distance, 0f), ht);
+                    lowest = Mathf.Min(Mathf.Max(groundHits[i].distance, 0f), lowest);
 
                     if (!controlReleased && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic)
                     {
                         displayed = true;
 
                         weatherFloor.gameObject.SetActive(true);
-                        weatherFloor.position = soleil[i].point;
-                        weatherFloor.rotation = Quaternion.FromToRotation(Vector3.up, soleil[i].normal);
+                        weatherFloor.position = groundHits[i].point;
+                        weatherFloor.rotation = Quaternion.FromToRotation(Vector3.up, groundHits[i].normal);
                     }
                     currentlyObjectHit = hit;
 
                 }
                 else if (hit.name == "water")
                 {
-                    float d = soleil[i].distance;
+                    float d = groundHits[i].distance;
 
                     // Water counts only when nearer than anything found so far, and it never
                     // replaces a runway or carrier already recorded.
-                    if (d < ht)
+                    if (d < lowest)
                     {
-                        ht = Mathf.Min(Mathf.Max(d, 0f), ht);
+                        lowest = Mathf.Min(Mathf.Max(d, 0f), lowest);
 
                         if (!controlReleased && currentlyObjectHit == null && SmartFoxManager.weather == WeatherType.Rain && QualityManager.Instance.qualityLevel.sky == QualityManager.SkyType.Basic)
                         {
                             displayed = true;
 
                             weatherFloor.gameObject.SetActive(true);
-                            weatherFloor.position = soleil[i].point;
-                            weatherFloor.rotation = Quaternion.FromToRotation(Vector3.up, soleil[i].normal);
+                            weatherFloor.position = groundHits[i].point;
+                            weatherFloor.rotation = Quaternion.FromToRotation(Vector3.up, groundHits[i].normal);
                         }
 
                         if (currentlyObjectHit == null)
@@ -614,7 +614,7 @@ public class MovingCharacterAirplane : MovingCharacter {
 
             }
 
-            height = ht;
+            height = lowest;
 
         }
         else if (Physics.Raycast(getTransform().position + Vector3.up * 1000.0f, -Vector3.up, out hitInfo, float.PositiveInfinity, 1 << 8))
@@ -653,7 +653,7 @@ public class MovingCharacterAirplane : MovingCharacter {
         
 
         // Speed in km/h, from m/s times 3.6.
-        pv = getRigidbody().velocity.magnitude * 3.6f; 
+        speed = getRigidbody().velocity.magnitude * 3.6f; 
 
         ComputeSpeedometer();
         ComputeAltimeter();
@@ -751,7 +751,7 @@ public class MovingCharacterAirplane : MovingCharacter {
     void ComputeSpeedometer()
     {
         // One full dial turn equals 260 km/h.
-        speedText.transform.localRotation = Quaternion.AngleAxis(-pv * 360.0f / 260.0f, Vector3.forward);
+        speedText.transform.localRotation = Quaternion.AngleAxis(-speed * 360.0f / 260.0f, Vector3.forward);
     }
 
     void ComputeAltimeter()

@@ -37,7 +37,7 @@ public class MovingCharacterFPS : MovingCharacterOnFoot
 		bodyTransform.Rotate(0, move.x * turnSpeed * Time.deltaTime, 0);
 		Vector3 walk = bodyTransform.forward * move.y * walkSpeed;
 		body.velocity = new Vector3(walk.x, body.velocity.y, walk.z);
-		pv = walk.magnitude;
+		speed = walk.magnitude;
 		if (rightJoystick != null && toppart != null)
 		{
 			toppart.transform.localRotation = Quaternion.Euler(-rightJoystick.position.y * 45, rightJoystick.position.x * 45, 0);

@@ -22,7 +22,7 @@ public class MovingCharacterParachuter : MovingCharacterOnFoot
 		bodyTransform.Rotate(0, axis.x * steerSpeed * 10 * Time.deltaTime, 0);
 		Vector3 forward = bodyTransform.forward * Mathf.Max(0, axis.y) * steerSpeed;
 		body.velocity = new Vector3(forward.x, -descentSpeed, forward.z);
-		pv = body.velocity.magnitude;
+		speed = body.velocity.magnitude;
 		height = bodyTransform.position.y;
 		if (network != null) network.SendParachuterPosition();
 		if (isAirplaneGrounded())

@@ -31,8 +31,8 @@ public class MovingCharacterTank : MovingCharacterBody
 		if (controlReleased || body == null || isDead()) return;
 		Vector3 drive = leftJoystick != null && leftJoystick.position != Vector2.zero ? (Vector3)leftJoystick.position : InputManager.Instance.getAxis();
 		bodyTransform.Rotate(0, drive.x * engine.GetManeuver() * Time.deltaTime, 0);
-		pv = Mathf.MoveTowards(pv, drive.y * getMaxSpeed() * (reverse ? -1 : 1), getMaxSpeed() * Time.deltaTime);
-		Vector3 v = bodyTransform.forward * pv;
+		speed = Mathf.MoveTowards(speed, drive.y * getMaxSpeed() * (reverse ? -1 : 1), getMaxSpeed() * Time.deltaTime);
+		Vector3 v = bodyTransform.forward * speed;
 		body.velocity = new Vector3(v.x, body.velocity.y, v.z);
 		if (rightJoystick != null)
 		{
@@ -41,7 +41,7 @@ public class MovingCharacterTank : MovingCharacterBody
 			engine.torret.localRotation = Quaternion.Euler(0, torretY, 0);
 			engine.canon.localRotation = Quaternion.Euler(torretX, 0, 0);
 		}
-		if (network != null) network.SendTankPosition(torretY, torretX, pv);
+		if (network != null) network.SendTankPosition(torretY, torretX, speed);
 	}
 
 	public override int dropBomb() { return numberOfBombs; }

@@ -200,8 +200,8 @@ public class PropellerManager : MonoBehaviour, Colisionable, EngineManager {
         {
             // Own colliders become solid, except the "engine" one, which stays a trigger, and all
             // are tagged "myself" so this airplane's own hits can be told apart.
-            Collider[] allChilder = colliders.GetComponentsInChildren<Collider>(true);
-            foreach (Collider c in allChilder)
+            Collider[] allColliders = colliders.GetComponentsInChildren<Collider>(true);
+            foreach (Collider c in allColliders)
             {
                 if (c.isTrigger && c.gameObject.name != "engine")
                 {
@@ -248,8 +248,8 @@ public class PropellerManager : MonoBehaviour, Colisionable, EngineManager {
         {
             gameObject.SetActiveRecursively(show);
 
-            Collider[] allChilder = colliders.GetComponentsInChildren<Collider>(true);
-            foreach (Collider c in allChilder)
+            Collider[] allColliders = colliders.GetComponentsInChildren<Collider>(true);
+            foreach (Collider c in allColliders)
             {
                 if (c.isTrigger && c.gameObject.name != "engine")
                 {
@@ -809,8 +809,7 @@ public class PropellerManager : MonoBehaviour, Colisionable, EngineManager {
     private string GetDefaultTexture(string text)
     {
         string[] parts = text.Split(new char[] { '-' });
-        string textureName = "airplanes/" + this.avionid + "/id" + this.avionid + "-" + parts[1];
-        return textureName;
+        return "airplanes/" + this.avionid + "/id" + this.avionid + "-" + parts[1];
     }
 
     /// <summary>
@@ -824,8 +823,7 @@ public class PropellerManager : MonoBehaviour, Colisionable, EngineManager {
         {
             textureId = avionid;
         }
-        string textureName = "airplanes/" + this.avionid + "/id" + this.textureId + "-" + parts[1];
-        return textureName;
+        return "airplanes/" + this.avionid + "/id" + this.textureId + "-" + parts[1];
     }
 
     private void LoadAirplaneTexture(Renderer r)
@@ -841,10 +839,10 @@ public class PropellerManager : MonoBehaviour, Colisionable, EngineManager {
                 {
                     // If the chosen skin has no texture for this part, the airplane's default skin
                     // is used instead.
-                    Texture2D text = (Texture2D)GameManager.Instance().LoadFromCache(GetTextureName(textureName), typeof(Texture2D));
-                    if (text != null)
+                    Texture2D texture = (Texture2D)GameManager.Instance().LoadFromCache(GetTextureName(textureName), typeof(Texture2D));
+                    if (texture != null)
                     {
-                        r.materials[i].mainTexture = text;
+                        r.materials[i].mainTexture = texture;
                     }
                     else
                     {

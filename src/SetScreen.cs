@@ -25,7 +25,7 @@ public class SetScreen : MonoBehaviour
     public Transform hud;
 
     private bool rotatingCamera;
-    private bool dualg, started;
+    private bool dualGunValue, started;
     private int shotNumber;
 
     public GameObject [] weatherParticles;
@@ -51,18 +51,18 @@ public class SetScreen : MonoBehaviour
 		    fireRate = 0.5f;
 		    return false;
 	    }
-	    if(dualg)
+	    if(dualGunValue)
 		    fireRate = 0.15f;
 	    else
 		    fireRate = 0.2f;
 
-	    return dualg;
+	    return dualGunValue;
 	    }
 	    set
 	    {
-	    dualg = value;
+	    dualGunValue = value;
 
-	    if (dualg) {
+	    if (dualGunValue) {
 		    bulletLine.origX = bulletLine.origXStarts - 0.2f;
 		    bulletLine2.origX = bulletLine2.origXStarts + 0.2f;
 		    fireRate = 0.15f;
@@ -486,7 +486,7 @@ private void CheckEveryplayButtons()
 
     private void transposeTransform(GUITexture change)
     {
-	    change.pixelInset = new Rect( CalcWidth(change.pixelInset.x),CalcHeight(change.pixelInset.y),CalcWidth(change.pixelInset.width),(float)CalcHeight(change.pixelInset.height) );
+	    change.pixelInset = new Rect( CalcWidth(change.pixelInset.x),CalcHeight(change.pixelInset.y),CalcWidth(change.pixelInset.width),CalcHeight(change.pixelInset.height) );
     }
 
     /// <summary>
@@ -821,8 +821,8 @@ private void CheckEveryplayButtons()
 			    if (camTr.parent != movingAirplane.transform)
 				    camTr.parent = movingAirplane.transform.parent;
 		    // Calculate the current rotation angles
-		    Vector3 angls = target.eulerAngles;
-		    float wantedRotationAngle = angls.y;
+		    Vector3 angles = target.eulerAngles;
+		    float wantedRotationAngle = angles.y;
 		    float wantedHeight = target.position.y + height;
 
 		    // Damp the rotation around y-axis
@@ -1066,9 +1066,9 @@ private void CheckEveryplayButtons()
 		    if(hudManager.isTankView())
 		    {
 			    // A negative joystick Y means reverse.
-			    float speedv = hudManager.tankHud.leftJoystick.position.y;
-			    movingAirplane.setMaxSpeed(speedv);
-			    movingAirplane.setReverse(speedv < 0 ? true: false);
+			    float throttle = hudManager.tankHud.leftJoystick.position.y;
+			    movingAirplane.setMaxSpeed(throttle);
+			    movingAirplane.setReverse(throttle < 0);
 		    }
         }
         if(InputManager.isBrakePressed())
@@ -1139,18 +1139,18 @@ private void CheckEveryplayButtons()
 	    private string reactCollision(RaycastHit hit, GameObject obj, Rigidbody rigid)
     {
 	    SmartFoxManager.Log("selected with:"+obj.name );
-	    Colisionable colisionableO2 = null;
+	    Colisionable colisionable = null;
 	    if (obj.name.StartsWith("wing") || obj.name == "chasis" || obj.name == "canope" || obj.name.StartsWith("preParachuter"))
 	    {
-		    colisionableO2 = (Colisionable) rigid.gameObject.GetComponent(typeof(Colisionable));
-		    if (colisionableO2 != null)
-			    return colisionableO2.getName();
+		    colisionable = (Colisionable) rigid.gameObject.GetComponent(typeof(Colisionable));
+		    if (colisionable != null)
+			    return colisionable.getName();
 	    } else
-		    colisionableO2 = (Colisionable) obj.GetComponent(typeof(Colisionable));
-	    if (colisionableO2 != null)
+		    colisionable = (Colisionable) obj.GetComponent(typeof(Colisionable));
+	    if (colisionable != null)
 	    {
-		    SmartFoxManager.Log("react collision:"+colisionableO2.getName());
-		    return colisionableO2.getName();
+		    SmartFoxManager.Log("react collision:"+colisionable.getName());
+		    return colisionable.getName();
 	    }
 	    return null;
     }

@@ -91,12 +91,12 @@ public class ShowHideAirplane : MonoBehaviour {
 	private void CreateBomb() {
 		if ( bigBomb == null && bombEnabled) {
 			Quaternion rot = transform.rotation;
-			float yup = 0;
+			float bombLift = 0;
 			// The FokkerE3 model sits higher, so its bomb is lifted 0.3 units: local y becomes
 			// -0.1200539 + 0.3 = 0.1799461.
-			if ( indexPlane == AirplaneType.FokkerE3 ) { yup =	0.3f;}
+			if ( indexPlane == AirplaneType.FokkerE3 ) { bombLift =	0.3f;}
 			bigBomb = (GameObject)ObjectInstantiator.Instantiate( 
-				(UnityEngine.Object)bigBombPrefab, 
+				bigBombPrefab, 
 				transform.position, 
 				Quaternion.Euler(285.756f+rot.x, rot.y, -180+rot.z ) 
 			);
@@ -104,7 +104,7 @@ public class ShowHideAirplane : MonoBehaviour {
 			// switched to currentPlane, keeping that world pose under the plane model.
 			bigBomb.transform.parent = transform;
 			bigBomb.transform.localRotation = Quaternion.Euler(285.756F,180f, -180);
-			bigBomb.transform.localPosition = new Vector3(-9.022757E-07F, -0.1200539f+yup, 0.6065674f);
+			bigBomb.transform.localPosition = new Vector3(-9.022757E-07F, -0.1200539f+bombLift, 0.6065674f);
 			bigBomb.transform.parent = currentPlane.transform;
 		}
 	}
@@ -154,17 +154,17 @@ public class ShowHideAirplane : MonoBehaviour {
 	*/
 	private void SetLocation( float posx, float posy, float posz, float rotx, float roty, float rotz ) {
 		// needed for personal shadow
-		Transform temp = lightSource.parent;
+		Transform lightParent = lightSource.parent;
 		// Light and camera are parented to the airplane only while it moves, then returned, so
 		// they move with it and keep their offset for the shadow.
-		Transform temp2 = myCamera.parent;
+		Transform cameraParent = myCamera.parent;
 		lightSource.parent = airplane;
 		myCamera.parent = airplane;
 		airplane.position =new Vector3(posx, posy, posz);
 		airplane.rotation =Quaternion.Euler(rotx, roty, rotz);
 		Debug.Log("airplane position:"+airplane.position+"airplane rotation"+airplane.eulerAngles+" local:"+airplane.localEulerAngles);
-		lightSource.parent = temp;
-		myCamera.parent = temp2;
+		lightSource.parent = lightParent;
+		myCamera.parent = cameraParent;
 	}
 
 	/**
@@ -175,14 +175,14 @@ public class ShowHideAirplane : MonoBehaviour {
 	*/
 	private void SetLookAt(Vector3 lookAt) {
 		//we need to perform this operations to make the shadow work
-		Transform temp = lightSource.parent;
+		Transform lightParent = lightSource.parent;
 		// Same temporary reparenting as SetLocation so the light and camera follow the turn.
-		Transform temp2 = myCamera.parent;
+		Transform cameraParent = myCamera.parent;
 		lightSource.parent = airplane;
 		myCamera.parent = airplane;
 		airplane.LookAt(lookAt);
-		lightSource.parent = temp;
-		myCamera.parent = temp2;
+		lightSource.parent = lightParent;
+		myCamera.parent = cameraParent;
 	}
 
 	/**
@@ -194,7 +194,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		// bomb may still be attached.
 		hudType = CustomHudManager.HudTypeEnum.parachuterHud;
 		bigBomb = null;
-		currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)parachuterPre,targetTransform.position, targetTransform.rotation );
+		currentPlane = (GameObject)ObjectInstantiator.Instantiate( parachuterPre,targetTransform.position, targetTransform.rotation );
 		UnityEngine.Object.Destroy(currentPlane.GetComponent<Rigidbody>());
 		Renderer[] rens = currentPlane.GetComponentsInChildren<Renderer>();
 		foreach(Renderer r in rens) {
@@ -222,7 +222,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		hudType = CustomHudManager.HudTypeEnum.fpsHud;
 		bigBomb = null;
 		// Unlike InitParachuter, spawns at this object's position rather than targetTransform's.
-		currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)parachuterPre, transform.position, targetTransform.rotation );
+		currentPlane = (GameObject)ObjectInstantiator.Instantiate( parachuterPre, transform.position, targetTransform.rotation );
 		UnityEngine.Object.Destroy(currentPlane.GetComponent<Rigidbody>());
 		Renderer[] rens = currentPlane.GetComponentsInChildren<Renderer>();
 		foreach(Renderer r in rens) {
@@ -260,7 +260,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		SetLookAt(alignWithNormal);
 		Quaternion rot = transform.rotation;
 		//we need to acommodated the rotation since tanks goes forward to +x instead of +z - the rest is same
-		currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)tankplayer[index], 
+		currentPlane = (GameObject)ObjectInstantiator.Instantiate( tankplayer[index], 
 		                   new Vector3(transform.position.x,transform.position.y,transform.position.z), 
 		                   Quaternion.Euler(rot.x ,-90f+rot.y  , rot.z  ) 
 		               );
@@ -442,14 +442,14 @@ public class ShowHideAirplane : MonoBehaviour {
 		// currentPlane unchanged from before.
 		if( (int)index == 0 ) { //sopwith
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0, 0) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0, 0) );
 			script.maxDistance = farViewAirplaneDistance;
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 		}
 		else if( index == AirplaneType.PfalzD3 ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f,spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x, 0, 0) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x, 0, 0) );
 			script.maxDistance = farViewAirplaneDistance;
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
@@ -457,7 +457,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.FokkerDVII  ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f,spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x, 0, 0) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x, 0, 0) );
 			script.maxDistance = farViewAirplaneDistance;
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
@@ -465,7 +465,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.FokkerD8  ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f,spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x, 0, 0) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x, 0, 0) );
 			script.maxDistance = farViewAirplaneDistance;
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
@@ -476,7 +476,7 @@ public class ShowHideAirplane : MonoBehaviour {
 				//move it to player position a bit higher Y=.5 so the plane can go down to a desired location
 				SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0); 
 				// Online FokkerDR1 uses 344.5 degrees of pitch rather than 344.2439.
-				currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.5f+rot.x, 0,  0+rot.z) );
+				currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.5f+rot.x, 0,  0+rot.z) );
 				currentPlane.transform.parent=transform;
 				currentPlane.transform.localRotation = Quaternion.Euler(344.5F, 0, 0);
 				script.maxDistance = farViewAirplaneDistance;
@@ -484,7 +484,7 @@ public class ShowHideAirplane : MonoBehaviour {
 			}
 			else {
 				SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0);
-				currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x, 0,  0+rot.z) );
+				currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x, 0,  0+rot.z) );
 				currentPlane.transform.parent=transform;
 				currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 				script.maxDistance = farViewAirplaneDistance;
@@ -494,7 +494,7 @@ public class ShowHideAirplane : MonoBehaviour {
 			// Albatros and FokkerE3 place the rig with zero pitch, while the model still gets
 			// 344.2439 locally.
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 0, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
@@ -502,7 +502,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.AlbatrosD5 ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 0, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
@@ -510,14 +510,14 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.FokkerE3 ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 0, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
 		}
 		else if( index == AirplaneType.SpadXIII  ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439f, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
@@ -525,7 +525,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.SopwithCamel  ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x , 0,  0+rot.z) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x , 0,  0+rot.z) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
@@ -533,7 +533,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.Tripehound  ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439f, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
@@ -541,7 +541,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.NieuportXVII  ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
@@ -549,7 +549,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.NieuportXI  ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
@@ -557,7 +557,7 @@ public class ShowHideAirplane : MonoBehaviour {
 		}
 		else if( index == AirplaneType.SE5A  ) {
 			SetLocation(spawnPoint.position.x, spawnPoint.position.y,spawnPoint.position.z, 344.2439f, spawnPoint.eulerAngles.y,0);
-			currentPlane = (GameObject)ObjectInstantiator.Instantiate( (UnityEngine.Object)LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
+			currentPlane = (GameObject)ObjectInstantiator.Instantiate( LoadPlane(index), transform.position, Quaternion.Euler(344.2439f+rot.x  , 0,  0+rot.z) );
 			currentPlane.transform.parent=transform;
 			currentPlane.transform.localRotation = Quaternion.Euler(344.2439F, 0, 0);
 			script.maxDistance = farViewAirplaneDistance;
