@@ -10,13 +10,13 @@ public class BulletScript:MonoBehaviour{
 	private float speed;
 	private bool gunTrajectory=true;
 	private Vector3 dir;
-	private int ayermark;
+	private int layermarkValue;
 	private float timeToDestroy=0.5f;
 	/// <summary>
 	/// Wraps the layer mask passed to SetInformation; 0 in gun mode means the Update raycast
 	/// ignores layers.
 	/// </summary>
-	private int layermark{set{ayermark=value;}get{return ayermark;}}
+	private int layermark{set{layermarkValue=value;}get{return layermarkValue;}}
 	private float power=1f;
 	void Update(){
 		Vector3 startPos=transform.position;

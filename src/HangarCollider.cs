@@ -9,11 +9,11 @@ public class HangarCollider : MonoBehaviour,Colisionable {
     public ParticleEmitter emitter;
 	// Use this for initialization
 	void Start () {
-		GameObject a = GameObject.Find("airplane");
-		if (a != null)
+		GameObject airplaneObject = GameObject.Find("airplane");
+		if (airplaneObject != null)
 		{
-			airplane = (MovingAirplane)a.GetComponent(typeof(MovingAirplane));
-			network = (NetworkAirplane)a.GetComponent(typeof(NetworkAirplane));
+			airplane = (MovingAirplane)airplaneObject.GetComponent(typeof(MovingAirplane));
+			network = (NetworkAirplane)airplaneObject.GetComponent(typeof(NetworkAirplane));
 		}
 		destroyed=false;
 		

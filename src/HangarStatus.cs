@@ -9,7 +9,7 @@ public class HangarStatus : MonoBehaviour {
 
 	public bool ignoreMemoryRequirement;
 	private Dictionary<string, bool> hangars=new Dictionary<string, bool> ();
-	private Dictionary<string, HangarCollider> hangarCollliders=new Dictionary<string, HangarCollider> ();
+	private Dictionary<string, HangarCollider> hangarColliders=new Dictionary<string, HangarCollider> ();
 	
 	public GameObject treesPrefab;
 	private GameObject loadedObject;
@@ -40,7 +40,7 @@ public class HangarStatus : MonoBehaviour {
 		{
 			// A destroyed flag already stored for this name is applied to the new copy, and a
 			// newly destroyed copy updates the store.
-			hangarCollliders[hf.transform.parent.name]=hf;
+			hangarColliders[hf.transform.parent.name]=hf;
 			if (hangars.ContainsKey(hf.transform.parent.name))
 			{
 				if(hf.destroyed)
@@ -66,7 +66,7 @@ public class HangarStatus : MonoBehaviour {
     public int CountUnderAttack()
     {
 		int a=0;
-		foreach(HangarCollider hf in hangarCollliders.Values)
+		foreach(HangarCollider hf in hangarColliders.Values)
 		{
             if (hf != null)
             {
@@ -91,7 +91,7 @@ public class HangarStatus : MonoBehaviour {
 		if (destroyOnHide)
 		{
 			CountUnderAttack();
-			hangarCollliders.Clear();
+			hangarColliders.Clear();
             Debug.Log("destroying:" + gameObject.name);
 			GameObject.Destroy(loadedObject,0.5f);
 			loadedObject = null;

@@ -23,9 +23,9 @@ public class M7Script : MonoBehaviour {
 	void Start () {
 		missionManager=BaseSceneManager.Instance;
 		warnings=missionManager.warnings;
-		MovingAirplane ma=(MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane) );
+		MovingAirplane myAirplane=(MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane) );
 		// The player starts this mission with no bombs.
-		ma.initNumberOfBombs=0;
+		myAirplane.initNumberOfBombs=0;
 	}
 	void Update () {
 		if(hangars==null && BaseSceneManager.Instance.objectList.ContainsKey("airportenemy")){
@@ -60,10 +60,10 @@ public class M7Script : MonoBehaviour {
 			GameManager.Instance().unlockAchievement(Achievements.MISSION7,"You've been promoted to Captain!",-1);
 			return;
 		}
-		int tmpUA=myHangars.CountUnderAttack();
+		int attack=myHangars.CountUnderAttack();
 		// Warns only when the attacked-hangar count is non-zero and has changed.
-		if(tmpUA!=0 && tmpUA!=underAttack){
-			underAttack=tmpUA;
+		if(attack!=0 && attack!=underAttack){
+			underAttack=attack;
 			warnings.setText(LanguageScript.Instance.getLanguage("BaseUnderAttack"),Color.red,3);
 		}
 		if(myHangars.IsAirportDestroyed()){

@@ -67,14 +67,14 @@ public class SeekSteer : MonoBehaviour, Colisionable {
 		set {
 			if (!value){
 				if (fireEnabled){
-				MovingAirplane airPlaneScr1 = (MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
-				airPlaneScr1.enemies.Remove(gameObject);
+				MovingAirplane airplane = (MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
+				airplane.enemies.Remove(gameObject);
 				fireEnabled = false;
 				}
 			} else if (!fireEnabled){
 				if (gameObject.activeSelf) {
-				MovingAirplane airPlaneScr1 = (MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
-				airPlaneScr1.enemies.Add(gameObject);
+				MovingAirplane airplane = (MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
+				airplane.enemies.Add(gameObject);
 				}
 				fireEnabled = true;
 			}
@@ -92,8 +92,8 @@ public class SeekSteer : MonoBehaviour, Colisionable {
 	public void OnEnable()
 	{
 		if (isEnemy) {
-			MovingAirplane airPlaneScr1 = (MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
-			airPlaneScr1.enemies.Add(gameObject);
+			MovingAirplane airplane = (MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
+			airplane.enemies.Add(gameObject);
 		}
 	}
 
@@ -160,19 +160,19 @@ public class SeekSteer : MonoBehaviour, Colisionable {
 
 	public void dropBomb(){
 		// Spawns 5 units below the plane in local space and is destroyed after 120 s.
-		GameObject bombtmp = (GameObject) Instantiate(bomb, xform.TransformPoint(0,-5,0), xform.rotation);
-		((BombTrajectory)bombtmp.GetComponent(typeof(BombTrajectory))).ignoreCollision = gameObject.tag;
-        Destroy(bombtmp, 120);
+		GameObject newBomb = (GameObject) Instantiate(bomb, xform.TransformPoint(0,-5,0), xform.rotation);
+		((BombTrajectory)newBomb.GetComponent(typeof(BombTrajectory))).ignoreCollision = gameObject.tag;
+        Destroy(newBomb, 120);
 	}
 	
 	protected void  Start () {
         originalHitsToDie = hitsToDie;
  		if (title!= null) {
 				title.enabled = false;
-				GameObject titlegoTmp = (GameObject) Instantiate(GameManager.Instance().LoadFromCache("preLabel"));
-				titlegoTmp.transform.parent = transform;
-				titlegoTmp.transform.localPosition = new Vector3(0,5.23f,0); 
-				titletxt = titlegoTmp.GetComponent<SpriteText>(); 
+				GameObject titleObject = (GameObject) Instantiate(GameManager.Instance().LoadFromCache("preLabel"));
+				titleObject.transform.parent = transform;
+				titleObject.transform.localPosition = new Vector3(0,5.23f,0); 
+				titletxt = titleObject.GetComponent<SpriteText>(); 
 				if (titletxt != null){
 					if (titletxt.Text == "Enemy"){
 						titletxt.SetColor(Color.red);
@@ -184,7 +184,7 @@ public class SeekSteer : MonoBehaviour, Colisionable {
 		if (followTarget) {
  		// Following planes get their own copy of the spline, because it is moved to the target
  		// later.
- 		splineFrontal = (GameObject) Instantiate(splineFrontal, new Vector3((float)-2.813105, (float)-6.086579, (float)73.87715), Quaternion.identity);
+ 		splineFrontal = (GameObject) Instantiate(splineFrontal, new Vector3(-2.813105f, -6.086579f, 73.87715f), Quaternion.identity);
 		}
 		splineTransform = splineFrontal.transform;
 		splineTransform.parent = transform.parent;
@@ -389,8 +389,8 @@ public class SeekSteer : MonoBehaviour, Colisionable {
 	void OnDisable()
 	{
 		if (isEnemy){
-			MovingAirplane airPlaneScr1 = (MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
-			airPlaneScr1.enemies.Remove(gameObject);
+			MovingAirplane airplane = (MovingAirplane)GameObject.Find("airplane").GetComponent(typeof(MovingAirplane));
+			airplane.enemies.Remove(gameObject);
 		}
 			 if (titletxt != null){
  				titletxt.gameObject.SetActive(false);
@@ -409,12 +409,12 @@ public class SeekSteer : MonoBehaviour, Colisionable {
 	/// </summary>
 	Closest getClosestTarget()
 	{
-        Closest rv;
-        rv.target = target;
-        rv.distance = 1e+6f;
+        Closest closest;
+        closest.target = target;
+        closest.distance = 1e+6f;
 		if (targets.Count == 0) 
 		{
-            rv.distance = sqrDis(xform.position, target.position);
+            closest.distance = sqrDis(xform.position, target.position);
 		}
 		else
 		{
@@ -423,15 +423,15 @@ public class SeekSteer : MonoBehaviour, Colisionable {
                 if (targets[i] != null)
                 {
                     float dist = sqrDis(xform.position, targets[i].position);
-                    if (dist < rv.distance)
+                    if (dist < closest.distance)
                     {
-                        rv.distance = dist;
-                        rv.target = targets[i];
+                        closest.distance = dist;
+                        closest.target = targets[i];
                     }
                 }
             }
         }
-        return rv;
+        return closest;
     }
 
 

@@ -9,15 +9,15 @@ public partial class TankEngineManager: MonoBehaviour, Colisionable,EngineManage
     public Transform aiming;
     public Transform canon;
     public Transform torret;
-    bool dualG;
+    bool dualGunValue;
     public GameObject colliders;
     public BoxCollider[] orugas;
     public AudioSource[] audioSource;
     public ParticleEmitter pe;
     public ParticleEmitter smoke;
     float nextAudio;
-    float cceleration;
-    float otor;
+    float accelerationValue;
+    float rotorValue;
     float speed;
     public Transform targetToFollow;
     public float trust;
@@ -50,33 +50,33 @@ public partial class TankEngineManager: MonoBehaviour, Colisionable,EngineManage
     {
         get
         {
-            return dualG;
+            return dualGunValue;
         }
         set
         {
-            dualG = value;
+            dualGunValue = value;
         }
     }
     public float acceleration
     {
         get
         {
-            return cceleration;
+            return accelerationValue;
         }
         set
         {
-            cceleration = value;
+            accelerationValue = value;
         }
     }
     public float rotor
     {
         get
         {
-            return otor;
+            return rotorValue;
         }
         set
         {
-            otor = value;
+            rotorValue = value;
         }
     }
 

@@ -10,7 +10,7 @@ public class TankGun : MonoBehaviour
     /// <summary>
     /// Mask of every layer except 11. Start resets it, overwriting any inspector value.
     /// </summary>
-    public int layermark = ~(1 << 11);
+    public int layermark = ~(1 << (int)UnityLayers.Enemy);
     public string playerName;
     public string id;
 
@@ -22,7 +22,7 @@ public class TankGun : MonoBehaviour
             return;
         }
         mycamara = myCameraHolderGameObject.GetComponent<SetScreen>();
-        layermark = ~(1 << 11);
+        layermark = ~(1 << (int)UnityLayers.Enemy);
     }
 
     public void Fire(Vector3 pos, Vector3 dir, string playerId,float distance, float damage)

@@ -75,11 +75,11 @@ public class ZepellinWay : MonoBehaviour, Colisionable,ColisionableZep {
 			Collider[] cols=Physics.OverlapSphere(myExplotions[currentExplotion].transform.position, 40);
 			foreach (Collider collider in cols) {
 				if(collider==null)continue;
-				Rigidbody hipo=collider.GetComponent<Rigidbody>();
+				Rigidbody body=collider.GetComponent<Rigidbody>();
 				// A collider with no Rigidbody of its own falls back to its parent's body, so
 				// child colliders of a compound object still get pushed.
-				if (!hipo && collider.transform.parent){
-					hipo=collider.transform.parent.GetComponent<Rigidbody>();
+				if (!body && collider.transform.parent){
+					body=collider.transform.parent.GetComponent<Rigidbody>();
 				}
 				GameObject go=collider.gameObject;
 				// The local player's plane is routed to the camera's SetScreen. Other objects are
@@ -96,8 +96,8 @@ public class ZepellinWay : MonoBehaviour, Colisionable,ColisionableZep {
 						h.gotBombed(playerId,damage);
 					}
 				}
-				if(hipo){
-			    		hipo.AddExplosionForce(1, myExplotions[currentExplotion].transform.position, 45,2,ForceMode.Impulse);
+				if(body){
+			    		body.AddExplosionForce(1, myExplotions[currentExplotion].transform.position, 45,2,ForceMode.Impulse);
 			   	}
 			}
 			currentExplotion++;
@@ -200,14 +200,14 @@ public class ZepellinWay : MonoBehaviour, Colisionable,ColisionableZep {
 		if(bombsToDrop>0){
 			// Spawns under the hull at a fixed local offset, scattered ±2 sideways and ±4
 			// lengthwise.
-			GameObject bombi=(GameObject)Instantiate(bomb, xform.TransformPoint(0.0201416f + UnityEngine.Random.Range( -2f,2f  ), -6.096191f, 24.85083f + UnityEngine.Random.Range(-4f,4f)), xform.rotation);
-			bombi.GetComponent<Rigidbody>().velocity= new Vector3(Random.Range(-14f,12f), 0, Random.Range(-35f,8f)) ;
-			BombTrajectory thebomb=bombi.GetComponent<BombTrajectory>();
-			thebomb.playerId=playerId;
+			GameObject newBomb=(GameObject)Instantiate(bomb, xform.TransformPoint(0.0201416f + UnityEngine.Random.Range( -2f,2f  ), -6.096191f, 24.85083f + UnityEngine.Random.Range(-4f,4f)), xform.rotation);
+			newBomb.GetComponent<Rigidbody>().velocity= new Vector3(Random.Range(-14f,12f), 0, Random.Range(-35f,8f)) ;
+			BombTrajectory trajectory=newBomb.GetComponent<BombTrajectory>();
+			trajectory.playerId=playerId;
 			// Bombs skip objects tagged "enemy".
-			thebomb.ignoreCollision="enemy";
+			trajectory.ignoreCollision="enemy";
 			
-			Destroy(bombi,7);
+			Destroy(newBomb,7);
 			bombsToDrop--;
 			// One bomb every 0.5 s until bombsToDrop reaches 0. The default of 100 lasts about 50
 			// s.
@@ -250,18 +250,18 @@ public class ZepellinWay : MonoBehaviour, Colisionable,ColisionableZep {
     /// "wp2", so names need equal-width numbers to keep the route order.
     /// </summary>
     public List<Transform> GetGameObjectTransforms(GameObject o){
-		List<Transform> tmp=new List<Transform>();
+		List<Transform> transforms=new List<Transform>();
 		if(o!=null){
 			
 			Component[] trs = o.GetComponentsInChildren(typeof(Transform));
 			foreach(Transform c in trs){
 				if(c!=o.transform){
-					tmp.Add(c);
+					transforms.Add(c);
 				}
 			}
-			tmp.Sort(new NameComparer());
+			transforms.Sort(new NameComparer());
 		}
-		return tmp;
+		return transforms;
     }
 	
 	class NameComparer : IComparer<Transform>{
