@@ -195,16 +195,16 @@ public class CalibrationScript : MonoBehaviour {
 	/// shadow type; any type other than Hard or Soft turns shadows off.
 	/// </summary>
 	private void SetShadow(QualityManager.ShadowType sh){
-		System.Collections.Generic.List<Light> fin=new System.Collections.Generic.List<Light>(lights);
-		Light[] unil=this.terrainManager.getUniStormLights();
-		for(int k=0;k<unil.Length;k++){if(!fin.Contains(unil[k])){fin.Add(unil[k]);}}
-		lights=fin.ToArray();
+		System.Collections.Generic.List<Light> allLights=new System.Collections.Generic.List<Light>(lights);
+		Light[] uniStormLights=this.terrainManager.getUniStormLights();
+		for(int k=0;k<uniStormLights.Length;k++){if(!allLights.Contains(uniStormLights[k])){allLights.Add(uniStormLights[k]);}}
+		lights=allLights.ToArray();
 		
-		LightShadows lsh=LightShadows.None;
+		LightShadows shadows=LightShadows.None;
 		
-		if(sh==QualityManager.ShadowType.Hard){lsh=LightShadows.Hard;}
-		else if(sh==QualityManager.ShadowType.Soft){lsh=LightShadows.Soft;}
-		for(int i=0;i<lights.Length;i++){lights[i].shadows=lsh;}
+		if(sh==QualityManager.ShadowType.Hard){shadows=LightShadows.Hard;}
+		else if(sh==QualityManager.ShadowType.Soft){shadows=LightShadows.Soft;}
+		for(int i=0;i<lights.Length;i++){lights[i].shadows=shadows;}
 	}
 	/// <summary>
 	/// Last step: saves level Seven and ends without a further test.
@@ -237,7 +237,7 @@ public class CalibrationScript : MonoBehaviour {
 	/// <summary>
 	/// Average fps over the whole level, not a momentary value.
 	/// </summary>
-	public float getFpsInInterval(){return (float)this.framesIn5Secs/this.timeInterval;}
+	public float getFpsInInterval(){return this.framesIn5Secs/this.timeInterval;}
 	
 	void Update () {
 		// Stops the weather clock once its start time reaches 0.69 so every level is measured

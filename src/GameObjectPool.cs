@@ -17,22 +17,22 @@ public class GameObjectPool : MonoBehaviour {
     public void  CreatePool()
     {
         // Pooled objects spawn far off at -9999 on every axis so they are out of view until used.
-        Vector3 a = new Vector3(-9999, -9999, -9999);
+        Vector3 farAway = new Vector3(-9999, -9999, -9999);
         pool = new Transform[poolSize];
         poolIndex = 0;
 
         for (int i = 0; i < poolSize; i++)
         {
-            GameObject b = ObjectInstantiator.Instantiate(poolGameObject, a, Quaternion.identity) as GameObject;
-            pool[i] = b.transform;
+            GameObject pooled = ObjectInstantiator.Instantiate(poolGameObject, farAway, Quaternion.identity) as GameObject;
+            pool[i] = pooled.transform;
         }
     }
     public Transform GetPoolObjectTransform()
     {
         if (poolIndex >= poolSize)
             poolIndex = 0;
-        Transform a = pool[poolIndex];
+        Transform pooled = pool[poolIndex];
         poolIndex++;
-        return a;
+        return pooled;
     }
 }

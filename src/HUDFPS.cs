@@ -56,12 +56,12 @@ public class HUDFPS : MonoBehaviour
 		// Adds the storm lights to the inspector lights without duplicates and keeps the merged
 		// list for later calls.
 		List<Light> allLights = new List<Light>(lights);
-		Light[] li = terrainManager.getUniStormLights();
-		for(int i = 0; i < li.Length; i++)
+		Light[] uniStormLights = terrainManager.getUniStormLights();
+		for(int i = 0; i < uniStormLights.Length; i++)
 		{
-			if(!allLights.Contains(li[i]))
+			if(!allLights.Contains(uniStormLights[i]))
 			{
-				allLights.Add(li[i]);
+				allLights.Add(uniStormLights[i]);
 			}
 		}
 		lights = allLights.ToArray();

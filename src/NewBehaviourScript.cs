@@ -14,7 +14,7 @@ public class NewBehaviourScript : MonoBehaviour {
 	public void OnGUI () {
 
 		// Reads the tensor every GUI pass; throws if no Rigidbody is attached.
-		Rigidbody rigidbody = (Rigidbody) GetComponent<Rigidbody>();
+		Rigidbody rigidbody = GetComponent<Rigidbody>();
 
 		inertia = rigidbody.inertiaTensor;
 		GUILayout.Label("Inertia: " + inertia);

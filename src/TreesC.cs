@@ -16,7 +16,7 @@ public class TreesC : MonoBehaviour {
 	//Cloud tree used to appear the trees
 	
 	[SerializeField]
-	private MoveTreesC[] clouds;
+	private MoveTreesC[] groups;
 
 	/// <summary>
 	/// Trees waiting for the current group. allPositions holds every accepted tree for the
@@ -26,7 +26,7 @@ public class TreesC : MonoBehaviour {
 	private List<MoveTreesC.TreeInfo> allPositions = new List<MoveTreesC.TreeInfo>();
 
 	public MoveTreesC[] getClouds() {
-		return clouds;
+		return groups;
 	}
 
 	/// <summary>
@@ -62,24 +62,24 @@ public class TreesC : MonoBehaviour {
 
 		LoadTrees();
 		
-		for (int i = 0; i < clouds.Length; i++){
-			if (clouds[i] != null){
-				clouds[i].EmitAndCalculate(trees);
+		for (int i = 0; i < groups.Length; i++){
+			if (groups[i] != null){
+				groups[i].EmitAndCalculate(trees);
 			}
 		}
 	}
 
 	private void EmitChunk(int i){
 		if (positions.Count > 0) {
-			clouds[i].GetComponent<ParticleEmitter>().ClearParticles();
-			clouds[i].getTreesInfo().Clear();
+			groups[i].GetComponent<ParticleEmitter>().ClearParticles();
+			groups[i].getTreesInfo().Clear();
 			// Moved to the middle of its trees so the distance check measures from there.
-			clouds[i].transform.position = calculatePosition();
+			groups[i].transform.position = calculatePosition();
 			
 			foreach (MoveTreesC.TreeInfo info in positions)  {
-				clouds[i].AddAndEmit(trees,info);
+				groups[i].AddAndEmit(trees,info);
 			}
-			Debug.Log("Generating chunk:" + i + " name:" + clouds[i].name + " total inside:" + positions.Count + " total in MoveTreesC:" + clouds[i].getTreesInfo().Count);
+			Debug.Log("Generating chunk:" + i + " name:" + groups[i].name + " total inside:" + positions.Count + " total in MoveTreesC:" + groups[i].getTreesInfo().Count);
 			positions.Clear();
 		}
 	}
@@ -106,7 +106,7 @@ public class TreesC : MonoBehaviour {
 			// Trees before the first "emit" stay pending and join group 0.
 			if (row[0] == "emit"){
 				//Starts emmiting, first time don't emit
-				if (chunk > -1 && chunk < clouds.Length){
+				if (chunk > -1 && chunk < groups.Length){
 					EmitChunk(chunk);
 				}
 				chunk ++;
@@ -138,7 +138,7 @@ public class TreesC : MonoBehaviour {
 		}
 
 		//Emit last bulk of emit; with no "emit" line at all it is group 0
-		if (positions.Count > 0 && chunk < clouds.Length) {
+		if (positions.Count > 0 && chunk < groups.Length) {
 			EmitChunk(Mathf.Max(chunk, 0));
 		}
 		
@@ -148,21 +148,21 @@ public class TreesC : MonoBehaviour {
 		Debug.Log ("trees generated");
 	}
 	
-	private void emitForMoveTrees(MoveTreesC cloudO){
+	private void emitForMoveTrees(MoveTreesC group){
 		int type = 0;
-		cloudO.GetComponent<ParticleEmitter>().ClearParticles();
+		group.GetComponent<ParticleEmitter>().ClearParticles();
 		
 		//Remove trees from the cache
-		foreach (MoveTreesC.TreeInfo info in cloudO.getTreesInfo()) {
+		foreach (MoveTreesC.TreeInfo info in group.getTreesInfo()) {
 			// Removes this group's old trees from the check so its new scatter isn't rejected
 			// against them.
 			allPositions.Remove(info);
 		}
 		positions.Clear();
-		cloudO.getTreesInfo().Clear();
-		cloudO.GetComponent<ParticleEmitter>().Emit();
+		group.getTreesInfo().Clear();
+		group.GetComponent<ParticleEmitter>().Emit();
 	
-		foreach ( Particle p in cloudO.GetComponent<ParticleEmitter>().particles ) {
+		foreach ( Particle p in group.GetComponent<ParticleEmitter>().particles ) {
 			MoveTreesC.TreeInfo info = new MoveTreesC.TreeInfo();
 			info.position = p.position;
 			info.size = p.size;
@@ -173,17 +173,17 @@ public class TreesC : MonoBehaviour {
 				positions.Add(info);
 				allPositions.Add(info);
 				
-				cloudO.AddAndEmit(trees,info);
+				group.AddAndEmit(trees,info);
 			}
 		}		
-		cloudO.EmitAndCalculate(trees);
+		group.EmitAndCalculate(trees);
 	}
 	
 	public void New()
 	{
 		DeleteTrees();
-		clouds = new MoveTreesC[amount];
-		for (int i = 0; i < clouds.Length; i++){
+		groups = new MoveTreesC[amount];
+		for (int i = 0; i < groups.Length; i++){
 			// Integer Random.Range excludes the top, so dist 100 gives offsets from -100 to 99.
 			Transform t = (Transform)ObjectInstantiator.Instantiate(cloud,transform.position+new Vector3(Random.Range(-dist, dist),0.0f,Random.Range(-dist, dist)),transform.rotation);
 			
@@ -196,8 +196,8 @@ public class TreesC : MonoBehaviour {
 				emitForMoveTrees(script);
 			}
 			t.parent = transform;
-			clouds[i] = script;
-			clouds[i].GetComponent<ParticleEmitter>().ClearParticles();
+			groups[i] = script;
+			groups[i].GetComponent<ParticleEmitter>().ClearParticles();
 			positions.Clear();
 		}	
 		// Cleared only after every group, so duplicates are rejected across groups.
@@ -205,12 +205,12 @@ public class TreesC : MonoBehaviour {
 	}
 
 	public void DeleteTrees(){
-		for (int i = 0; i < clouds.Length; i++){
-			if (clouds[i] != null){
-				DestroyImmediate(clouds[i].gameObject);
+		for (int i = 0; i < groups.Length; i++){
+			if (groups[i] != null){
+				DestroyImmediate(groups[i].gameObject);
 			}
 		}		
-		clouds = new MoveTreesC[0];
+		groups = new MoveTreesC[0];
 		positions.Clear();
 		allPositions.Clear();
 	}

@@ -20,11 +20,11 @@ public class TreesLoader : MonoBehaviour
     public void LoadTree()
     {
 		SmartFoxManager.Log("i'm going to try to load" + gameObject.name);
-		GameObject ga=(GameObject)ObjectInstantiator.Instantiate(treesPrefab, transform.position, transform.rotation);
-		ga.transform.parent=this.transform;
-		SmartFoxManager.DisplayMemoryUsage("Loading gameobject:"+ga.name);
+		GameObject trees=(GameObject)ObjectInstantiator.Instantiate(treesPrefab, transform.position, transform.rotation);
+		trees.transform.parent=this.transform;
+		SmartFoxManager.DisplayMemoryUsage("Loading gameobject:"+trees.name);
 
-        ga.SetActive(true);
+        trees.SetActive(true);
         
         // Loading is followed by unloading unused assets and a full collection, to reclaim the
         // memory used while loading.
