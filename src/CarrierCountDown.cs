@@ -33,22 +33,22 @@ public class CarrierCountDown : MonoBehaviour {
 	void Update(){
 		if(this.displayed) return;
 		// Truncated to whole seconds, so 0.9 s remaining already reads 0 and the crash fires.
-		int val=(int)(endTime - Time.time);
+		int left=(int)(endTime - Time.time);
 
-		if(val<=0){
+		if(left<=0){
 			movingairplane.ForceCrash();
 			// Setting displayed stops Update, so the crash is forced only once.
 			displayed=true;
 		}
 		else{
 			// From 25 seconds down, the number appears with a warning message.
-			if(val<=25){
-				guitext.Text=LanguageScript.Instance.getLanguage("Camping")+"\n"+val;
+			if(left<=25){
+				guitext.Text=LanguageScript.Instance.getLanguage("Camping")+"\n"+left;
 			}
 			else{
-				guitext.Text = (string.Empty + val);
+				guitext.Text = (string.Empty + left);
 			}
-			if(val<11) missionManager.warnings.setText(string.Empty + val, Color.red, 1);
+			if(left<11) missionManager.warnings.setText(string.Empty + left, Color.red, 1);
 		}
 	}
 }

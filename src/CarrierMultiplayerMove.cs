@@ -52,22 +52,22 @@ public class CarrierMultiplayerMove : MonoBehaviour {
     /// <summary>
     /// Starts at 20 only until Awake resets it to hitsToDie.
     /// </summary>
-    private float hl = 20f;
+    private float hitsLeftValue = 20f;
     public float hitsToDie = 500f;
     public float damage = 1f;
     public float hitsLeft {
-        get { return hl; }
+        get { return hitsLeftValue; }
         // Once crashed, writes are ignored, so a late server update can't rescale or re-explode a
         // sunk carrier.
         set { 
             if (crashed) {
                 return;
             }
-            hl = value;
-            if (hl <= 0) {
+            hitsLeftValue = value;
+            if (hitsLeftValue <= 0) {
                 Explode();
                 return;
-            } else if (hl <= 0.4f*hitsToDie) {
+            } else if (hitsLeftValue <= 0.4f*hitsToDie) {
                 BeginSmoke();
             }
             Rescale();
@@ -214,11 +214,11 @@ public class CarrierMultiplayerMove : MonoBehaviour {
         {
             if (slider == null)
             {
-                GameObject tmp = GameObject.Find(sliderName);
+                GameObject sliderObject = GameObject.Find(sliderName);
 
-                if (tmp != null)
+                if (sliderObject != null)
                 {
-                    slider = tmp.GetComponent<UISlider>();
+                    slider = sliderObject.GetComponent<UISlider>();
                     slider.Value = (float)(PercentageBar / 100.0);
                 }
             }
@@ -396,7 +396,7 @@ public class CarrierMultiplayerMove : MonoBehaviour {
                 }
                 Rigidbody cRigidbody = c.GetComponent<Rigidbody>();
                 // Colliders on child objects push their parent's rigidbody.
-                if (!(bool)cRigidbody && (bool)c.transform.parent) {
+                if (!cRigidbody && c.transform.parent) {
                     cRigidbody = c.transform.parent.GetComponent<Rigidbody>();
                 }
                 GameObject o = c.gameObject;
@@ -423,7 +423,7 @@ public class CarrierMultiplayerMove : MonoBehaviour {
                         }
                     }
                 }
-                if ((bool)cRigidbody) {
+                if (cRigidbody) {
                     cRigidbody.AddExplosionForce(1.0f,
                                                   myExplotions[currentExplotion].transform.position,
                                                   45.0f,

@@ -221,11 +221,11 @@ public class NetworkAirplane : MonoBehaviour {
 		
 		// Mode spawns are appended after the existing ones; calling this again would append them a
 		// second time.
-		Transform[] a3 = new Transform[spawns.Length + airplayer.spawns.Length];
-		airplayer.spawns.CopyTo(a3, 0);
-		spawns.CopyTo(a3, airplayer.spawns.Length);
+		Transform[] allSpawns = new Transform[spawns.Length + airplayer.spawns.Length];
+		airplayer.spawns.CopyTo(allSpawns, 0);
+		spawns.CopyTo(allSpawns, airplayer.spawns.Length);
 		
-		airplayer.spawns = a3;
+		airplayer.spawns = allSpawns;
 
         missionManager.centeredText.SetTextAndBegin(LanguageScript.Instance.getLanguage("DogfightDesc"), Color.red);
 	}
@@ -235,11 +235,11 @@ public class NetworkAirplane : MonoBehaviour {
 		SmartFoxManager.bombCarriers = true;
 		BeginCarriers();
 		
-		Transform[] a3 = new Transform[spawns.Length + airplayer.spawns.Length];
-		airplayer.spawns.CopyTo(a3, 0);
-		spawns.CopyTo(a3, airplayer.spawns.Length);
+		Transform[] allSpawns = new Transform[spawns.Length + airplayer.spawns.Length];
+		airplayer.spawns.CopyTo(allSpawns, 0);
+		spawns.CopyTo(allSpawns, airplayer.spawns.Length);
 		
-		airplayer.spawns = a3;
+		airplayer.spawns = allSpawns;
         missionManager.centeredText.SetTextAndBegin(LanguageScript.Instance.getLanguage("BombCarriersDesc"), Color.red);
 	}
 
@@ -1209,12 +1209,12 @@ public class NetworkAirplane : MonoBehaviour {
             return;
         // enemyId must be numeric; "-1" is allowed and sends the hit with internal id 0.
         int enemyNumber = int.Parse(enemyId);
-		int interalId = 0;
+		int internalId = 0;
 		if(enemyId != "-1") {
 			State state = players.ContainsKey(enemyNumber) ? players[enemyNumber] : null;
 			User u = smartFox.UserManager.GetUserById(enemyNumber);
 			if(u != null) {
-				interalId = (u.ContainsVariable("internalid") ? u.GetVariable("internalid").GetIntValue() : 0);
+				internalId = (u.ContainsVariable("internalid") ? u.GetVariable("internalid").GetIntValue() : 0);
                 if (state != null && state.resettimestamp >= Time.time)
                 {
                     ChatWindow.Instance().AddSystemMessage(u.Name + LanguageScript.Instance.getLanguage("Immune"));
@@ -1234,7 +1234,7 @@ public class NetworkAirplane : MonoBehaviour {
 	    
 	    obj.PutInt("n",enemyNumber);
 	    obj.PutFloat("power",power);
-	    obj.PutInt("in",interalId);
+	    obj.PutInt("in",internalId);
 		if(where != null && where != string.Empty) {
 	    	obj.PutUtfString("where",where);
 		}
@@ -1409,8 +1409,8 @@ public class NetworkAirplane : MonoBehaviour {
 	{
 		GameObject newTank = (GameObject)ObjectInstantiator.Instantiate(tanks[0],pos,rot);
 		Rigidbody rb = newTank.GetComponent<Rigidbody>();
-		TankEngineManager tem = newTank.GetComponent<TankEngineManager>();
-		tem.isTankFromParachuter = true;
+		TankEngineManager tankEngine = newTank.GetComponent<TankEngineManager>();
+		tankEngine.isTankFromParachuter = true;
 		if(rb != null)
 		{
 			rb.mass = 1000;

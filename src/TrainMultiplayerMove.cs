@@ -65,10 +65,10 @@ public class TrainMultiplayerMove : MonoBehaviour
 
 	private void RelocateCarrier()
 	{
-		float theTime=(float)(System.DateTime.Now-timeStart).TotalMilliseconds;
+		float elapsedMillis=(float)(System.DateTime.Now-timeStart).TotalMilliseconds;
 		// One lap takes runInMillis ms. With 700000 and 350000 ms gone, this gives 0.5 minus
 		// reduceQueue.
-		percentage=(float)((theTime/runInMillis)%1f-reduceQueue);
+		percentage=(elapsedMillis/runInMillis)%1f-reduceQueue;
 
 				// A call that finds no usable path only fetches it, so movement starts on a later
 				// frame. The path needs at least two points.
