@@ -682,25 +682,25 @@ public class ServerList : MonoBehaviour
 							string msg = values[i++];
 							int secondsAgo = Int32.Parse (values[i++]);
 							int msgtype = Int32.Parse (values[i++]);
-							if (msgtype == 1) {
+							if (msgtype == (int)SmartFoxManager.msgtypes.APP) {
 								clanStatusUpTo = msgid;
 							} else {
 								clanChatUpTo = msgid;
 							}
 							// Status messages are shown only to the player's own squadron, and
 							// only when their clan rank is above 3.
-							if ((msgtype != 1) || canEditSquadron (clanid)) {
+							if ((msgtype != (int)SmartFoxManager.msgtypes.APP) || canEditSquadron (clanid)) {
 								// Ordinary messages are dropped when the text repeats the previous
 								// one within the same batch. Non-zero types are always shown.
-								if (msg != squadprev || msgtype != 0) {
+								if (msg != squadprev || msgtype != (int)SmartFoxManager.msgtypes.USER) {
 									squadprev = msg;
-									if (msgtype != 0 ||
+									if (msgtype != (int)SmartFoxManager.msgtypes.USER ||
 									    SmartFoxManager.Instance.EnabledWorldChat) { // global chat active.
 										IUIListObject a = clanScrollList.CreateItem(chatItem, 0, smooth);
 										ChatItem item = a.gameObject.GetComponent<ChatItem> ();
 										item.SetItem (username, userid, msg,
 										              msgtype, secondsAgo, clanid); 
-										if (msgtype == 0) {
+										if (msgtype == (int)SmartFoxManager.msgtypes.USER) {
 											item.msg.AddValueChangedDelegate (activateBt);
 										}
 										a.Data = item;
@@ -727,18 +727,18 @@ public class ServerList : MonoBehaviour
 							int msgtype = Int32.Parse (values [i++]);
 							// Every world message moves upTo, but only non-zero types also move
 							// statusUpTo.
-							if (msgtype != 0) {
+							if (msgtype != (int)SmartFoxManager.msgtypes.USER) {
 								statusUpTo = upTo;
 							}
 							if (msg != globprev) {
 								globprev = msg;
-								if (msgtype != 0 ||
+								if (msgtype != (int)SmartFoxManager.msgtypes.USER ||
 								    SmartFoxManager.Instance.EnabledWorldChat) { // global chat active.
 									IUIListObject a = scrollList.CreateItem (chatItem, 0, smooth);
 									ChatItem item = a.gameObject.GetComponent<ChatItem> ();
 									item.SetItem (username, userid, msg,
 									              msgtype, secondsAgo);
-									if (msgtype == 0) {
+									if (msgtype == (int)SmartFoxManager.msgtypes.USER) {
 										item.msg.AddValueChangedDelegate (activateBt);
 									}
 									a.Data = item;
