@@ -521,9 +521,8 @@ public class MovingAirplane : MonoBehaviour {
 			}
 		}
 		Destroy(parent,30);
-		MovingCharacter movingcharacter=movingCharacter;
-		movingcharacter.OnDropFlag-=DropFlagDelegate;
-		Destroy(movingcharacter,30);
+		movingCharacter.OnDropFlag-=DropFlagDelegate;
+		Destroy(movingCharacter,30);
 
 		movingCharacter=this.gameObject.AddComponent<MovingCharacterParachuter>();
 		movingCharacter.leftJoystick=leftJoystick;

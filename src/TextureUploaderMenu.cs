@@ -232,7 +232,7 @@ public class TextureUploaderMenu : MonoBehaviour, IAirplaneSelection {
 				armament = characteristics.GetInt("arm");
 				maxArmament = characteristics.GetInt("maxarm");
 				SmartFoxManager.Log("termine updatechacteristics");
-				// "#,#" formats 0 as an empty string, so zero savings shows a blank label.
+				// "#,0" adds thousand separators; zero savings shows "0".
 				menu.youhavelb.Text = SmartFoxManager.Instance.savings.ToString("#,0");
 			}
 		}
