@@ -16,7 +16,7 @@ public class TreesC : MonoBehaviour {
 	//Cloud tree used to appear the trees
 	
 	[SerializeField]
-	private MoveTreesC[] groups;
+	private MoveTreesC[] clouds;
 
 	/// <summary>
 	/// Trees waiting for the current group. allPositions holds every accepted tree for the
@@ -26,7 +26,7 @@ public class TreesC : MonoBehaviour {
 	private List<MoveTreesC.TreeInfo> allPositions = new List<MoveTreesC.TreeInfo>();
 
 	public MoveTreesC[] getClouds() {
-		return groups;
+		return clouds;
 	}
 
 	/// <summary>
@@ -62,24 +62,24 @@ public class TreesC : MonoBehaviour {
 
 		LoadTrees();
 		
-		for (int i = 0; i < groups.Length; i++){
-			if (groups[i] != null){
-				groups[i].EmitAndCalculate(trees);
+		for (int i = 0; i < clouds.Length; i++){
+			if (clouds[i] != null){
+				clouds[i].EmitAndCalculate(trees);
 			}
 		}
 	}
 
 	private void EmitChunk(int i){
 		if (positions.Count > 0) {
-			groups[i].GetComponent<ParticleEmitter>().ClearParticles();
-			groups[i].getTreesInfo().Clear();
+			clouds[i].GetComponent<ParticleEmitter>().ClearParticles();
+			clouds[i].getTreesInfo().Clear();
 			// Moved to the middle of its trees so the distance check measures from there.
-			groups[i].transform.position = calculatePosition();
+			clouds[i].transform.position = calculatePosition();
 			
 			foreach (MoveTreesC.TreeInfo info in positions)  {
-				groups[i].AddAndEmit(trees,info);
+				clouds[i].AddAndEmit(trees,info);
 			}
-			Debug.Log("Generating chunk:" + i + " name:" + groups[i].name + " total inside:" + positions.Count + " total in MoveTreesC:" + groups[i].getTreesInfo().Count);
+			Debug.Log("Generating chunk:" + i + " name:" + clouds[i].name + " total inside:" + positions.Count + " total in MoveTreesC:" + clouds[i].getTreesInfo().Count);
 			positions.Clear();
 		}
 	}
@@ -106,7 +106,7 @@ public class TreesC : MonoBehaviour {
 			// Trees before the first "emit" stay pending and join group 0.
 			if (row[0] == "emit"){
 				//Starts emmiting, first time don't emit
-				if (chunk > -1 && chunk < groups.Length){
+				if (chunk > -1 && chunk < clouds.Length){
 					EmitChunk(chunk);
 				}
 				chunk ++;
@@ -138,7 +138,7 @@ public class TreesC : MonoBehaviour {
 		}
 
 		//Emit last bulk of emit; with no "emit" line at all it is group 0
-		if (positions.Count > 0 && chunk < groups.Length) {
+		if (positions.Count > 0 && chunk < clouds.Length) {
 			EmitChunk(Mathf.Max(chunk, 0));
 		}
 		
@@ -182,8 +182,8 @@ public class TreesC : MonoBehaviour {
 	public void New()
 	{
 		DeleteTrees();
-		groups = new MoveTreesC[amount];
-		for (int i = 0; i < groups.Length; i++){
+		clouds = new MoveTreesC[amount];
+		for (int i = 0; i < clouds.Length; i++){
 			// Integer Random.Range excludes the top, so dist 100 gives offsets from -100 to 99.
 			Transform t = (Transform)ObjectInstantiator.Instantiate(cloud,transform.position+new Vector3(Random.Range(-dist, dist),0.0f,Random.Range(-dist, dist)),transform.rotation);
 			
@@ -196,8 +196,8 @@ public class TreesC : MonoBehaviour {
 				emitForMoveTrees(script);
 			}
 			t.parent = transform;
-			groups[i] = script;
-			groups[i].GetComponent<ParticleEmitter>().ClearParticles();
+			clouds[i] = script;
+			clouds[i].GetComponent<ParticleEmitter>().ClearParticles();
 			positions.Clear();
 		}	
 		// Cleared only after every group, so duplicates are rejected across groups.
@@ -205,12 +205,12 @@ public class TreesC : MonoBehaviour {
 	}
 
 	public void DeleteTrees(){
-		for (int i = 0; i < groups.Length; i++){
-			if (groups[i] != null){
-				DestroyImmediate(groups[i].gameObject);
+		for (int i = 0; i < clouds.Length; i++){
+			if (clouds[i] != null){
+				DestroyImmediate(clouds[i].gameObject);
 			}
 		}		
-		groups = new MoveTreesC[0];
+		clouds = new MoveTreesC[0];
 		positions.Clear();
 		allPositions.Clear();
 	}
